@@ -6,7 +6,6 @@ using Gameplay.Abilities;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Boxes;
 using Gameplay.Boxes.Settings;
-using Gameplay.Characters.Fighters.Settings;
 using Gameplay.Claws;
 using Gameplay.Claws.Data;
 using Gameplay.Claws.Settings;
@@ -19,16 +18,9 @@ using Gameplay.Items.Settings;
 using Gameplay.Liquid.Settings;
 using Gameplay.Rooms;
 using Gameplay.Rooms.Settings;
-using Gameplay.Spells.Settings;
 using Gameplay.Statistics;
-using Gameplay.Story;
-using Language;
 using Platforms;
-using Platforms.Logging;
-using Platforms.Runtime;
-using Platforms.Runtime.Progress;
-using Platforms.Runtime.Progress.ProgressEvents;
-using Platforms.Sound;
+using static Platforms.Runtime;
 using Rewired;
 using UI;
 using UnityEngine;
@@ -990,10 +982,10 @@ namespace Gameplay
                         {
                             foreach (Ability ability in item.GetAbilities(true))
                             {
-                                bool attacksEnemies = ability.Damage.Enabled && ability.Damage.Target != EEffectTarget.None;
-                                bool appliesToEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != EEffectTarget.None && !ability.ApplyStatusEffect.TargetFriendlies;
+                                bool attacksEnemies = ability.Damage.Enabled && ability.Damage.Target != Ability.EAbilityTarget.Self;
+                                bool appliesToEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self && !ability.ApplyStatusEffect.TargetFriendlies;
                                 List<ItemEffectData> effects = item.ActiveEffects.ToList();
-                                StartCoroutine(source.PlayAnimation(attacksEnemies || appliesToEnemies ? EAnimation.Attack : EAnimation.HeadShake));
+                                StartCoroutine(source.PlayAnimation(attacksEnemies || appliesToEnemies ? EAnimation.Attack : EAnimation.Buff));
                                 // Seeding from the item's Seed gives the same color and image for
                                 // the item every time.
                                 System.Random itemRnd = new System.Random(item.Seed);

@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Platforms.Achievements;
-using Platforms.Runtime;
-using Platforms.Runtime.Progress;
+using static Platforms.Runtime;
 using Gameplay.Abilities;
 using Gameplay.Abilities.StatusEffects;
 using Gameplay.Combatants;
@@ -20,7 +19,6 @@ using Gameplay.NPCs;
 using Gameplay.Pets;
 using Gameplay.Rooms;
 using Gameplay.Rooms.Settings;
-using Gameplay.Utils;
 using UI;
 using Utils;
 using Debug = UnityEngine.Debug;
@@ -526,7 +524,7 @@ namespace Gameplay
                         
                         // Progress is saved for both matching and wrong keys, so the used-key list
                         // persists.
-                        ProgressData.SaveProgress();
+                        Progress.SaveProgress();
                     }
                     
                     // #102 Update the card with the latest stats

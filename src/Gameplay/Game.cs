@@ -6,7 +6,6 @@ using Gameplay.Claws;
 using Gameplay.Claws.Data;
 using Gameplay.Claws.Settings;
 using Gameplay.Currencies;
-using Gameplay.Data;
 using Gameplay.Enemies.Settings;
 using Gameplay.Items;
 using Gameplay.Items.Data;
@@ -160,7 +159,7 @@ namespace Gameplay
 				// again in the same moment. The first Clicked call below skips this cooldown.
 				var canShowPauseScreen = !(Time.realtimeSinceStartupAsDouble - _lastPauseScreenTime < Mathf.Min(0.1f, Time.unscaledDeltaTime * 2));
 
-				if (Runtime.CurrentControlScheme is Platforms.EControlScheme.Touch or Platforms.EControlScheme.Keyboard)
+				if (Runtime.CurrentControlScheme is Platforms.EControlScheme.Mouse or Platforms.EControlScheme.Keyboard)
 				{
 					// On touch and keyboard the same short cooldown also applies to overlays, so
 					// an exit press that closes an overlay does not fall through and open the
@@ -174,7 +173,7 @@ namespace Gameplay
 
 				if (ExitButton.Clicked(true, false) || (canShowPauseScreen && ExitButton.Clicked(true, true)))
 				{
-					PauseScreen.Show();
+					PauseScreen.Show(true);
 				}
 			}
 
@@ -210,7 +209,7 @@ namespace Gameplay
 			// 3 Minutes
 			if (inactiveTime > 180 && !AutomaticRestartPopup.IsShown())
 			{
-				AutomaticRestartPopup.Show();
+				AutomaticRestartPopup.Show(true);
 			}
 		}
 
@@ -394,7 +393,7 @@ namespace Gameplay
 		{
 			// New max HP is base health reduced by the difficulty fraction, plus perk bonuses
 			// added in the loop. For example, base 100 with a 0.2 decrease gives 80 before perks.
-			var newMaxHp = Data.Fighter.Setting.BaseHealth * (1 - Data.Difficulty.PlayerHealthDecrease);
+			double newMaxHp = Data.Fighter.Setting.BaseHealth * (1 - Data.Difficulty.PlayerHealthDecrease);
 			var oldHealth = Data.Fighter.Health;
 
 			// These capture the fighter's state before the change. Lost health is never negative,
@@ -1485,7 +1484,7 @@ namespace Gameplay
 			// showing.
 			if (!PopupWindow.IsShown() && !GameOverScreen.IsShown())
 			{
-				PopupWindow.Init();
+				PopupWindow.Init(false);
 
 				var deckTab = Instantiate(DeckTabPrefab, PopupWindow.ContentParent);
 				deckTab.Init(Data.Items, Data.Perks);

@@ -20,7 +20,6 @@ using Platforms.Achievements;
 using Platforms.Audio;
 using Platforms.InputGlyphs;
 using Platforms.Settings;
-using Platforms.Tracking;
 using Rewired;
 using Sirenix.OdinInspector;
 using TMPro;
@@ -224,7 +223,7 @@ namespace Gameplay
         {      
             // Keyboard glyphs are suppressed when the player has hidden hotkeys, unless the caller
             // forces them with alwaysShowGlyph. Controller glyphs are never hidden here.
-            if (!alwaysShowGlyph && keyboard && Runtime.Settings.ActiveSettings.ShowKeyboardHotkeys == EKeyboardHotkeys.Hidden)
+            if (!alwaysShowGlyph && keyboard && Runtime.Settings.ActiveSettings.ShowKeyboardHotkeys == OnOff.Off)
             {
                 return null;
             }

@@ -195,12 +195,12 @@ namespace Gameplay
 
         private bool IsMaterialTag(EItemTag tag)
         {
-            if (tag == EItemTag.FirstMaterial ||
-                tag == EItemTag.SecondaryMaterial ||
-                tag == EItemTag.Synthetic ||
+            if (tag == EItemTag.Plastic ||
+                tag == EItemTag.Glass ||
+                tag == EItemTag.Cloth ||
                 tag == EItemTag.Metal ||
-                tag == EItemTag.Organic ||
-                tag == EItemTag.Ethereal)
+                tag == EItemTag.Wood ||
+                tag == EItemTag.Ice)
             {
                 return true;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Gameplay.Abilities;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Boxes;
 using Gameplay.Difficulty;
@@ -12,7 +13,7 @@ using Gameplay.Items.Settings;
 using Gameplay.Statistics;
 using Gameplay.Values;
 using Platforms;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

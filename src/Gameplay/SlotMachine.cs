@@ -9,8 +9,7 @@ using Gameplay.Items.Data;
 using Gameplay.Rooms.Data;
 using Gameplay.Rooms.Settings;
 using Newtonsoft.Json;
-using Platforms.Runtime;
-using Platforms.Runtime.Progress;
+using static Platforms.Runtime;
 using TMPro;
 using UI;
 using UnityEngine;
@@ -243,7 +242,7 @@ namespace Gameplay
 
 
                         PickupItemData itemData = _winningSymbol.Item.GetItem(_random);
-                        item.Init(PlatformHandler.Instance.MouseToolTip, this, itemData);
+                        item.Init(Instance.MouseToolTip, this, itemData);
 
                         _rewards.Add(itemData);
                    
@@ -270,7 +269,7 @@ namespace Gameplay
                     ProgressData.UnlockItem(_winningSymbol.Character);
                     PlatformHandler.UnlockAchievement(_winningSymbol.UnlockAchievement);
                 }
-                else if (_winningSymbol.Reward == ESlotMachineReward.Money)
+                else if (_winningSymbol.Reward == ESlotMachineReward.Coins)
                 {
                     AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlotMachineSmallPriceSound, Vector3.zero);
 
@@ -324,7 +323,7 @@ namespace Gameplay
 
             PickupItemData itemData = Configuration.Coin.GenerateData(false);
 
-            item.Init(PlatformHandler.Instance.MouseToolTip, this, itemData);
+            item.Init(Instance.MouseToolTip, this, itemData);
             yield return new WaitForSeconds(waitTime);
             Destroy(item.gameObject);
             yield return Game.Instance.AddCurrencyWaitForAnimation(Configuration.MainCurrency, coinValue);
@@ -380,7 +379,7 @@ namespace Gameplay
             JackpotLabel.text = LocaHelper.GetTranslation("MainScene/SlotMachineScreen/JackpotLabel",
                 new[] { ("Number", ProgressData.SlotJackpot.ToCompactNumberString()) });
 
-            if (LeaveButton.Clicked(canClick: true, hideIfNotInteractible: true))
+            if (LeaveButton.Clicked())
             {
                 LeaveButtonClicked();
             }

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Gameplay.Abilities;
 using Gameplay.Claws.Settings;
-using Gameplay.Effects.Data;
 using Gameplay.Fighters.Settings;
 using Gameplay.Items;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
-using Gameplay.Localization;
+using Utils;
 using Newtonsoft.Json;
-using Platforms.Runtime;
 using UnityEngine;
 using Random = System.Random;
 

@@ -33,6 +33,7 @@ namespace Platforms
         public static EPlatform CurrentPlatform;
         public static Settings.PlatformSettings Settings;
         public static Persistency.PersistentProgress Progress;
+        public static Persistency.PersistentGameData ProgressData => Progress.ProgressData;
         public static GameConfiguration Configuration;
         public static PlatformHandler PlatformHandler;
         public static SaveSettings ActiveSaveSettings;

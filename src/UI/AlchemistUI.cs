@@ -8,7 +8,7 @@ using Gameplay.Items.Data;
 using Gameplay.Rooms.Settings;
 using Platforms;
 using Platforms.Achievements;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,7 @@ using DG.Tweening;
 using Gameplay.Enemies.Settings;
 using Gameplay.Fighters.Settings;
 using Gameplay.NPCs;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 
 namespace UI

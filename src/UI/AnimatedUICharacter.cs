@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Gameplay.Enemies.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,5 @@
 using Gameplay;
-using Platforms.Runtime.Progress;
+using static Platforms.Runtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using Gameplay.Enemies.Settings;
-using Platforms.Runtime;
-using Platforms.Runtime.Progress;
+using static Platforms.Runtime;
 using UnityEngine;
 using TMPro;
 

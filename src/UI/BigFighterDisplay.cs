@@ -1,5 +1,4 @@
 using Gameplay.Fighters.Settings;
-using Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

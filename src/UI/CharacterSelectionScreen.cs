@@ -489,7 +489,7 @@ namespace UI
                 CharacterLoreLabel.text = _selectedFighter.Description.ToString();
             }
 
-            CharacterList.UpdateButtonVisuals(GetSprite, GetBackgroundSprite, GetColor, GetMaterial);
+            CharacterList.UpdateButtonVisuals<FighterSetting>(GetSprite, GetBackgroundSprite, GetColor, GetMaterial);
             Runtime.PlatformHandler.OnCharacterSelectionChanged();
         }
 

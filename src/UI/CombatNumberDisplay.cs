@@ -76,7 +76,7 @@ namespace UI
         /// <summary>
         /// The spawned sprite is pooled but CombatSprite destroys it after the duration.
         /// </summary>
-        public void Show(Vector2 position, Sprite sprite, Color color, float width, float height, float duration, bool scaleDown)
+        public void Show(Vector2 position, Sprite sprite, Color color, float width, float height, float duration, bool scaleDown = false)
         {
             CombatSprite combatSprite = LeanPool.Spawn(SpritePrefab, position, Quaternion.identity, _parent);
             combatSprite.Init(sprite, width, height, duration, scaleDown);

@@ -1,4 +1,3 @@
-using Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Gameplay;
 using Gameplay.Enemies.Settings;
 using Gameplay.Items.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using Rewired;
 using TMPro;
 using UnityEngine;
@@ -155,7 +155,7 @@ namespace UI
                 case ECompendiumCategory.Items:
                     stickers = new List<Sticker>();
                     // Normal items appear only if they can drop.
-                    foreach (PickupItemSetting item in Configuration.Items.Where(i => i.Type == EPickupItemType.Normal && i.CanDrop(false)))
+                    foreach (PickupItemSetting item in Configuration.Items.Where(i => i.Type == EPickupItemType.Combat && i.CanDrop(false)))
                     {
                         stickers.Add(new Sticker() { Sprite = item.Image, RelatedObject = item });
                     }
@@ -165,7 +165,7 @@ namespace UI
                 case ECompendiumCategory.Perks:
                     stickers = new List<Sticker>();
                     // Perks and tokens leave out those marked DontDrop and those without a rarity.
-                    foreach (PickupItemSetting pickupItem in Configuration.Items.Where(i => i.Type == EPickupItemType.Perk && !i.DontDrop && i.Rarity != EPickupItemRarity.None))
+                    foreach (PickupItemSetting pickupItem in Configuration.Items.Where(i => i.Type == EPickupItemType.Perk && !i.DontDrop && i.Rarity != EItemRarity.DontDrop))
                     {
                         stickers.Add(new Sticker() { Sprite = pickupItem.Image, RelatedObject = pickupItem });
                     }
@@ -174,7 +174,7 @@ namespace UI
                     break;
                 case ECompendiumCategory.Tokens:
                     stickers = new List<Sticker>();
-                    foreach (PickupItemSetting pickupItem in Configuration.Items.Where(i => i.Type == EPickupItemType.FortuneCard && !i.DontDrop && i.Rarity != EPickupItemRarity.None))
+                    foreach (PickupItemSetting pickupItem in Configuration.Items.Where(i => i.Type == EPickupItemType.FortuneCard && !i.DontDrop && i.Rarity != EItemRarity.DontDrop))
                     {
                         stickers.Add(new Sticker() { Sprite = pickupItem.Image, RelatedObject = pickupItem });
                     }

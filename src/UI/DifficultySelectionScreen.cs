@@ -36,7 +36,7 @@ namespace UI
         {
             base.Update();
             // The choice is stored and the paw selection screen opens only in Adventure mode.
-            if (NextButton.Clicked() && Runtime.ActiveSaveSettings.Mode == Gameplay.GameMode.Adventure)
+            if (NextButton.Clicked() && Runtime.ActiveSaveSettings.Mode == Gameplay.Difficulty.EGameMode.Normal)
             {
                 Runtime.ActiveSaveSettings.DifficultyLevel = DebtLevelChooser.SelectedDebtLevel;
                 LastSelectedDifficulty = DebtLevelChooser.SelectedDebtLevel;

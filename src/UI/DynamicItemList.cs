@@ -121,7 +121,7 @@ namespace UI
         /// </summary>
         void HandleNavigationInputs()
         {
-            if (Runtime.CurrentControlScheme == Runtime.ControlScheme.MouseAndKeyboard)
+            if (Runtime.CurrentControlScheme == EControlScheme.Mouse)
             {
                 return;
             }

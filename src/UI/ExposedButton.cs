@@ -364,6 +364,8 @@ namespace UI
             Selected = false;
         }
 
+        public void Toggle() => Toggle(!_isToggled);
+
         /// <summary>
         /// With updateGroup, turning this on turns every other member of ToggleGroup off; passing
         /// false there stops the recursion. ToggleGroup must not be null when toggling on.

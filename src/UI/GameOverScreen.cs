@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Gameplay;
-using Gameplay.Combat;
-using Gameplay.Combatants.Settings;
-using Gameplay.Engine;
 using Gameplay.Items.Data;
 using Gameplay.Statistics;
 using Platforms;
@@ -15,7 +12,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityExtensions;
 using Utils;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
@@ -151,14 +147,14 @@ namespace UI
             var fighter = Game.Instance.Data.Fighter;
             
             var runFloorsReached = Game.Instance.Data.Statistics.GetStat(EStatisticType.FloorReached, EStatisticScope.Run);
-            FloorLabel.text = LocaHelper.GetTranslation("Game/Map/FloorNumber", new("Floornumber",runFloorsReached.ToCompactNumberString()));
+            FloorLabel.text = LocaHelper.GetTranslation("Game/Map/FloorNumber", ("Floornumber",runFloorsReached.ToCompactNumberString()));
 
             var runTime = Game.Instance.Data.RunTime;
             TimeLabel.text = TimeFormatter(runTime);
 
-            if (Game.Instance.Data.GameMode == EGameMode.BalanceChallenge)
+            if (Game.Instance.Data.GameMode == Gameplay.Difficulty.EGameMode.Normal)
             {
-                DebtLevelLabel.text = LocaHelper.GetTranslation("MainScene/DebtLevelLabel", new("Level", Game.Instance.Data.DifficultyLevel.ToCompactNumberString()));
+                DebtLevelLabel.text = LocaHelper.GetTranslation("MainScene/DebtLevelLabel", ("Level", Game.Instance.Data.DifficultyLevel.ToCompactNumberString()));
             }
             else
             {

@@ -1,4 +1,4 @@
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;

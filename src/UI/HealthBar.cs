@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gameplay.Abilities.StatusEffects;
-using Gameplay.Attributes;
 using Gameplay.Combatants;
 using I2.Loc;
 using Platforms.Persistency;

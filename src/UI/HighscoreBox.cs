@@ -4,7 +4,6 @@ using Platforms.Persistency;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtensions;
 using Utils;
 
 namespace UI
@@ -28,7 +27,7 @@ namespace UI
             if (highscore.Version > 2)
             {
                 // Version 3 and later store a numeric debt level.
-                DifficultyLabel.text = LocaHelper.GetTranslation("MainScene/DebtLevelLabel", new("Level", highscore.DifficultyLevel.ToCompactNumberString()));
+                DifficultyLabel.text = LocaHelper.GetTranslation("MainScene/DebtLevelLabel", ("Level", highscore.DifficultyLevel.ToCompactNumberString()));
             }
             else if (highscore.Version == 2)
             {
@@ -61,7 +60,7 @@ namespace UI
                 // Daily challenge rows replace whichever difficulty text was set above.
                 DifficultyLabel.text = LocaHelper.GetTranslation("StartScene/CharacterSelectionScreen/DailyChallenge");
             }
-            FloorLabel.text = LocaHelper.GetTranslation("Game/Map/FloorNumber",new("Floornumber",highscore.MaxFloor.ToCompactNumberString()));;
+            FloorLabel.text = LocaHelper.GetTranslation("Game/Map/FloorNumber",("Floornumber",highscore.MaxFloor.ToCompactNumberString()));;
             PawListParent.DestroyAllChildren();
             DifficultyLabel.color = highlightDifficulty ? HighlightColor : NormalColor;
             FloorLabel.color = highlightFloor ? HighlightColor : NormalColor;

@@ -8,7 +8,7 @@ using Platforms.Persistency;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtensions;
+using Utils;
 
 namespace UI
 {

@@ -1,5 +1,4 @@
 using System.Collections;
-using PersistentValues;
 using Platforms;
 using Rewired;
 using TMPro;

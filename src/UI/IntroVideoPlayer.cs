@@ -35,7 +35,7 @@ namespace UI
       var match = Runtime.Configuration.Videos.FirstOrDefault(c => c.Type == video);
       // The video is only played when a clip is configured for this type and the player has not
       // turned intros off; otherwise the coroutine ends at once and the music is left untouched.
-      if (match != null && match.Clip != null && Runtime.Settings.ActiveSettings.SkipIntroVideo == false)
+      if (match != null && match.Clip != null && Runtime.Settings.ActiveSettings.SkipIntroVideo == Platforms.Settings.OnOff.Off)
       {
         Runtime.Instance.MusicPlayer.StopCurrentMusic(0.01f);
         gameObject.SetActive(true);

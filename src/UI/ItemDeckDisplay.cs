@@ -7,12 +7,10 @@ using Gameplay;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Items.Data;
 using TMPro;
-using UI.ViewModels;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Platforms;
-using Platforms.Input;
 using Rewired;
 using Utils;
 using Random = System.Random;
@@ -145,7 +143,7 @@ namespace UI
     
     public void Update()
     {
-      if (Runtime.CurrentControlScheme == ControlScheme.MouseKeyboard)
+      if (Runtime.CurrentControlScheme == EControlScheme.Mouse)
       {
         IsSelected = false;
       }
@@ -182,7 +180,7 @@ namespace UI
 
     private void HandleNavigationInputs()
     {
-      if (Runtime.CurrentControlScheme == ControlScheme.MouseKeyboard)
+      if (Runtime.CurrentControlScheme == EControlScheme.Mouse)
       {
         return;
       }
@@ -217,12 +215,12 @@ namespace UI
       var currentItem = Items.IndexOf(hoveredItem);
       
       var player = ReInput.players.GetPlayer(0);
-      var wasMoveUp = player.GetButtonDown(InputActions.MoveUp);
-      var wasMoveDown = player.GetButtonDown(InputActions.MoveDown);
-      var wasMoveLeft = player.GetButtonDown(InputActions.MoveLeft);
-      var wasMoveRight = player.GetButtonDown(InputActions.MoveRight);
+      var wasMoveUp = player.GetButtonDown(RewiredConsts.Action.UIUpButton);
+      var wasMoveDown = player.GetButtonDown(RewiredConsts.Action.UIDownButton);
+      var wasMoveLeft = player.GetButtonDown(RewiredConsts.Action.UILeftButton);
+      var wasMoveRight = player.GetButtonDown(RewiredConsts.Action.UIRightButton);
       
-      if (AllowSelectionWithController && player.GetButtonUp(InputActions.Submit) && SelectionGroup.HoveredItem != null)
+      if (AllowSelectionWithController && player.GetButtonUp(RewiredConsts.Action.UISubmit) && SelectionGroup.HoveredItem != null)
       {
         SelectionGroup.SetSelectedItem(SelectionGroup.HoveredItem);
       }

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Utils;
 using Color = UnityEngine.Color;
 using Random = System.Random;
 
@@ -34,7 +35,7 @@ namespace UI
     private bool _isSelectable;
     private Color _originalColor;
 
-    public void Init(ItemSelectionGroup selectionHandler, PickupItemData item, ToolTip tooltip, int count, System.Func<PickupItemData, bool> filter, bool greyOutLockedItems)
+    public void Init(ItemSelectionGroup selectionHandler, PickupItemData item, ToolTip tooltip, int count = 1, System.Func<PickupItemData, bool> filter = null, bool greyOutLockedItems = false)
     {
       Item = item;
       Tooltip = tooltip;

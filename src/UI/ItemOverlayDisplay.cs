@@ -5,10 +5,8 @@ using Gameplay.Abilities.ItemEffects;
 using Gameplay.Items;
 using Gameplay.Items.Data;
 using Platforms;
-using Platforms.Input;
 using UnityEngine;
 using Rewired;
-using UI.ViewModels;
 using UnityEngine.SocialPlatforms;
 
 namespace UI
@@ -112,14 +110,14 @@ namespace UI
       }
       ItemDisplay.ShowDetailsButtonActive = IsShown() && _currentItem != null;
       // Toggle closes the overlay; the rest of this frame still runs.
-      if (ReInput.players.GetPlayer(0).GetButtonUp(InputActions.Toggle))
+      if (ReInput.players.GetPlayer(0).GetButtonUp(RewiredConsts.Action.UIClosePopup))
       {
         Show(false);
       }
 
       PickupItemData showItem = null;
       
-      if (Runtime.CurrentControlScheme != ControlScheme.MouseKeyboard)
+      if (Runtime.CurrentControlScheme != EControlScheme.Mouse)
       {
         Items.IsSelected = true;
       }

@@ -28,7 +28,7 @@ namespace UI
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-      Platforms.Runtime.Instance.MouseToolTip.Show(_title, _description, flatPosition: false);
+      Platforms.Runtime.Instance.MouseToolTip.Show(_title, _description, dynamicWidth: false);
     }
 
     public void OnPointerExit(PointerEventData eventData)

@@ -1,5 +1,5 @@
 using Gameplay;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

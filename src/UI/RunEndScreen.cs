@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Linq;
 using Gameplay;
-using Gameplay.GameControllers.Dungeons.Behaviours;
-using Gameplay.Items.Utils;
 using Gameplay.Rooms.Data;
 using Gameplay.Rooms.Settings;
 using Platforms;
@@ -31,7 +29,7 @@ namespace UI {
             gameObject.SetActive(true);
 
             // Reward items only appear in normal mode; other modes hide every reward widget.
-            bool showLuckyPaw = Runtime.ActiveSaveSettings.Mode == Difficulty.EGameMode.Normal;
+            bool showLuckyPaw = Runtime.ActiveSaveSettings.Mode == Gameplay.Difficulty.EGameMode.Normal;
 
             // The outro video is skipped for the Granny fighter.
             if (Game.Instance.Data.Fighter.Setting != Runtime.Configuration.AchievementSetting.Granny) {

@@ -17,7 +17,7 @@ namespace UI {
             // otherwise the daily challenge label.
             DescriptionLabel.text = LocaHelper.GetTranslation("Game/Map/FloorNumber",
                 ("Floornumber", data.MapData.Floor.ToString()));
-            if (data.GameMode == Difficulty.EGameMode.Normal) {
+            if (data.GameMode == Gameplay.Difficulty.EGameMode.Normal) {
                 DescriptionLabel.text += System.Environment.NewLine +
                 LocaHelper.GetTranslation("MainScene/DebtLevelLabel",
                     ("Level", data.DifficultyLevel.ToCompactNumberString()));

@@ -54,14 +54,14 @@ namespace UI {
             
             // Delete runs before the main action, so a slot cleared this frame is already empty
             // when its own button is checked.
-            if ((Selected && DeleteButton.ActionTriggered) || DeleteButton.Clicked(runSound: true)) {
+            if ((Selected && DeleteButton.ActionTriggered) || DeleteButton.Clicked(useEvent: true)) {
                 Runtime.PlatformHandler.DeleteSave(_slot);
                 _isEmpty = true;
                 UpdateVisibility();
             }
             // Keyboard or gamepad confirm counts only while this slot holds focus; mouse clicks
             // are handled through Clicked.
-            if ((Selected && ActionTriggered) || Clicked(runSound: true)) {
+            if ((Selected && ActionTriggered) || Clicked(useEvent: true)) {
                 if (_isEmpty) {
                     _parent.ProceedToCharacterSelection(_slot);
                 } else {

@@ -1,6 +1,7 @@
 using Gameplay;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Device = UnityEngine.Device;
 
 namespace UI {
     /// <summary>

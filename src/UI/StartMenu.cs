@@ -75,7 +75,7 @@ namespace UI
 
       // Without the intro, IntroFinished is called directly so the same startup path (music,
       // panels, unlock check) always runs.
-      if (!_hasPlayedIntro && Runtime.Settings.ActiveSettings.SkipIntroVideo == Gameplay.ESkipIntro.No)
+      if (!_hasPlayedIntro && Runtime.Settings.ActiveSettings.SkipIntroVideo == Platforms.Settings.OnOff.Off)
       {
         IntroVideoPlayer.gameObject.SetActive(true);
         IntroVideoPlayer.PlayVideo(Gameplay.EVideoType.Intro);

@@ -57,7 +57,7 @@ namespace UI
 
       // With a controller, the book's selected sticker takes UI focus; with mouse/keyboard focus
       // follows the pointer instead.
-      if (Runtime.CurrentControlScheme != EControlScheme.MouseKeyboard)
+      if (Runtime.CurrentControlScheme != EControlScheme.Mouse)
       {
         if (Sticker.IsSelected)
         {

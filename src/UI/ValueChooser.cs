@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
-using Utils.Settings;
 
 namespace UI
 {
@@ -65,11 +64,11 @@ namespace UI
 
             // Clicked is passed whether this row is selected, with repeat enabled, so holding a
             // direction keeps stepping.
-            if (RightButton.Clicked(repeat: true, _selected))
+            if (RightButton.Clicked(useEvent: true, _selected))
             {
                 RightButtonClicked();
             }
-            if (LeftButton.Clicked(repeat: true, _selected))
+            if (LeftButton.Clicked(useEvent: true, _selected))
             {
                 LeftButtonClicked();
             }

@@ -11,8 +11,7 @@ using Gameplay.Liquid.Settings;
 using Gameplay.Pets.Settings;
 using Gameplay.Stats;
 using I2.Loc;
-using Platforms.Providers;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using TMPro;
 using UnityEngine;
 

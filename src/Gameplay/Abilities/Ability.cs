@@ -21,7 +21,7 @@ using Gameplay.Pets.Data;
 using Gameplay.Pets.Settings;
 using Gameplay.Rooms;
 using Gameplay.Values;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = System.Random;
@@ -1271,7 +1271,7 @@ namespace Gameplay.Abilities
                     // Prefers combat items of Uncommon rarity or higher, then falls back to any
                     // combat item. Non-combat items are never stolen.
                     PickupItem item = Game.Instance.ClawMachine.CurrentItems
-                        .Where(c => c.Data.Setting.Rarity >= ERarity.Uncommon &&
+                        .Where(c => c.Data.Setting.Rarity >= EItemRarity.Rare &&
                                     c.Data.Setting.Type == EPickupItemType.Combat).RandomOrDefault(data.RandomGenerator);
 
                     if (item == null)

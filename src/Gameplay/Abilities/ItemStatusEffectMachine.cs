@@ -8,7 +8,6 @@ using Gameplay.Items;
 using Gameplay.Items.Data;
 using Gameplay.Values;
 using Platforms.Audio;
-using Platforms.Runtime;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

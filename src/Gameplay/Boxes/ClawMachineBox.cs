@@ -81,7 +81,7 @@ namespace Gameplay.Boxes
 			for (var i = 0; i < count; i++)
 			{
 				var item = results[i].GetComponent<PickupItem>();
-				if(item != null && item.Data.Setting.Type == EItemType.CommonReward)
+				if(item != null && item.Data.Setting.Type == EPickupItemType.Combat)
 				{
 					++counter;
 				}
@@ -106,7 +106,7 @@ namespace Gameplay.Boxes
 			for (var i = 0; i < count; i++)
 			{
 				var item = results[i].GetComponent<PickupItem>();
-				if(item != null && item.Data.Setting.Type == EItemType.CommonReward)
+				if(item != null && item.Data.Setting.Type == EPickupItemType.Combat)
 				{
 					// TryAdd seeds a zero only on first sight so the increment below always finds
 					// the key.

@@ -121,7 +121,7 @@ namespace Gameplay.Boxes
             item.Init(Runtime.Instance.MouseToolTip, this, data);
             RewardItems.Add(data);
             // Epic and above get the big-win sound; this depends on ERarity ordering.
-            if (data.Setting.Rarity >= ERarity.Epic)
+            if (data.Setting.Rarity >= EItemRarity.Epic)
             {
                 AudioSystem.PlaySoundEffect(Platforms.Runtime.Configuration.AudioSettings.LuckyWheelBigWin);
             }

@@ -37,7 +37,7 @@ namespace Gameplay.Boxes
             Setting = slice;
             Box = luckyWheelBox;
             BackgroundOverlay.color = NormalOverlayColor;
-            if (slice.Reward == ESliceRewardType.PickupItem)
+            if (slice.Reward == ELuckyWheelReward.Item)
             {
                 RewardItem = slice.Item.GetItem(rnd);
                 Renderer.sprite = RewardItem.Setting.GetImage(rnd);

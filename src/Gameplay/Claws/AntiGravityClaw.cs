@@ -5,7 +5,7 @@ using Gameplay.Items;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;
-using Configuration = Platforms.Runtime.Configuration;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Configuration = Platforms.Runtime.Configuration;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {

@@ -6,7 +6,7 @@ using Gameplay.Items;
 using Utils;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Configuration = Platforms.Runtime.Configuration;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {

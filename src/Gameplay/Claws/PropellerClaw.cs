@@ -2,10 +2,9 @@ using System.Collections;
 using Gameplay.Claws.Settings;
 using Gameplay.Items;
 using Gameplay.Items.Settings;
-using Platforms.Runtime.Configuration;
 using Rewired;
 using UnityEngine;
-using AudioSettings = Platforms.Runtime.Configuration.AudioSettings;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {
@@ -41,10 +40,10 @@ namespace Gameplay.Claws
             
             // The loop starts once and stays playing for the claw's lifetime; Update only switches
             // its volume between 0 and the sampled level.
-            _propellerSound = AudioSystem.StartSoundLoop(AudioSettings.PropellerClawSound, Slider.transform.position);
+            _propellerSound = AudioSystem.StartSoundLoop(Configuration.AudioSettings.PropellerClawSound, Slider.transform.position);
             // One random volume is sampled here and reused for every blow, so it stays the same
             // within one claw's life.
-            _defaultPropellerVolume = AudioSettings.PropellerClawSound.Volume.Random();
+            _defaultPropellerVolume = Configuration.AudioSettings.PropellerClawSound.Volume.Random();
             _propellerSound.volume = 0;
             _propellerSound.Play();
         }
@@ -175,7 +174,7 @@ namespace Gameplay.Claws
             
             // Effector settings are reapplied every frame so changes to the config or layer mask
             // take effect while playing.
-            WindEffector.colliderMask = (int)AppSettings.ItemsLayerMask;
+            WindEffector.colliderMask = (int)Configuration.ItemsLayerMask;
             WindEffector.forceMagnitude = Config.BlowSpeed;
             WindEffector.enabled = State == EPropellerClawState.Blowing;
             WindEffector.forceAngle = Config.BlowAngle; 

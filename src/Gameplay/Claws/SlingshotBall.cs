@@ -2,9 +2,8 @@ using System;
 using Gameplay.Claws.Settings;
 using Gameplay.Items;
 using Gameplay.Items.Settings;
-using Platforms.Runtime.Configuration;
 using UnityEngine;
-using AudioSettings = Platforms.Runtime.Configuration.AudioSettings;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {
@@ -130,12 +129,12 @@ namespace Gameplay.Claws
                         if (_bounceCount >= 2)
                         {
                             item.UseTwiceWhenCollected = true;
-                            AudioSystem.PlaySoundEffect(AudioSettings.SlingshotHitSound3);
+                            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlingshotHitSound3);
                             PlayParticles(Hit2Particles, item);
                         }
                         else
                         {
-                            AudioSystem.PlaySoundEffect(AudioSettings.SlingshotHitSound2);
+                            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlingshotHitSound2);
                             PlayParticles(HitParticles, item);
                         }
                         
@@ -148,7 +147,7 @@ namespace Gameplay.Claws
                     }
                     else
                     {
-                        AudioSystem.PlaySoundEffect(AudioSettings.SlingshotHitSound1);
+                        AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlingshotHitSound1);
                         if (_usedByEnemy == false)
                         {
                             // Items with the split effect are removed without the flag that plain
@@ -179,7 +178,7 @@ namespace Gameplay.Claws
 
             if (defaultCollisionSfx)
             {
-                AudioSystem.PlaySoundEffect(AudioSettings.SlingshotBounceSound);
+                AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlingshotBounceSound);
             }
 
             // The rebound impulse is added on top of what the physics response already gives the

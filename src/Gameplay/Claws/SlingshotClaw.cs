@@ -5,9 +5,8 @@ using System.Linq;
 using DG.Tweening;
 using Gameplay.Claws.Settings;
 using Gameplay.Items;
-using Platforms.Runtime.Configuration;
 using UnityEngine;
-using AudioSettings = Platforms.Runtime.Configuration.AudioSettings;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {
@@ -84,7 +83,7 @@ namespace Gameplay.Claws
         protected override void Drop()
         {   
             AudioSystem.StopSoundLoop(_chargeLoop);
-            AudioSystem.PlaySoundEffect(AudioSettings.SlingshotShootSound);
+            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.SlingshotShootSound);
             StartCoroutine(ClawRoutine());
         }
 
@@ -190,7 +189,7 @@ namespace Gameplay.Claws
         protected override IEnumerator OnClawSpawned()
         {
             State = ESlingshotState.Aiming;
-            _chargeLoop = AudioSystem.StartSoundLoop(AudioSettings.SlingshotLoopSound, transform.position);
+            _chargeLoop = AudioSystem.StartSoundLoop(Configuration.AudioSettings.SlingshotLoopSound, transform.position);
             yield return true;
         }
 

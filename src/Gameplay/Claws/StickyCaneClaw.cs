@@ -1,9 +1,8 @@
 using System.Collections;
 using Gameplay.Claws.Settings;
 using Gameplay.Items;
-using Platforms.Runtime.Configuration;
 using UnityEngine;
-using AudioSettings = Platforms.Runtime.Configuration.AudioSettings;
+using static Platforms.Runtime;
 
 namespace Gameplay.Claws
 {
@@ -114,7 +113,7 @@ namespace Gameplay.Claws
             // Stickiness is turned on only after the claw settles at the bottom and stays on for
             // 1.5 s before lifting, giving items time to attach.
             ClawState = EStickyClawState.Sticky;
-            AudioSystem.PlaySoundEffect(AudioSettings.CaneSpikesActivateSound);
+            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.CaneSpikesActivateSound);
             yield return new WaitForSeconds(1.5f);
             // The top wall is turned off before lifting so the claw can rise above it, and turned
             // on again only after the items drop.
@@ -146,7 +145,7 @@ namespace Gameplay.Claws
             yield return new WaitForSeconds(0.5f);
 
             ClawState = EStickyClawState.NotSticky;
-            AudioSystem.PlaySoundEffect(AudioSettings.CaneSpikesRetreatSound);
+            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.CaneSpikesRetreatSound);
             // Items are released before the machine is told about the drop, and the claw collider
             // is disabled so it can't knock the falling items.
             StickyPart.ReleaseItems();

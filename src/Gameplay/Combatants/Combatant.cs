@@ -14,14 +14,11 @@ using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
 using Gameplay.Pets;
 using Gameplay.Statistics;
-using Gameplay.Utils;
+using Utils;
 using Platforms;
 using Platforms.Achievements;
 using Sirenix.OdinInspector;
 using UI;
-using UI.Effects;
-using UI.Tooltips.MouseToolTip;
-using UI.TravelMenu;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
@@ -289,11 +286,11 @@ namespace Gameplay.Combatants {
                     Data.Strength);
             }
 
-            // An amount of 0 counts as a loss and fires OnLoseStrength.
+            // An amount of 0 counts as a loss and fires OnStrengthDecrease.
             yield return ExecuteStatusEffects(
                 strength > 0
-                    ? AbilityTriggerType.OnGainStrength
-                    : AbilityTriggerType.OnLoseStrength, rng, other);
+                    ? AbilityTriggerType.OnStrengthIncrease
+                    : AbilityTriggerType.OnStrengthDecrease, rng, other);
         }
 
         public IEnumerator IncreaseBlock(Combatant other, double block, Random rng) {
@@ -311,9 +308,9 @@ namespace Gameplay.Combatants {
                 Game.Instance.Data.Statistics.SetStat(EStatisticType.HighestBlock, Data.Block);
             }
 
-            // As with strength, 0 fires OnLoseBlock.
+            // As with strength, 0 fires OnBlockDecrease.
             yield return ExecuteStatusEffects(
-                block > 0 ? AbilityTriggerType.OnGainBlock : AbilityTriggerType.OnLoseBlock, rng,
+                block > 0 ? AbilityTriggerType.OnBlockIncrease : AbilityTriggerType.OnBlockDecrease, rng,
                 other);
         }
 
@@ -344,7 +341,7 @@ namespace Gameplay.Combatants {
 
                 if (amount > 0) {
                     Dungeon.NumberDisplay.Show(transform.position, amount,
-                        isCrit ? ENumberType.CritHeal : ENumberType.Heal);
+                        isCrit ? ENumberType.CriticalHealing : ENumberType.Healing);
                 }
             }
         }
@@ -538,7 +535,7 @@ namespace Gameplay.Combatants {
                         }
 
                         Dungeon.NumberDisplay.Show(transform.position, amount,
-                            isCrit ? ENumberType.CritDamage : ENumberType.Damage);
+                            isCrit ? ENumberType.CriticalDamage : ENumberType.Damage);
                         // Cleared first so a self-hit never leaves critical damage from an earlier
                         // hit.
                         Data.LastAttack.IncomingHealthDamage = 0;

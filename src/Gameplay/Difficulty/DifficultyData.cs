@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Gameplay.Items.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 

@@ -11,8 +11,7 @@ using Gameplay.Enemies.Settings;
 using Gameplay.Items.Settings;
 using JetBrains.Annotations;
 using Platforms;
-using Platforms.Runtime.Progress;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using Sirenix.Utilities;
 using UI;
 using UnityEngine;
@@ -53,7 +52,7 @@ namespace Gameplay.Enemies
             if (data.IsShiny)
             {
                 StatusEffectData shinyStatus = new StatusEffectData();
-                shinyStatus.Init(Configuration.ShinyEnemyEffect, 1);
+                shinyStatus.Init(Configuration.ShinyEnemyEffect, 1, this);
                 data.StatusEffects.Add(shinyStatus);
             
                 HealthBar.AddStatusEffect(shinyStatus);

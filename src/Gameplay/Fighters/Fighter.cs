@@ -12,7 +12,7 @@ using Gameplay.Items.Settings;
 using Gameplay.Pets;
 using Platforms;
 using Platforms.Audio;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 using Random = System.Random;
@@ -100,7 +100,7 @@ namespace Gameplay.Fighters
                     // A snapshot per ability, so effects changed during an ability don't alter the
                     // list that ability is iterating.
                     List<ItemEffectData> effects = item.ActiveEffects.ToList();
-                    yield return ability.Use( this, item.BaseValues, GetEnemies(), GetFriends(), effects, rnd: rnd, item: item );
+                    yield return ability.Use( this, item.BaseValues, GetEnemies(), GetFriends(), effects, null, rnd, item: item );
                 }
             }
 
@@ -153,15 +153,15 @@ namespace Gameplay.Fighters
                 float attackStartTime = Time.time;
                 foreach (Ability ability in abilities)
                 {
-                    bool hasDirectDamage =  ability.Damage.Enabled && ability.Damage.Target != ETarget.None;
-                    bool hasStatusEffectsOnEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != ETarget.None && !ability.ApplyStatusEffect.TargetFriendlies;
+                    bool hasDirectDamage =  ability.Damage.Enabled && ability.Damage.Target != Ability.EAbilityTarget.Self;
+                    bool hasStatusEffectsOnEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self && !ability.ApplyStatusEffect.TargetFriendlies;
 
                     List<ItemEffectData> effects = item.ActiveEffects.ToList();
                     StartCoroutine( PlayAnimation( hasDirectDamage || hasStatusEffectsOnEnemies ? FighterData.CurrentSkin.AttackAnimation : FighterData.CurrentSkin.PerformAbilityAnimation ) );
 
                     ability.PlaySoundEffect(this);
 
-                    yield return ability.Use( this, item.BaseValues, GetEnemies(), GetFriends(), effects, rnd: rnd, item: item );
+                    yield return ability.Use( this, item.BaseValues, GetEnemies(), GetFriends(), effects, null, rnd, item: item );
                 }
 
                 // Pets mirror only after all hero abilities of this repetition finish, and each
@@ -172,8 +172,8 @@ namespace Gameplay.Fighters
                     // the enumeration.
                     foreach (Pet pet in Dungeon.Pets.ToList())
                     {
-                        bool hasDirectDamage = ability.Damage.Enabled && ability.Damage.Target != ETarget.None;
-                        bool hasStatusEffectsOnEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != ETarget.None && !ability.ApplyStatusEffect.TargetFriendlies;
+                        bool hasDirectDamage = ability.Damage.Enabled && ability.Damage.Target != Ability.EAbilityTarget.Self;
+                        bool hasStatusEffectsOnEnemies = ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self && !ability.ApplyStatusEffect.TargetFriendlies;
 
                         List<ItemEffectData> effects = item.ActiveEffects.ToList();
 
@@ -184,7 +184,7 @@ namespace Gameplay.Fighters
 
                         StartCoroutine(pet.PlayAnimation(hasDirectDamage || hasStatusEffectsOnEnemies ? pet.PetData.CurrentSkin.AttackAnimation : pet.PetData.CurrentSkin.PerformAbilityAnimation));
 
-                        yield return ability.Use(pet, item.BaseValues, pet.GetEnemies(), pet.GetFriends(), effects, rnd: rnd, item: item);
+                        yield return ability.Use(pet, item.BaseValues, pet.GetEnemies(), pet.GetFriends(), effects, null, rnd, item: item);
 
                         yield return pet.ExecuteStatusEffects(AbilityTriggerType.OnAbilityUse, rnd);
                     }

@@ -1,7 +1,6 @@
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Items;
 using Gameplay.Items.Data;
-using Platforms.Runtime.Configuration;
 using System;
 using UI;
 using UnityEngine;

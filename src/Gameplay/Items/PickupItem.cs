@@ -5,13 +5,10 @@ using System.Linq;
 using Gameplay.Abilities;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Claws;
-using Gameplay.Damage.Messages;
-using Gameplay.Fighter;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
 using Gameplay.Liquid;
 using Gameplay.Liquid.Settings;
-using Gameplay.Pet;
 using Gameplay.Values;
 using Sirenix.Utilities;
 using UI;
@@ -77,7 +74,7 @@ namespace Gameplay.Items {
 			Data           = data;
 			// Lucky items take the global item scale here, and FixedUpdate keeps them in step with
 			// it when it changes.
-			if (data.Setting.Type == EPickupItemType.Lucky) {
+			if (data.Setting.Type == EPickupItemType.LuckyPaw) {
 				gameObject.transform.localScale = Vector3.one * Game.Instance.Data.ItemScale;
 			}
 
@@ -214,7 +211,7 @@ namespace Gameplay.Items {
 				Destroy(gameObject);
 				return;
 			}
-			if (Data.Setting.Type == EPickupItemType.Lucky) {
+			if (Data.Setting.Type == EPickupItemType.LuckyPaw) {
 				Vector3 scale = _scale * Game.Instance.Data.ItemScale;
 				// The joints are released before rescaling, since their anchors were set for the
 				// old size.

@@ -7,7 +7,7 @@ using Gameplay.Items;
 using Gameplay.Items.Settings;
 using Gameplay.Liquid.Settings;
 using Gameplay.Statistics;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 
 namespace Gameplay.Liquid

@@ -1,5 +1,5 @@
 using Gameplay.Enemies.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,4 @@
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 
 namespace Gameplay.NPCs

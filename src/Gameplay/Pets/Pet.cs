@@ -10,7 +10,7 @@ using Gameplay.Items;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
 using Gameplay.Pets.Data;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using DG.Tweening;
 using UnityEngine;
 using Utils;
@@ -69,8 +69,8 @@ namespace Gameplay.Pets
             var abilities = trigger.Abilities;
             // Only abilities that damage or apply a status to someone other than the pet itself
             // count as an attack for choosing the animation.
-            if (abilities.Any(a => (a.Damage.Enabled && a.Damage.Target != EEffectTargetType.Self) ||
-                                   (a.ApplyStatusEffect.Enabled && a.ApplyStatusEffect.Target != EEffectTargetType.Self)))
+            if (abilities.Any(a => (a.Damage.Enabled && a.Damage.Target != Ability.EAbilityTarget.Self) ||
+                                   (a.ApplyStatusEffect.Enabled && a.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self)))
             {
                 // This pet is attacking another combatant
                 if (PetData.Setting.AttackSound != null)
@@ -113,8 +113,8 @@ namespace Gameplay.Pets
             var hasChangedBaseValues = false;
             for (var i = 0; i < abilityRepetitions; i++)
             {
-                if (item.Setting.PetAbilities.Any(a => (a.Damage.Enabled && a.Damage.Target != EEffectTargetType.Self) ||
-                                                       (a.ApplyStatusEffect.Enabled && a.ApplyStatusEffect.Target != EEffectTargetType.Self)))
+                if (item.Setting.PetAbilities.Any(a => (a.Damage.Enabled && a.Damage.Target != Ability.EAbilityTarget.Self) ||
+                                                       (a.ApplyStatusEffect.Enabled && a.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self)))
                 {
                     // This pet is attacking another combatant
                     StartCoroutine(PlayAnimation(PetData.CurrentSkin.AttackAnimation));

@@ -1,4 +1,3 @@
-using Gameplay.DamageHandling;
 using Gameplay.Fighters;
 using Gameplay.Fighters.Data;
 using Platforms;

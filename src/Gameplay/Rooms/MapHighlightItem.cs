@@ -1,5 +1,4 @@
 using Gameplay.Rooms.Settings;
-using ZALTEMEX.Misc;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UI.Colors;

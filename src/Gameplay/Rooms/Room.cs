@@ -118,7 +118,7 @@ namespace Gameplay.Rooms
 
         /// <summary>
         /// Makes up to three attempts. The first always spawns, and each later one spawns with a
-        /// 75% chance, so one to three enemies result. Only enemies below DifficultyDifficultPlus
+        /// 75% chance, so one to three enemies result. Only enemies below Hard
         /// are drawn, and SpawnPoints needs at least three entries.
         /// </summary>
         public List<Enemy> SpawnCompletelyRandomEnemies(Random rng)
@@ -132,7 +132,7 @@ namespace Gameplay.Rooms
                     // spawnPoint only advances on a successful spawn, so enemies always fill
                     // points 0, 1, 2 in order with no gaps.
                     var spt = SpawnPoints[spawnPoint];
-                    var e = Platforms.Runtime.Configuration.Enemies.Where(e => e.Difficulty < EEnemyDifficulty.DifficultyDifficultPlus).ToList().RandomItem(rng)
+                    var e = Platforms.Runtime.Configuration.Enemies.Where(e => e.Difficulty < EEnemyDifficulty.Hard).ToList().RandomItem(rng)
                         .GenerateData(rng).CreateEnemy(Dungeon, spt, spawnPoint);
                     // Later spawn points draw behind earlier ones, with orders 3, 2 and 1 for
                     // points 0, 1 and 2.

@@ -100,9 +100,9 @@ namespace Gameplay.Statistics
             {
                 foreach (EStatisticType stat in Enum.GetValues(typeof(EStatisticType)))
                 {
-                    // Game is the top scope and has nowhere to fold into, so its values are never
+                    // Run is the top scope and has nowhere to fold into, so its values are never
                     // carried up or reset here.
-                    if (i < EStatisticScope.Game)
+                    if (i < EStatisticScope.Run)
                     {
                         if (ShouldIncrement(stat))
                         {

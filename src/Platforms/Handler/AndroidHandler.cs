@@ -3,8 +3,6 @@ using System.IO;
 using Gameplay;
 using Platforms.Achievements;
 using Platforms.Settings;
-using Runtime;
-using Runtime.Settings;
 using UnityEngine;
 
 namespace Platforms.Handler

@@ -4,9 +4,6 @@ using Gameplay;
 using Platforms.Achievements;
 using Platforms.Persistency;
 using Platforms.Settings;
-using Runtime;
-using Runtime.Progress;
-using Runtime.Settings;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Utils;
@@ -48,7 +45,7 @@ namespace Platforms.Handler
                 {
                     // Fields missing from the file keep their default values, unlike a plain
                     // FromJson. A copy is overwritten, so the shared defaults are left unchanged.
-                    var settings = DefaultSettings.Settings.Copy();
+                    var settings = Runtime.Settings.DefaultSettings.Settings.Copy();
                     string json = File.ReadAllText(filePath);
                     JsonUtility.FromJsonOverwrite(json, settings);
                     return settings;

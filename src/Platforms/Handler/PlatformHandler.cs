@@ -3,7 +3,6 @@ using Platforms.Achievements;
 using Platforms.Persistency;
 using Platforms.Settings;
 using Rewired;
-using Runtime;
 using TMPro;
 using UnityEngine;
 

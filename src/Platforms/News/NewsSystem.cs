@@ -7,7 +7,7 @@ using FluentUri;
 using I2.Loc;
 using Newtonsoft.Json.Linq;
 using Platforms.Settings;
-using Runtime.Progress;
+using static Platforms.Runtime;
 using UnityEngine;
 using UnityEngine.Networking;
 using Utils;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CoreValueCap.Settings;
 using DG.Tweening;
 using Gameplay;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
 using Gameplay.Statistics;
-using Gameplay.Upgrades.Settings;
 using JetBrains.Annotations;
 using Platforms;
 using TMPro;
@@ -15,7 +13,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
-using Utils.Settings;
 
 namespace UI.TabbedPopup
 {
@@ -94,10 +91,10 @@ namespace UI.TabbedPopup
                     case ERewardType.RandomItem:
                         // Rerolls pass the current items, and the random source is kept across
                         // rerolls.
-                        Items = Game.Instance.GetRandomItemRewards(3, Items, _random, false, rarity: EItemRarity.Normal);
+                        Items = Game.Instance.GetRandomItemRewards(3, Items, _random, false, minimumRarity: EItemRarity.Normal);
                         break;
                     case ERewardType.RandomRareItem:
-                        Items = Game.Instance.GetRandomItemRewards(3, Items, _random, false, rarity: EItemRarity.Rare);
+                        Items = Game.Instance.GetRandomItemRewards(3, Items, _random, false, minimumRarity: EItemRarity.Rare);
                         break;
                     case ERewardType.RandomPerk:
                         Items = Game.Instance.GetRandomPerkRewards(3, Items, _random, EPickupItemType.Perk);
@@ -118,13 +115,13 @@ namespace UI.TabbedPopup
                     switch (_rewardType)
                     {
                         case ERewardType.RandomItem:
-                            Items = Game.Instance.GetRandomItemRewards(3, rarity: EItemRarity.Normal);
+                            Items = Game.Instance.GetRandomItemRewards(3, minimumRarity: EItemRarity.Normal);
                             break;
                         case ERewardType.RandomRareItem:
-                            Items = Game.Instance.GetRandomItemRewards(3, rarity: EItemRarity.Rare);
+                            Items = Game.Instance.GetRandomItemRewards(3, minimumRarity: EItemRarity.Rare);
                             break;
                         case ERewardType.RandomPerk:
-                            Items = Game.Instance.GetRandomPerkRewards(3, type: EPickupItemType.Perk);
+                            Items = Game.Instance.GetRandomPerkRewards(3, perkType: EPickupItemType.Perk);
                             break;
                     }
                 }

@@ -8,7 +8,7 @@ using Gameplay.Fighters;
 using Gameplay.Items.Data;
 using Gameplay.Pets;
 using Gameplay.Values;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 using Random = System.Random;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Backend;
 using Gameplay.Abilities;
 using Gameplay.Combatants;
 using Gameplay.Enemies.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 
@@ -108,7 +107,7 @@ namespace Gameplay.Enemies.Data
                                 intent.Value = baseDamage.ToCompactNumberString();
                                 intent.Icon = Configuration.AttackIntentSprite;
                             }
-                            else if (ability.ApplyStatusEffect != null && ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.TargetFriendlies == false && ability.ApplyStatusEffect.Target != AbilityTargetType.Self)
+                            else if (ability.ApplyStatusEffect != null && ability.ApplyStatusEffect.Enabled && ability.ApplyStatusEffect.TargetFriendlies == false && ability.ApplyStatusEffect.Target != Ability.EAbilityTarget.Self)
                             {
                                 intent.Name = Setting.Name.ToString();
                                 intent.Description = LocaHelper.GetTranslation("Game/EnemyIntents/Debuff");

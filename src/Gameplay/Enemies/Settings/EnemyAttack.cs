@@ -47,7 +47,7 @@ namespace Gameplay.Enemies.Settings
         /// Progress is time over duration, clamped to 0 to 1. A result of 1 signals the end.
         /// Without an animation sprite, the default sprite is shown.
         /// </summary>
-        public float UpdateAnimation(float time, Material material, SpriteRenderer renderer, Sprite defaultSprite, bool shiny)
+        public float UpdateAnimation(float time, Material material, SpriteRenderer renderer, Sprite defaultSprite, bool shiny = false)
         {
             float animationProgress = time / AnimationSetting.GetDuration();
             

@@ -6,6 +6,7 @@ using Gameplay.Values;
 using Platforms;
 using Platforms.Achievements;
 using Platforms.Audio;
+using Sirenix.OdinInspector;
 using UnityEngine;
 using Utils;
 using Random = System.Random;

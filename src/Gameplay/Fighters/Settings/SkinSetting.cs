@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Gameplay.Enemies.Settings;
 using Gameplay.Items.Settings;
 using Platforms;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 

@@ -7,7 +7,7 @@ using Gameplay.Abilities;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Items.Settings;
 using Gameplay.Values;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UI;
 using UnityEngine;
 using Utils;

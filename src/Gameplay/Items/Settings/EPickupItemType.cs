@@ -9,6 +9,7 @@ namespace Gameplay.Items.Settings
     public enum EPickupItemType
     {
         Combat,
+        Item = Combat,
         Perk,
         Healing,
         Filler,

@@ -5,14 +5,12 @@ using DG.Tweening;
 using Gameplay.Abilities;
 using Gameplay.Abilities.ItemEffects;
 using Gameplay.Abilities.StatusEffects;
-using Gameplay.Abilities.TargetSelectionStrategies;
 using Gameplay.Claws.Settings;
 using Gameplay.Fighters.Settings;
 using Gameplay.Items.Data;
 using Gameplay.Liquid.Settings;
 using Gameplay.Pets.Settings;
 using Gameplay.Stats;
-using Gameplay.UI.Views.GameUI;
 using Gameplay.Values;
 using Sirenix.Serialization;
 using UnityEngine;
@@ -154,7 +152,7 @@ namespace Gameplay.Items.Settings
         {
             get
             {
-                return Type == EPickupItemType.CollectableItem || Type == EPickupItemType.Filler ||
+                return Type == EPickupItemType.Combat || Type == EPickupItemType.Filler ||
                        Type == EPickupItemType.Mystery || Type == EPickupItemType.SecretDoorItem;
             }
         }
@@ -163,7 +161,7 @@ namespace Gameplay.Items.Settings
         {
             // When checkLocked is true a locked item never drops; otherwise it drops only if not
             // flagged DontDrop and its rarity is above None.
-            return !IsLocked || !checkLocked ? !DontDrop && Rarity > EItemRarity.None : false;
+            return !IsLocked || !checkLocked ? !DontDrop && Rarity > EItemRarity.DontDrop : false;
         }
 
         /// <summary>
@@ -420,7 +418,7 @@ namespace Gameplay.Items.Settings
         /// Builds the reward instance; None and unknown types yield null, and RandomPerk may yield
         /// null when no perk is available.
         /// </summary>
-        public PickupItemData GetItem(System.Random random, List<PickupItemData> previousItems)
+        public PickupItemData GetItem(System.Random random, List<PickupItemData> previousItems = null)
         {
             switch (RewardType)
             {

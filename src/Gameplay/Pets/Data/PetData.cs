@@ -1,6 +1,6 @@
 using Gameplay.Combatants;
 using Gameplay.Pets.Settings;
-using Platforms.Runtime;
+using static Platforms.Runtime;
 using UnityEngine;
 using Utils;
 using Random = System.Random;

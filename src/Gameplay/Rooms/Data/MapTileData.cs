@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Gameplay.Effects;
 using Gameplay.Enemies.Settings;
 using Gameplay.Items.Settings;
 using Gameplay.Rooms.Settings;
-using Gameplay.SceneObjects;
 using UnityEngine;
 using Random = System.Random;
 using Utils;
-using AudioSettings = Gameplay.SceneObjects.AudioSettings;
 
 namespace Gameplay.Rooms.Data
 {

@@ -9,7 +9,6 @@ using Gameplay.Items.Settings;
 using Gameplay.Liquid.Settings;
 using Gameplay.NPCs;
 using Platforms.Achievements;
-using Platforms.Runtime;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
