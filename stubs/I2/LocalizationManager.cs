@@ -41,6 +41,12 @@ namespace I2.Loc
             return GetTranslation(Term);
         }
 
+        public static List<string> GetAllLanguagesCode(bool allowRegions = true, bool SkipDisabled = true)
+        {
+            Load();
+            return _codes.ToList();
+        }
+
         public static List<string> GetTermsList()
         {
             Load();
@@ -105,21 +111,12 @@ namespace I2.Loc
                 return;
             }
 
-            string file = Path.Combine(AssetsFolder(), "Localization.json");
+            string file = Path.Combine(UnityEngine.AssetLoader.Folder, "Localization.json");
             JObject root = File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
             _codes = root["Languages"]?.ToObject<List<string>>() ?? new List<string>();
             _terms = root["Terms"]?.ToObject<Dictionary<string, Dictionary<string, string>>>()
                 ?? new Dictionary<string, Dictionary<string, string>>();
             _currentCode = _codes.FirstOrDefault();
-        }
-
-        /// <summary>
-        /// The folder the asset loader read (if it tells), else the setting GAME_ASSETS_DIR, else ./assets.
-        /// </summary>
-        private static string AssetsFolder()
-        {
-            return typeof(UnityEngine.AssetLoader).GetProperty("Folder")?.GetValue(null) as string
-                ?? Environment.GetEnvironmentVariable("GAME_ASSETS_DIR") ?? "assets";
         }
     }
 }

@@ -18,8 +18,12 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, List<Object>> _assets = new Dictionary<string, List<Object>>();
 
+        /// <summary>The folder read last; the localisation stand-in reads its terms (Localization.json) there.</summary>
+        public static string Folder { get; private set; } = "assets";
+
         public static void Load(string folder)
         {
+            Folder = folder;
             List<(JObject json, Object asset, GameObject prefab)> loaded = new List<(JObject, Object, GameObject)>();
             List<(object target, JObject json, GameObject root)> pending = new List<(object, JObject, GameObject)>();
             Lifecycle.Suspend();
@@ -27,6 +31,10 @@ namespace UnityEngine
             {
                 foreach (string file in Directory.GetFiles(folder, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
                 {
+                    if (Path.GetFileName(file) == "Localization.json")
+                    {
+                        continue;
+                    }
                     JObject json;
                     try
                     {
@@ -396,13 +404,26 @@ namespace UnityEngine
     /// <summary>
     /// Stand-in: fills what a scene would have wired in the editor. Every unassigned serialized field of a concrete
     /// Component type or GameObject becomes a new child named after the field (fields named *Prefab* get an inactive
-    /// template instead); art fields get blank assets. Depth-limited.
+    /// template instead); art fields get blank assets. Depth-limited. A field whose type fits one of the shared
+    /// components gets that component instead, as when two objects of a scene point at the same one.
     /// </summary>
     public static class Placeholders
     {
-        private const int MaxDepth = 3;
+        private const int MaxDepth = 6;
+        private static Component[] _shared = Array.Empty<Component>();
 
-        public static void Fill(GameObject root) => FillTree(root, 0);
+        public static void Fill(GameObject root, params Component[] shared)
+        {
+            _shared = shared;
+            try
+            {
+                FillTree(root, 0);
+            }
+            finally
+            {
+                _shared = Array.Empty<Component>();
+            }
+        }
 
         private static void FillTree(GameObject go, int depth)
         {
@@ -432,6 +453,12 @@ namespace UnityEngine
                 if (BlankAssets.IsArt(type))
                 {
                     field.SetValue(component, BlankAssets.Get(type, field.Name));
+                    continue;
+                }
+                Component shared = _shared.FirstOrDefault(c => type.IsInstanceOfType(c));
+                if (shared != null)
+                {
+                    field.SetValue(component, shared);
                     continue;
                 }
                 bool isComponent = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters;

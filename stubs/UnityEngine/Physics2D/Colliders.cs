@@ -175,7 +175,7 @@ namespace UnityEngine
     /// <summary>Its shape is the bounds of its paths (a unit square without paths).</summary>
     public class PolygonCollider2D : Collider2D
     {
-        private readonly List<Vector2[]> _paths = new List<Vector2[]>();
+        private List<Vector2[]> _paths = new List<Vector2[]>();
 
         public int pathCount
         {

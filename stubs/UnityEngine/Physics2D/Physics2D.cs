@@ -263,7 +263,6 @@ namespace UnityEngine
                 return joints;
             }
 
-
             private void ApplyEffector(Effector2D e)
             {
                 List<int> region = e.GetComponents<Collider2D>().Where(c => c.usedByEffector && _index.ContainsKey(c)).Select(c => _index[c]).ToList();
@@ -455,7 +454,6 @@ namespace UnityEngine
                 return groups;
             }
 
-
             /// <summary>A moved solid collider carries the free bodies overlapping it or resting on it, and those carry theirs.</summary>
             private void Carry(Rect[] before, List<List<Rigidbody2D>> groups)
             {
@@ -483,7 +481,11 @@ namespace UnityEngine
                         List<(int, Rect)> was = group.SelectMany(b => _own[b]).Where(Solid).Select(i => (i, _boxes[i])).ToList();
                         Vector2 ignored = Vector2.zero;
                         Vector2 moved = Move(group, delta, ref ignored);
-                        group.ForEach(b => b._asleep = false);
+                        group.ForEach(b =>
+                        {
+                            b._asleep = false;
+                            b._stepVelocity = moved / _dt;
+                        });
                         if (moved.sqrMagnitude > 1e-12f)
                         {
                             was.ForEach(w => queue.Enqueue((w.Item1, w.Item2, moved)));
@@ -502,13 +504,24 @@ namespace UnityEngine
                 return Math.Abs(pull < 0f ? mine.yMin - below.yMax : mine.yMax - below.yMin) <= ContactGap;
             }
 
-            /// <summary>Gravity, forces and damping change the velocity; a jointed set shares its momentum and moves as one.</summary>
+            /// <summary>
+            /// Gravity, forces and damping change the velocity; a jointed set shares its momentum and
+            /// moves as one. A set inside a solid collider of a moving (kinematic, moved or jointed)
+            /// body is held there instead: such a body carries what it overlaps and lets go when they part.
+            /// </summary>
             private void Integrate(List<List<Rigidbody2D>> groups)
             {
+                List<int> holders = _held.Where(b => b.bodyType != RigidbodyType2D.Static).SelectMany(b => _own[b]).Where(Solid).ToList();
                 foreach (List<Rigidbody2D> group in groups)
                 {
                     if (group.All(b => b._asleep))
                     {
+                        continue;
+                    }
+                    if (group.Any(b => _own[b].Any(m => Solid(m) && holders.Any(h => LayersCollide(_colliders[h], _colliders[m])
+                        && Meet(_colliders[h], _boxes[h], _colliders[m], _boxes[m], -Tolerance)))))
+                    {
+                        group.ForEach(b => b.linearVelocity = Vector2.zero);
                         continue;
                     }
                     Vector2 momentum = Vector2.zero;

@@ -1,0 +1,72 @@
+// The engine player's part: builders of the two scenes the game loads by name, in place of the engine's scene files.
+using Gameplay;
+using Platforms;
+using Rewired.Integration.UnityUI;
+using UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Player
+{
+    /// <summary>
+    /// Creates only the root objects of each scene and wires what two objects must share or what
+    /// carries geometry; every other reference is the stand-in's blank placeholder.
+    /// </summary>
+    public static class Scenes
+    {
+        public static void BuildStartScene()
+        {
+            BuildRuntime();
+            GameObject menu = new GameObject("StartMenu");
+            StartMenu startMenu = menu.AddComponent<StartMenu>();
+            Placeholders.Fill(menu, Child<CharacterSelectionScreen>(menu, "CharacterSelectionScreen"));
+            Hide(startMenu.WelcomePopup);
+        }
+
+        public static void BuildMainScene()
+        {
+            BuildRuntime();
+            Game game = Create<Game>("Game");
+        }
+
+        /// <summary>
+        /// The Runtime of each scene (the first one persists and takes the later ones' references),
+        /// and the scene's EventSystem.
+        /// </summary>
+        private static void BuildRuntime()
+        {
+            Runtime runtime = Create<Runtime>("Runtime");
+            runtime.ActiveConfiguration = AssetLoader.Get<GameConfiguration>("GameConfiguration");
+            Hide(runtime.ItemDetails, runtime.ConfirmationPopup, runtime.InputPopup);
+            GameObject events = new GameObject("EventSystem");
+            events.AddComponent<EventSystem>();
+            events.AddComponent<RewiredStandaloneInputModule>();
+        }
+
+        /// <summary>
+        /// Popups and screens that the scene holds inactive until the code shows them.
+        /// </summary>
+        private static void Hide(params Component[] components)
+        {
+            foreach (Component component in components)
+            {
+                component.gameObject.SetActive(false);
+            }
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        private static T Create<T>(string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            T component = go.AddComponent<T>();
+            Placeholders.Fill(go);
+            return component;
+        }
+    }
+}
