@@ -1,4 +1,6 @@
 // The engine player's part: builders of the two scenes the game loads by name, in place of the engine's scene files.
+using System;
+using System.Linq;
 using Gameplay;
 using Platforms;
 using Rewired.Integration.UnityUI;
@@ -20,6 +22,7 @@ namespace Player
             GameObject menu = new GameObject("StartMenu");
             StartMenu startMenu = menu.AddComponent<StartMenu>();
             Placeholders.Fill(menu, Child<CharacterSelectionScreen>(menu, "CharacterSelectionScreen"));
+            HideScreens(menu);
             Hide(startMenu.WelcomePopup);
         }
 
@@ -37,7 +40,7 @@ namespace Player
         {
             Runtime runtime = Create<Runtime>("Runtime");
             runtime.ActiveConfiguration = AssetLoader.Get<GameConfiguration>("GameConfiguration");
-            Hide(runtime.ItemDetails, runtime.ConfirmationPopup, runtime.InputPopup);
+            HideScreens(runtime.gameObject);
             GameObject events = new GameObject("EventSystem");
             events.AddComponent<EventSystem>();
             events.AddComponent<RewiredStandaloneInputModule>();
@@ -52,6 +55,17 @@ namespace Player
             {
                 component.gameObject.SetActive(false);
             }
+        }
+
+        /// <summary>
+        /// Screens and popups (the components whose IsShown() is their object's activity) start
+        /// hidden, as the scenes hold them until the code shows them; the tooltip fades instead.
+        /// </summary>
+        private static void HideScreens(GameObject root)
+        {
+            Hide(root.GetComponentsInChildren<MonoBehaviour>(true)
+                .Where(c => c.gameObject != root && !(c is ToolTip) && c.GetType().GetMethod("IsShown", Type.EmptyTypes) != null)
+                .ToArray());
         }
 
         private static T Child<T>(GameObject parent, string name) where T : Component

@@ -404,12 +404,12 @@ namespace UnityEngine
     /// <summary>
     /// Stand-in: fills what a scene would have wired in the editor. Every unassigned serialized field of a concrete
     /// Component type or GameObject becomes a new child named after the field (fields named *Prefab* get an inactive
-    /// template instead); art fields get blank assets. Depth-limited. A field whose type fits one of the shared
+    /// template instead); art fields get blank assets. A type is not placed again inside itself. A field whose type fits one of the shared
     /// components gets that component instead, as when two objects of a scene point at the same one.
     /// </summary>
     public static class Placeholders
     {
-        private const int MaxDepth = 6;
+        private static readonly List<Type> _filling = new List<Type>();
         private static Component[] _shared = Array.Empty<Component>();
 
         public static void Fill(GameObject root, params Component[] shared)
@@ -417,7 +417,7 @@ namespace UnityEngine
             _shared = shared;
             try
             {
-                FillTree(root, 0);
+                FillTree(root);
             }
             finally
             {
@@ -425,23 +425,23 @@ namespace UnityEngine
             }
         }
 
-        private static void FillTree(GameObject go, int depth)
+        private static void FillTree(GameObject go)
         {
             Transform[] children = go.transform._children.ToArray();
             foreach (Component component in go._components.ToArray())
             {
                 if (component.GetType().Assembly != typeof(Object).Assembly)
                 {
-                    FillComponent(component, depth);
+                    FillComponent(component);
                 }
             }
             foreach (Transform child in children)
             {
-                FillTree(child.gameObject, depth);
+                FillTree(child.gameObject);
             }
         }
 
-        private static void FillComponent(Component component, int depth)
+        private static void FillComponent(Component component)
         {
             foreach (FieldInfo field in FieldRules.Serialized(component.GetType(), false))
             {
@@ -462,7 +462,7 @@ namespace UnityEngine
                     continue;
                 }
                 bool isComponent = typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters;
-                if (depth >= MaxDepth || (type != typeof(GameObject) && !isComponent))
+                if (type == component.GetType() || _filling.Contains(type) || (type != typeof(GameObject) && !isComponent))
                 {
                     continue;
                 }
@@ -477,7 +477,9 @@ namespace UnityEngine
                     child.transform.SetParent(component.transform, false);
                 }
                 field.SetValue(component, type == typeof(GameObject) ? child : child.AddComponent(type));
-                FillTree(child, depth + 1);
+                _filling.Add(type);
+                FillTree(child);
+                _filling.RemoveAt(_filling.Count - 1);
             }
         }
     }

@@ -470,10 +470,12 @@ namespace UnityEngine
                 while (queue.Count > 0)
                 {
                     (int carrier, Rect old, Vector2 delta) = queue.Dequeue();
-                    foreach (List<Rigidbody2D> group in groups)
+                    foreach (List<Rigidbody2D> group in groups.Where(g => !carried.Contains(g)))
                     {
-                        if (carried.Contains(group) || !group.Any(b => _own[b].Any(m => Solid(m) && LayersCollide(_colliders[m], _colliders[carrier])
-                            && (Meet(_colliders[m], _boxes[m], _colliders[carrier], old, -Tolerance) || RestsOn(b, _boxes[m], old)))))
+                        bool Touches(bool inside) => group.Any(b => _own[b].Any(m => Solid(m) && LayersCollide(_colliders[m], _colliders[carrier])
+                            && (inside ? Meet(_colliders[m], _boxes[m], _colliders[carrier], old, -Tolerance) : RestsOn(b, _boxes[m], old))));
+                        bool grabbed = Touches(true);
+                        if (!grabbed && !Touches(false))
                         {
                             continue;
                         }
@@ -484,6 +486,7 @@ namespace UnityEngine
                         group.ForEach(b =>
                         {
                             b._asleep = false;
+                            b._grabbed |= grabbed;
                             b._stepVelocity = moved / _dt;
                         });
                         if (moved.sqrMagnitude > 1e-12f)
@@ -506,8 +509,8 @@ namespace UnityEngine
 
             /// <summary>
             /// Gravity, forces and damping change the velocity; a jointed set shares its momentum and
-            /// moves as one. A set inside a solid collider of a moving (kinematic, moved or jointed)
-            /// body is held there instead: such a body carries what it overlaps and lets go when they part.
+            /// moves as one. A set a moving (kinematic, moved or jointed) body carried while overlapping
+            /// it stays held inside it (no gravity) until they part: such a body grabs what it overlaps.
             /// </summary>
             private void Integrate(List<List<Rigidbody2D>> groups)
             {
@@ -518,12 +521,13 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (group.Any(b => _own[b].Any(m => Solid(m) && holders.Any(h => LayersCollide(_colliders[h], _colliders[m])
+                    if (group.Any(b => b._grabbed) && group.Any(b => _own[b].Any(m => Solid(m) && holders.Any(h => LayersCollide(_colliders[h], _colliders[m])
                         && Meet(_colliders[h], _boxes[h], _colliders[m], _boxes[m], -Tolerance)))))
                     {
                         group.ForEach(b => b.linearVelocity = Vector2.zero);
                         continue;
                     }
+                    group.ForEach(b => b._grabbed = false);
                     Vector2 momentum = Vector2.zero;
                     float total = 0f;
                     foreach (Rigidbody2D b in group)

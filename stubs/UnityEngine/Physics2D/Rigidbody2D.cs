@@ -49,6 +49,7 @@ namespace UnityEngine
         internal Vector2? _movePosition;
         internal float? _moveRotation;
         internal bool _asleep;
+        internal bool _grabbed;
         internal Vector2 _stepVelocity;
 
         /// <summary>With useAutoMass: density times area of the body's solid colliders.</summary>
