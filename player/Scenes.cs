@@ -30,6 +30,10 @@ namespace Player
         {
             BuildRuntime();
             Game game = Create<Game>("Game");
+            HideScreens(game.gameObject);
+            // The map's health bar shows no status effects: HealthBar checks for the lists.
+            game.MapUI.HealthBar.Buffs = null;
+            game.MapUI.HealthBar.Debuffs = null;
         }
 
         /// <summary>
@@ -58,13 +62,16 @@ namespace Player
         }
 
         /// <summary>
-        /// Screens and popups (the components whose IsShown() is their object's activity) start
-        /// hidden, as the scenes hold them until the code shows them; the tooltip fades instead.
+        /// Screens and popups (the components shown by IsShown() or ShowAndWait(), and the video
+        /// player) start hidden, as the scenes hold them until the code shows them; the tooltip fades
+        /// instead.
         /// </summary>
         private static void HideScreens(GameObject root)
         {
             Hide(root.GetComponentsInChildren<MonoBehaviour>(true)
-                .Where(c => c.gameObject != root && !(c is ToolTip) && c.GetType().GetMethod("IsShown", Type.EmptyTypes) != null)
+                .Where(c => c.gameObject != root && !(c is ToolTip) && (c is IntroVideoPlayer
+                    || c.GetType().GetMethod("IsShown", Type.EmptyTypes) != null
+                    || c.GetType().GetMethod("ShowAndWait", Type.EmptyTypes) != null))
                 .ToArray());
         }
 
