@@ -28,6 +28,11 @@ namespace Player
         public void Start()
         {
             AssetLoader.Load(FindAssets());
+            // The project's layer collision matrix: a claw without collision passes through the items.
+            foreach (int itemLayer in new[] { 11, 13, 15 })
+            {
+                Physics2D.IgnoreLayerCollision(10, itemLayer);
+            }
             SceneManager.RegisterBuilder("StartScene", Scenes.BuildStartScene);
             SceneManager.RegisterBuilder("MainScene", Scenes.BuildMainScene);
             SceneManager.LoadScene("StartScene");

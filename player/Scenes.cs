@@ -2,6 +2,8 @@
 using System;
 using System.Linq;
 using Gameplay;
+using Gameplay.Claws;
+using Gameplay.Items;
 using Platforms;
 using Rewired.Integration.UnityUI;
 using UI;
@@ -34,6 +36,20 @@ namespace Player
             // The map's health bar shows no status effects: HealthBar checks for the lists.
             game.MapUI.HealthBar.Buffs = null;
             game.MapUI.HealthBar.Debuffs = null;
+            // The collected items roll along the conveyor's path from the claw machine to combat.
+            CollectedItemDisplay conveyor = game.ClawMachine.CollectedItemDisplay;
+            foreach (float x in new[] { 4f, 0f, -4f })
+            {
+                GameObject point = new GameObject("RollPoint");
+                point.transform.SetParent(conveyor.transform, false);
+                point.transform.localPosition = new Vector3(x, 0, 0);
+                conveyor.ItemRollPoints.Add(point.transform);
+            }
+            // The prefabs with geometry come from the content.
+            game.PachinkoMachine.ItemPrefab = AssetLoader.Get<PachinkoItem>("PachinkoItemPrefab");
+            game.PachinkoMachine.ClawPrefab = AssetLoader.Get<PachinkoClaw>("PachinkoClawPrefab");
+            game.SlotMachine.RewardItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
+            game.TumblerMachine.ItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
         }
 
         /// <summary>

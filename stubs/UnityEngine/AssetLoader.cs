@@ -403,7 +403,7 @@ namespace UnityEngine
 
     /// <summary>
     /// Stand-in: fills what a scene would have wired in the editor. Every unassigned serialized field of a concrete
-    /// Component type or GameObject becomes a new child named after the field (fields named *Prefab* get an inactive
+    /// Component type or GameObject becomes a new child (a UI object, with a RectTransform) named after the field (fields named *Prefab* get an inactive
     /// template instead); art fields get blank assets. A type is not placed again inside itself. A field whose type fits one of the shared
     /// components gets that component instead, as when two objects of a scene point at the same one.
     /// </summary>
@@ -467,6 +467,7 @@ namespace UnityEngine
                     continue;
                 }
                 GameObject child = new GameObject(field.Name);
+                child.EnsureRectTransform();
                 if (field.Name.Contains("Prefab", StringComparison.OrdinalIgnoreCase))
                 {
                     child._isTemplate = true;
