@@ -25,8 +25,14 @@ namespace Player
             _output = output;
         }
 
+        /// <summary>
+        /// Starts a fresh player; one started before in this process ends first.
+        /// </summary>
         public void Start()
         {
+            EngineLoop.Reset();
+            Platforms.Runtime.Instance = null;
+            Gameplay.Game.Instance = null;
             AssetLoader.Load(FindAssets());
             // The project's layer collision matrix: a claw without collision passes through the items.
             foreach (int itemLayer in new[] { 11, 13, 15 })

@@ -20,7 +20,7 @@ namespace UnityEngine
         private static string _persistentDataPath;
 
         /// <summary>Stand-in flag: Quit ran (OnApplicationQuit sent); the player program ends.</summary>
-        public static bool HasQuit { get; private set; }
+        public static bool HasQuit { get; internal set; }
 
         /// <summary>From the setting GAME_DATA_DIR (default ./userdata), absolute, created on first use.</summary>
         public static string persistentDataPath

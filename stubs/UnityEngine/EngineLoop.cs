@@ -68,6 +68,20 @@ namespace UnityEngine
             Time.frameCount++;
         }
 
+        /// <summary>
+        /// Stand-in: ends the running game (every object destroyed, nothing pending, not quit) so that
+        /// a new start in the same process begins as a fresh player.
+        /// </summary>
+        public static void Reset()
+        {
+            foreach (GameObject root in Lifecycle.Roots.ToArray())
+            {
+                Lifecycle.DestroyNow(root);
+            }
+            Lifecycle.ProcessDestroys();
+            Application.HasQuit = false;
+        }
+
         /// <summary>Runs frames until that much unscaled time has passed.</summary>
         public static void Advance(float seconds)
         {
