@@ -10,7 +10,7 @@ namespace UI
 {
     /// <summary>
     /// Shredder screen: the player removes items from the deck for a price. Each shredder coupon
-    /// perk makes one removal of the visit free; the last item cannot be removed.
+    /// perk makes one removal of the visit free.
     /// </summary>
     public class RecycleUI : MonoBehaviour
     {
@@ -93,7 +93,7 @@ namespace UI
             }
 
             PreviewParent.gameObject.SetActive(_selectedItem != null);
-            RecycleButton.gameObject.SetActive(_selectedItem != null && Game.Instance.Data.Items.Count > 1);
+            RecycleButton.gameObject.SetActive(_selectedItem != null);
         }
 
         private void RecycleButtonClicked()
