@@ -28,20 +28,14 @@ namespace UI
             var data = Platforms.Runtime.Progress.ProgressData.GetHighScores(fighter);
             var hasEntries = data.FloorRecords.Any();
             NoRunDisplay.gameObject.SetActive(!hasEntries);
-            if (data.FloorRecords.Any())
-            {
-                InitHighscoreList(data.FloorRecords, false);
-            }
+            InitHighscoreList(data.FloorRecords, false);
         }
 
         public void InitDailyChallenge(List<DifficultyLevelHighscore> highscores)
         {
             var hasEntries = highscores.Any();
             NoRunDisplay.gameObject.SetActive(!hasEntries);
-            if (hasEntries)
-            {
-                InitHighscoreList(highscores, true);
-            }
+            InitHighscoreList(highscores, true);
         }
 
         public void Update()

@@ -49,12 +49,6 @@ namespace UI
 
         protected override void Update()
         {
-            base.Update();
-            if (!IsShown())
-            {
-                return;
-            }
-
             SettingsData s = Runtime.Settings.ActiveSettings;
             bool changed = false;
             changed |= Read(SpeedChooser, ref s.Speed);
@@ -85,6 +79,8 @@ namespace UI
                 Runtime.Settings.ApplySoundSettings();
                 _changed = true;
             }
+            // Last, so a row changed in the frame before Back is taken before the screen closes.
+            base.Update();
         }
 
         public void OnDisable()

@@ -17,7 +17,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        private static string _persistentDataPath;
+        internal static string _persistentDataPath;
 
         /// <summary>Stand-in flag: Quit ran (OnApplicationQuit sent); the player program ends.</summary>
         public static bool HasQuit { get; internal set; }

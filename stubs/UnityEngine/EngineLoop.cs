@@ -70,7 +70,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Stand-in: ends the running game (every object destroyed, nothing pending, not quit) so that
-        /// a new start in the same process begins as a fresh player.
+        /// a new start in the same process begins as a fresh player, with the data folder the setting names now.
         /// </summary>
         public static void Reset()
         {
@@ -80,6 +80,7 @@ namespace UnityEngine
             }
             Lifecycle.ProcessDestroys();
             Application.HasQuit = false;
+            Application._persistentDataPath = null;
         }
 
         /// <summary>Runs frames until that much unscaled time has passed.</summary>

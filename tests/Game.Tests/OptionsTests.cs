@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Platforms;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Changes options from the start menu and from the pause screen by clicks, then starts a new
+    /// player on the same data folder and checks the saved settings are applied.
+    /// </summary>
+    public class OptionsTests
+    {
+        private static GamePlayer Play(params string[] lines)
+        {
+            GamePlayer player = new GamePlayer(new StringWriter());
+            player.Start();
+            foreach (string line in lines)
+            {
+                player.Execute(line);
+            }
+            return player;
+        }
+
+        private static float Mixer(string name)
+        {
+            Runtime.Configuration.MainMixer.GetFloat(name, out float value);
+            return value;
+        }
+
+        [Fact]
+        public void ChangedOptionsAreSavedAndAppliedAfterARestart()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            string[] newRun =
+            {
+                "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
+                "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
+                "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
+            };
+            // Four seconds of full push would take music to 1.3: the slider stops at 1.
+            Play(new[] { "wait 0.1", "click OptionsButton", "click MusicSlider", "axis UIHorizontal 1 4",
+                "click SpeedChooser/RightButton", "click OptionsMenu/BackButton" }.Concat(newRun).Concat(new[] {
+                "click Game/ExitButton", "click PauseScreen/OptionsButton", "click SfxSlider", "axis UIHorizontal -1 1",
+                "click OptionsMenu/BackButton", "wait 0.1" }).ToArray());
+
+            JsonElement saved = JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "Settings.json"))).RootElement;
+            Assert.Equal(1f, saved.GetProperty("MusicVolume").GetSingle());
+            Assert.Equal(1, saved.GetProperty("Speed").GetInt32());
+            Assert.InRange(saved.GetProperty("SFXVolume").GetSingle(), 0.25f, 0.35f);
+
+            Play(newRun);
+            Assert.Equal(0f, Mixer("MusicVolume"));
+            Assert.InRange(Mixer("SFXVolume"), -12f, -9f);
+            Assert.Equal(1.75f, Time.timeScale);
+        }
+    }
+}
