@@ -47,9 +47,8 @@ namespace Player
 
         public void Execute(string line)
         {
-            int comment = line.IndexOf('#');
-            string[] words = (comment >= 0 ? line.Substring(0, comment) : line)
-                .Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
+                .TakeWhile(word => !word.StartsWith('#')).ToArray();
             if (words.Length == 0)
             {
                 return;

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace Utils
@@ -14,8 +16,27 @@ namespace Utils
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             ObjectCreationHandling = ObjectCreationHandling.Replace,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ContractResolver = new NoConstructorResolver()
         };
+
+        /// <summary>
+        /// Reads a class without a parameterless constructor (e.g. FighterHighScoreData) field by field
+        /// instead of calling its constructor, as the engine's serializer does.
+        /// </summary>
+        private sealed class NoConstructorResolver : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+                {
+                    contract.OverrideCreator = _ => RuntimeHelpers.GetUninitializedObject(objectType);
+                    contract.CreatorParameters.Clear();
+                }
+                return contract;
+            }
+        }
 
         /// <summary>
         /// The fallback is returned when neither the file nor its backup exists or can be read.

@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using Platforms;
+using Platforms.Handler;
+using Player;
+using UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Plays the start menu through the player: a Knight run in slot 1 left through the pause screen
+    /// (its highscore), credits and links, the slots (preview, delete, an empty one), the highscores
+    /// per fighter, the debt level cap, and a Rogue run in slot 2.
+    /// </summary>
+    public sealed class StartMenuFixture
+    {
+        public readonly StringWriter Output = new StringWriter();
+        public readonly GamePlayer Player;
+        public readonly bool IntroShownAgain;
+        public readonly string Menu, Credits, Links, Slots, AfterDelete, KnightScores, RogueScores, Debt;
+        public readonly SaveSettings SettingsBeforePreview, SettingsAfterPreview;
+        public readonly bool SlotOneFileAfterDelete;
+
+        public StartMenuFixture()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            Player = new GamePlayer(Output);
+            Player.Start();
+            Run("wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click CharacterSelectionScreen/StartButton",
+                "wait 0.5", "click DifficultySelectionScreen/NextButton", "wait 0.5", "click LuckyPawSelectionScreen/StartButton",
+                "wait 2", "press UIRightButton", "wait 1", "press UIUpButton", "wait 1", "press UIDownButton", "wait 4",
+                "click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 1");
+            StartMenu menu = UnityEngine.Object.FindFirstObjectByType<StartMenu>();
+            IntroShownAgain = menu.IntroVideoPlayer.gameObject.activeSelf;
+            Menu = Screen();
+            Run("click CreditsButton", "wait 0.5");
+            Credits = Screen();
+            TextWriter console = Console.Out;
+            StringWriter links = new StringWriter();
+            Console.SetOut(links);
+            Run("click CreditsScreen/BackButton", "wait 0.5", "click DiscordButton", "click MobileButton");
+            Console.SetOut(console);
+            Links = links.ToString();
+            SettingsBeforePreview = Runtime.ActiveSaveSettings;
+            Run("click StartGameButton", "wait 0.1");
+            Slots = Screen();
+            SettingsAfterPreview = Runtime.ActiveSaveSettings;
+            Run("click SlotPrefab(Clone)/DeleteButton", "wait 0.1");
+            AfterDelete = Screen();
+            SlotOneFileAfterDelete = File.Exists(Path.Combine(PCHandler.SaveLocation, "Slot_1.save"));
+            // The typed "NAME#2" is cut by the comment sign, so the second slot is clicked here.
+            EventSystem.current.Click(GamePlayer.Find("SlotPrefab(Clone)#2"));
+            // The scene's toggle group, which the player does not wire yet.
+            CharacterInformationPanel panel = menu.CharacterSelectionScreen.CharacterInfoPanel;
+            ExposedButton[] toggles = { panel.DeckToggle, panel.HighscoreToggle, panel.RewardToggle };
+            Array.ForEach(toggles, t => t.ToggleGroup.AddRange(toggles));
+            Run("wait 0.1", "click CharacterInfoPanel/HighscoreToggle", "wait 0.1");
+            KnightScores = Screen();
+            GamePlayer.Find("CharacterList/ItemListParent/ItemPrefab(Clone)#2").GetComponent<DynamicItemListElement>().OnPointerClick(null);
+            Run("wait 0.1");
+            RogueScores = Screen();
+            Run("click CharacterSelectionScreen/StartButton", "wait 0.5", "click DebtLevelChooser/MaxButton", "click DebtLevelChooser/RightButton");
+            Debt = Screen();
+            Run("click DifficultySelectionScreen/NextButton", "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2");
+        }
+
+        private void Run(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Player.Execute(line);
+            }
+        }
+
+        public string Screen()
+        {
+            Output.GetStringBuilder().Clear();
+            Player.Execute("screen");
+            return Output.ToString();
+        }
+    }
+
+    public class StartMenuTests : IClassFixture<StartMenuFixture>
+    {
+        private readonly StartMenuFixture _run;
+
+        public StartMenuTests(StartMenuFixture run)
+        {
+            _run = run;
+        }
+
+        [Fact]
+        public void IntroPlaysOncePerSessionAndTheMenuShowsTheVersion()
+        {
+            Assert.False(_run.IntroShownAgain);
+            Assert.Contains("StartMenu/VersionNumberLabel: v" + Application.version, _run.Menu);
+        }
+
+        [Fact]
+        public void CreditsOpenAndTheLinksOpenTheirAddresses()
+        {
+            Assert.Contains("StartMenu/CreditsScreen/BackButton", _run.Credits);
+            Assert.Contains("OpenURL https://discord.gg/example", _run.Links);
+            Assert.Contains("OpenURL https://game.example/mobile/", _run.Links);
+        }
+
+        [Fact]
+        public void SlotsShowTheSavedRunAndDeleteEmptiesIt()
+        {
+            Assert.Contains("SlotPrefab(Clone)/SaveInfoDisplay/NameLabel: Knight", _run.Slots);
+            Assert.Same(_run.SettingsBeforePreview, _run.SettingsAfterPreview);
+            Assert.DoesNotContain("NameLabel: Knight", _run.AfterDelete);
+            Assert.False(_run.SlotOneFileAfterDelete);
+        }
+
+        [Fact]
+        public void HighscoresFollowTheSelectedFighter()
+        {
+            // A fighter without runs gets a floor 0 record from GetHighScores.
+            Assert.Contains("HighscoreDisplay/ListParent/EntryPrefab(Clone)/FloorLabel: Floor 1", _run.KnightScores);
+            Assert.Contains("HighscoreDisplay/ListParent/EntryPrefab(Clone)/FloorLabel: Floor 0", _run.RogueScores);
+            Assert.DoesNotContain("FloorLabel: Floor 1", _run.RogueScores);
+        }
+
+        [Fact]
+        public void NewRunInTheSecondSlotKeepsTheDebtLevelUnlocked()
+        {
+            Assert.Contains("DebtLevelChooser/DebtLevelLabel: Debt level 0", _run.Debt);
+            Assert.Equal("Rogue", Gameplay.Game.Instance.Data.Fighter.Setting.name);
+            Assert.Equal(2, Gameplay.Game.Instance.Data.SaveSlot);
+            Assert.Equal(0, Gameplay.Game.Instance.Data.DifficultyLevel);
+        }
+    }
+}
