@@ -6,7 +6,6 @@ using Gameplay;
 using Gameplay.Items;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
-using UI;
 using Xunit;
 
 namespace Game.Tests
@@ -41,11 +40,11 @@ namespace Game.Tests
             List<PickupItemData> conveyed = new List<PickupItemData>();
             List<PickupItem> before = _machine.CurrentItems.ToList(), taken = new List<PickupItem>();
             _run.Player.Execute("press DropClaw");
-            for (int i = 0; i < 600 && _machine.ClawMachineBox != null; i++)
+            for (int i = 0; i < 1200 && _machine.ClawMachineBox != null; i++)
             {
                 taken = before.Where(item => !_machine.CurrentItems.Contains(item)).ToList();
                 conveyed.AddRange(_machine.CollectedItemDisplay.MovingItems.Select(ui => ui.CollectedItem.ItemData).Except(conveyed));
-                _run.Player.Execute("wait 0.02");
+                _run.Player.Execute("wait 0.01");
             }
             return (conveyed, taken);
         }
@@ -60,16 +59,14 @@ namespace Game.Tests
             PickupItem target = _machine.CurrentItems
                 .Where(i => i.Data.Setting.Type != EPickupItemType.Filler && i.transform.position.x > left && i.transform.position.x < right)
                 .OrderBy(i => Math.Abs(i.transform.position.x - ClawX)).First();
-            float startX = ClawX;
             float distance = target.transform.position.x - ClawX;
-            string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed).ToString(CultureInfo.InvariantCulture);
+            string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
             _run.Player.Execute((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
 
-            var pos = target.transform.position; var clawAt = ClawX; var snapshot = _machine.CurrentItems.Select(i => i.Data.Setting.name + i.transform.position).ToList();
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();
 
-            string info = $"target {target.Data.Setting.name} at {pos} claw {clawAt} before {startX} taken {string.Join(",", taken.Select(t => t.Data.Setting.name))} conveyed {string.Join(",", conveyed.Select(t => t.Setting.name))} items {string.Join(" ", snapshot)}";
-            Assert.True(taken.Contains(target) && conveyed.Contains(target.Data), info);
+            Assert.Contains(target, taken);
+            Assert.Contains(target.Data, conveyed);
         }
 
         [Fact]
