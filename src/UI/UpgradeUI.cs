@@ -1,12 +1,9 @@
-using System.Collections;
-using System.Linq;
-using Gameplay;
+using System;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
-using Platforms;
 using Platforms.Achievements;
+using Platforms.Audio;
 using static Platforms.Runtime;
-using UnityEngine;
 
 namespace UI
 {
@@ -15,121 +12,29 @@ namespace UI
     /// price, with a before and after preview. Each upgrade coupon perk makes one upgrade of the
     /// visit free.
     /// </summary>
-    public class UpgradeUI : MonoBehaviour
+    public class UpgradeUI : DeckShopUI
     {
-        public ItemDeckDisplay Inventory;
-        public Transform UpgradePreviewParent;
         public BigItemDisplay BeforeItem, AfterItem;
-        public BuyButton UpgradeButton;
-        public ExposedButton FinishButton;
 
-        private bool _finished;
-        private bool _justBecameActive;
-        private ItemDisplay _selectedItem;
-        private int _coupons;
-        private double _cost;
+        protected override ESpecialPerkEffect CouponPerk => ESpecialPerkEffect.UpgradeCoupon;
+        protected override SoundEffectSetting Sound => Configuration.AudioSettings.UpgradeSound;
+        protected override Func<PickupItemData, bool> Filter => item => item != null && item.CanBeUpgradedOrCrafted();
 
-        public void OnEnable()
+        protected override double CalculateCost() => Gameplay.Game.Instance.CalculateUpgradeCost();
+
+        protected override void ShowSelected(PickupItemData item)
         {
-            _justBecameActive = true;
-            UpgradeButton.OnBuySuccessful += UpgradeButtonClicked;
+            BeforeItem.Init(item, false, false, false);
+            AfterItem.Init(item.GenerateUpdateOrCraftNextItem(), true, false, false);
         }
 
-        public void OnDisable()
+        protected override void Apply(PickupItemData item)
         {
-            UpgradeButton.OnBuySuccessful -= UpgradeButtonClicked;
-        }
-
-        public void Init()
-        {
-            _justBecameActive = true;
-            gameObject.SetActive(true);
-            _finished = false;
-            _selectedItem = null;
-
-            Inventory.Init(Game.Instance.Data.Items.ToList(), CanUpgrade);
-            _coupons = Game.GetAllSpecialPerks(ESpecialPerkEffect.UpgradeCoupon).Count;
-            _cost = Game.Instance.CalculateUpgradeCost();
-            UpgradeButton.Init(Configuration.MainCurrency, _coupons > 0 ? 0 : _cost);
-        }
-
-        public void OnLayerSelected()
-        {
-            if (!_justBecameActive)
-            {
-                Inventory.IsSelected = true;
-            }
-
-            _justBecameActive = false;
-        }
-
-        public IEnumerator ShowAndWait()
-        {
-            _finished = false;
-            while (!_finished)
-            {
-                yield return true;
-            }
-            gameObject.SetActive(false);
-        }
-
-        public void Update()
-        {
-            if (CurrentControlScheme == EControlScheme.Gamepad)
-            {
-                Inventory.IsSelected = true;
-            }
-
-            ItemDisplay selected = Inventory.SelectionGroup.SelectedItem;
-            if (selected != null && !CanUpgrade(Inventory.GetFirstItem(selected)))
-            {
-                selected = null;
-            }
-
-            if (selected != _selectedItem)
-            {
-                _selectedItem = selected;
-                if (selected != null)
-                {
-                    PickupItemData item = Inventory.GetFirstItem(selected);
-                    BeforeItem.Init(item, false, false, false);
-                    AfterItem.Init(item.GenerateUpdateOrCraftNextItem(), true, false, false);
-                }
-            }
-
-            if (FinishButton.Clicked(true, true))
-            {
-                _finished = true;
-            }
-
-            UpgradePreviewParent.gameObject.SetActive(_selectedItem != null);
-            UpgradeButton.gameObject.SetActive(_selectedItem != null);
-        }
-
-        private static bool CanUpgrade(PickupItemData item)
-        {
-            return item != null && item.CanBeUpgradedOrCrafted();
-        }
-
-        private void UpgradeButtonClicked()
-        {
-            if (_selectedItem == null)
-            {
-                return;
-            }
-
             PickupItemData upgraded = AfterItem.Item;
-            Inventory.RemoveItem(BeforeItem.Item);
+            Inventory.RemoveItem(item);
             Inventory.AddItem(upgraded);
-            Game.Instance.Data.Items = Inventory.GetAllItems();
-            Game.Instance.RegisterChosenItem(upgraded.Setting);
+            Gameplay.Game.Instance.RegisterChosenItem(upgraded.Setting);
             AchievementSystem.OnUpgradeItem(upgraded);
-            Inventory.SelectionGroup.SetSelectedItem(null);
-            _selectedItem = null;
-
-            _coupons = Mathf.Max(0, _coupons - 1);
-            UpgradeButton.UpdateCost(_coupons > 0 ? 0 : _cost);
-            AudioSystem.PlaySoundEffect(Configuration.AudioSettings.UpgradeSound, Vector3.zero);
         }
     }
 }
