@@ -1,7 +1,5 @@
 using Platforms.News;
 using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
 
 namespace UI
 {
@@ -9,48 +7,22 @@ namespace UI
     /// Start menu panel for the active news item; hidden while there is none. Closing it
     /// acknowledges the item, and NewsSystem then raises the next one.
     /// </summary>
-    public class NewsPanel : MonoBehaviour
+    public class NewsPanel : MessagePanel
     {
         public TextMeshProUGUI HeaderLabel;
-        public TextMeshProUGUI BodyLabel;
-        public Image HeroImage;
-        public ExposedButton LinkButton;
-        public ExposedButton CloseButton;
-
-        private NewsItem _item;
 
         public void Init(NewsItem item)
         {
-            _item = item;
-            gameObject.SetActive(item != null);
-            if (item == null)
+            Show(item != null, item?.Body, item?.ButtonUri, item?.HeroImage);
+            if (item != null)
             {
-                return;
+                HeaderLabel.text = item.Header;
             }
-
-            HeaderLabel.text = item.Header;
-            BodyLabel.text = item.Body;
-            HeroImage.sprite = item.HeroImage;
-            HeroImage.gameObject.SetActive(item.HeroImage != null);
-            LinkButton.gameObject.SetActive(item.ButtonUri != null);
         }
 
-        public void Update()
+        protected override void Acknowledge()
         {
-            if (_item == null)
-            {
-                return;
-            }
-
-            if (LinkButton.Clicked())
-            {
-                Application.OpenURL(_item.ButtonUri.ToString());
-            }
-
-            if (CloseButton.Clicked())
-            {
-                NewsSystem.AcknowledgeCurrentNewsItem();
-            }
+            NewsSystem.AcknowledgeCurrentNewsItem();
         }
     }
 }
