@@ -26,7 +26,7 @@ namespace Game.Tests
             _machine = Gameplay.Game.Instance.ClawMachine;
             for (int i = 0; i < 100 && !(_machine.CurrentClaw != null && _machine.CurrentClaw.SpawnMovementDone); i++)
             {
-                _run.Player.Execute("wait 0.1");
+                _run.Run("wait 0.1");
             }
             Assert.True(_machine.CurrentClaw.SpawnMovementDone);
         }
@@ -39,12 +39,12 @@ namespace Game.Tests
         {
             List<PickupItemData> conveyed = new List<PickupItemData>();
             List<PickupItem> before = _machine.CurrentItems.ToList(), taken = new List<PickupItem>();
-            _run.Player.Execute("press DropClaw");
+            _run.Run("press DropClaw");
             for (int i = 0; i < 1200 && _machine.ClawMachineBox != null; i++)
             {
                 taken = before.Where(item => !_machine.CurrentItems.Contains(item)).ToList();
                 conveyed.AddRange(_machine.CollectedItemDisplay.MovingItems.Select(ui => ui.CollectedItem.ItemData).Except(conveyed));
-                _run.Player.Execute("wait 0.01");
+                _run.Run("wait 0.01");
             }
             return (conveyed, taken);
         }
@@ -61,7 +61,7 @@ namespace Game.Tests
                 .OrderBy(i => Math.Abs(i.transform.position.x - ClawX)).First();
             float distance = target.transform.position.x - ClawX;
             string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
-            _run.Player.Execute((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
+            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
 
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();
 
@@ -78,7 +78,7 @@ namespace Game.Tests
             {
                 _machine.StartCoroutine(_machine.DestroyItem(item, false));
             }
-            _run.Player.Execute("wait 0.1");
+            _run.Run("wait 0.1");
             Assert.NotEmpty(_machine.CurrentItems);
 
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Gameplay;
 using Platforms.Handler;
-using Player;
 using Xunit;
 
 namespace Game.Tests
@@ -12,38 +11,15 @@ namespace Game.Tests
     /// the first fighter, debt level 0 and the lucky paws, up to floor 1's map; then walks into the
     /// first room.
     /// </summary>
-    public sealed class NewRunFixture
+    public sealed class NewRunFixture : PlayerSession
     {
-        public readonly StringWriter Output = new StringWriter();
-        public readonly GamePlayer Player;
         public readonly string MapScreen;
 
         public NewRunFixture()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
-            Player = new GamePlayer(Output);
-            Player.Start();
-            foreach (string line in new[]
-            {
-                "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
-                "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
-                "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
-            })
-            {
-                Player.Execute(line);
-            }
+            Run(NewRun);
             MapScreen = Screen();
-            foreach (string line in new[] { "press UIRightButton", "wait 1", "press UIUpButton", "wait 1", "press UIDownButton", "wait 4" })
-            {
-                Player.Execute(line);
-            }
-        }
-
-        public string Screen()
-        {
-            Output.GetStringBuilder().Clear();
-            Player.Execute("screen");
-            return Output.ToString();
+            Run(IntoFirstRoom);
         }
     }
 

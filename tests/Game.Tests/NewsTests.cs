@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using NewsCms;
-using Player;
 using Xunit;
 
 namespace Game.Tests
@@ -14,7 +13,7 @@ namespace Game.Tests
     /// </summary>
     public class NewsTests
     {
-        private GamePlayer _player;
+        private PlayerSession _session;
 
         [Fact]
         public void StartMenuShowsNewsForThisVersionAndStartsWithoutServer()
@@ -31,7 +30,7 @@ namespace Game.Tests
                 {
                     online = StartMenuScreen();
                     // Closing the promo acknowledges it, so no later player in this process shows it.
-                    _player.Execute("click PromoPanel/CloseButton");
+                    _session.Run("click PromoPanel/CloseButton");
                 }
                 Assert.Contains("StartMenu/NewsPanel/HeaderLabel: New claws in the shop", online);
                 Assert.Contains("StartMenu/PromoPanel/BodyLabel: The soundtrack is out now.", online);
@@ -50,13 +49,9 @@ namespace Game.Tests
 
         private string StartMenuScreen()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
-            StringWriter output = new StringWriter();
-            _player = new GamePlayer(output);
-            _player.Start();
-            _player.Execute("wait 1");
-            _player.Execute("screen");
-            return output.ToString();
+            _session = new PlayerSession();
+            _session.Run("wait 1");
+            return _session.Screen();
         }
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Platforms;
-using Player;
 using UnityEngine;
 using Xunit;
 
@@ -15,17 +14,6 @@ namespace Game.Tests
     /// </summary>
     public class OptionsTests
     {
-        private static GamePlayer Play(params string[] lines)
-        {
-            GamePlayer player = new GamePlayer(new StringWriter());
-            player.Start();
-            foreach (string line in lines)
-            {
-                player.Execute(line);
-            }
-            return player;
-        }
-
         private static float Mixer(string name)
         {
             Runtime.Configuration.MainMixer.GetFloat(name, out float value);
@@ -35,16 +23,9 @@ namespace Game.Tests
         [Fact]
         public void ChangedOptionsAreSavedAndAppliedAfterARestart()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
-            string[] newRun =
-            {
-                "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
-                "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
-                "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
-            };
             // Four seconds of full push would take music to 1.3: the slider stops at 1.
-            Play(new[] { "wait 0.1", "click OptionsButton", "click MusicSlider", "axis UIHorizontal 1 4",
-                "click SpeedChooser/RightButton", "click OptionsMenu/BackButton" }.Concat(newRun).Concat(new[] {
+            new PlayerSession().Run(new[] { "wait 0.1", "click OptionsButton", "click MusicSlider", "axis UIHorizontal 1 4",
+                "click SpeedChooser/RightButton", "click OptionsMenu/BackButton" }.Concat(PlayerSession.NewRun).Concat(new[] {
                 "click Game/ExitButton", "click PauseScreen/OptionsButton", "click SfxSlider", "axis UIHorizontal -1 1",
                 "click OptionsMenu/BackButton", "wait 0.1" }).ToArray());
 
@@ -53,7 +34,7 @@ namespace Game.Tests
             Assert.Equal(1, saved.GetProperty("Speed").GetInt32());
             Assert.InRange(saved.GetProperty("SFXVolume").GetSingle(), 0.25f, 0.35f);
 
-            Play(newRun);
+            new PlayerSession(keepData: true).Run(PlayerSession.NewRun);
             Assert.Equal(0f, Mixer("MusicVolume"));
             Assert.InRange(Mixer("SFXVolume"), -12f, -9f);
             Assert.Equal(1.75f, Time.timeScale);

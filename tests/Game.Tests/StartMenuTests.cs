@@ -15,10 +15,8 @@ namespace Game.Tests
     /// (its highscore), credits and links, the slots (preview, delete, an empty one), the highscores
     /// per fighter, the debt level cap, and a Rogue run in slot 2.
     /// </summary>
-    public sealed class StartMenuFixture
+    public sealed class StartMenuFixture : PlayerSession
     {
-        public readonly StringWriter Output = new StringWriter();
-        public readonly GamePlayer Player;
         public readonly bool IntroShownAgain;
         public readonly string Menu, Credits, Links, Slots, AfterDelete, KnightScores, RogueScores, Debt;
         public readonly SaveSettings SettingsBeforePreview, SettingsAfterPreview;
@@ -26,13 +24,9 @@ namespace Game.Tests
 
         public StartMenuFixture()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
-            Player = new GamePlayer(Output);
-            Player.Start();
-            Run("wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click CharacterSelectionScreen/StartButton",
-                "wait 0.5", "click DifficultySelectionScreen/NextButton", "wait 0.5", "click LuckyPawSelectionScreen/StartButton",
-                "wait 2", "press UIRightButton", "wait 1", "press UIUpButton", "wait 1", "press UIDownButton", "wait 4",
-                "click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 1");
+            Run(NewRun);
+            Run(IntoFirstRoom);
+            Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 1");
             StartMenu menu = UnityEngine.Object.FindFirstObjectByType<StartMenu>();
             IntroShownAgain = menu.IntroVideoPlayer.gameObject.activeSelf;
             Menu = Screen();
@@ -65,21 +59,6 @@ namespace Game.Tests
             Run("click CharacterSelectionScreen/StartButton", "wait 0.5", "click DebtLevelChooser/MaxButton", "click DebtLevelChooser/RightButton");
             Debt = Screen();
             Run("click DifficultySelectionScreen/NextButton", "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2");
-        }
-
-        private void Run(params string[] lines)
-        {
-            foreach (string line in lines)
-            {
-                Player.Execute(line);
-            }
-        }
-
-        public string Screen()
-        {
-            Output.GetStringBuilder().Clear();
-            Player.Execute("screen");
-            return Output.ToString();
         }
     }
 

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using Player;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The player started in-process, as a person starts it, driven by the README's typed commands.
+    /// Each session begins with a fresh data folder unless told to keep the last one.
+    /// </summary>
+    public class PlayerSession
+    {
+        /// <summary>From the start menu through save slot 1, the first fighter, debt level 0 and the lucky paws to floor 1's map.</summary>
+        public static readonly string[] NewRun =
+        {
+            "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
+            "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
+            "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
+        };
+
+        /// <summary>From floor 1's map into the first room.</summary>
+        public static readonly string[] IntoFirstRoom =
+        {
+            "press UIRightButton", "wait 1", "press UIUpButton", "wait 1", "press UIDownButton", "wait 4",
+        };
+
+        public readonly StringWriter Output = new StringWriter();
+        public readonly GamePlayer Player;
+
+        public PlayerSession(bool keepData = false)
+        {
+            if (!keepData)
+            {
+                Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
+            }
+            Player = new GamePlayer(Output);
+            Player.Start();
+        }
+
+        public void Run(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Player.Execute(line);
+            }
+        }
+
+        public string Screen()
+        {
+            Output.GetStringBuilder().Clear();
+            Player.Execute("screen");
+            return Output.ToString();
+        }
+    }
+}
