@@ -23,9 +23,23 @@ namespace Player
             BuildRuntime();
             GameObject menu = new GameObject("StartMenu");
             StartMenu startMenu = menu.AddComponent<StartMenu>();
-            Placeholders.Fill(menu, Child<CharacterSelectionScreen>(menu, "CharacterSelectionScreen"));
+            CharacterSelectionScreen characterSelection = Child<CharacterSelectionScreen>(menu, "CharacterSelectionScreen");
+            Placeholders.Fill(menu, characterSelection);
             HideScreens(menu);
             Hide(startMenu.WelcomePopup);
+            // The character panel's three tabs are one toggle group, each showing its own panel.
+            CharacterInformationPanel panel = characterSelection.CharacterInfoPanel;
+            Reparent(panel.DeckPanel, panel.LoreText, panel.PerkText, panel.Deck);
+            Reparent(panel.HighscorePanel, panel.HighscoreDisplay);
+            Reparent(panel.RewardPanel, panel.RewardText, panel.Rewards);
+            ExposedButton[] tabs = { panel.DeckToggle, panel.HighscoreToggle, panel.RewardToggle };
+            foreach (ExposedButton tab in tabs)
+            {
+                tab.ToggleGroup.AddRange(tabs);
+            }
+            // An empty slot's label is part of what the slot shows while empty.
+            SaveSlotDisplay slot = startMenu.SaveSlotScreen.SlotPrefab;
+            Reparent(slot.EmptyDisplay, slot.EmptyLabel);
         }
 
         public static void BuildMainScene()
@@ -89,6 +103,14 @@ namespace Player
                     || c.GetType().GetMethod("IsShown", Type.EmptyTypes) != null
                     || c.GetType().GetMethod("ShowAndWait", Type.EmptyTypes) != null))
                 .ToArray());
+        }
+
+        private static void Reparent(Transform parent, params Component[] children)
+        {
+            foreach (Component child in children)
+            {
+                child.transform.SetParent(parent, false);
+            }
         }
 
         private static T Child<T>(GameObject parent, string name) where T : Component

@@ -159,13 +159,9 @@ namespace UnityEngine.EventSystems
             }
             GameObject pressed = Handler<IPointerDownHandler>(target);
             Execute<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
-            GameObject clickHandler = Handler<IPointerClickHandler>(target);
-            pressed ??= clickHandler;
             Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
-            if (pressed != null && pressed == clickHandler)
-            {
-                Execute<IPointerClickHandler>(pressed, h => h.OnPointerClick(data));
-            }
+            // The click goes to the click handler over which the press began, whichever object took the press.
+            Execute<IPointerClickHandler>(Handler<IPointerClickHandler>(target), h => h.OnPointerClick(data));
         }
 
         /// <summary>Stand-in: the pointer moves onto target (null: off every object); exit and enter go to the objects it leaves and enters up to their common parent.</summary>

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using Platforms;
 using Platforms.Handler;
-using Player;
 using UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
@@ -45,16 +43,9 @@ namespace Game.Tests
             Run("click SlotPrefab(Clone)/DeleteButton", "wait 0.1");
             AfterDelete = Screen();
             SlotOneFileAfterDelete = File.Exists(Path.Combine(PCHandler.SaveLocation, "Slot_1.save"));
-            // The typed "NAME#2" is cut by the comment sign, so the second slot is clicked here.
-            EventSystem.current.Click(GamePlayer.Find("SlotPrefab(Clone)#2"));
-            // The scene's toggle group, which the player does not wire yet.
-            CharacterInformationPanel panel = menu.CharacterSelectionScreen.CharacterInfoPanel;
-            ExposedButton[] toggles = { panel.DeckToggle, panel.HighscoreToggle, panel.RewardToggle };
-            Array.ForEach(toggles, t => t.ToggleGroup.AddRange(toggles));
-            Run("wait 0.1", "click CharacterInfoPanel/HighscoreToggle", "wait 0.1");
+            Run("click SlotPrefab(Clone)#2", "wait 0.1", "click CharacterInfoPanel/HighscoreToggle", "wait 0.1");
             KnightScores = Screen();
-            GamePlayer.Find("CharacterList/ItemListParent/ItemPrefab(Clone)#2").GetComponent<DynamicItemListElement>().OnPointerClick(null);
-            Run("wait 0.1");
+            Run("click CharacterList/ItemListParent/ItemPrefab(Clone)#2", "wait 0.1");
             RogueScores = Screen();
             Run("click CharacterSelectionScreen/StartButton", "wait 0.5", "click DebtLevelChooser/MaxButton", "click DebtLevelChooser/RightButton");
             Debt = Screen();
