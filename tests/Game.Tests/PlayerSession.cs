@@ -10,10 +10,13 @@ namespace Game.Tests
     /// </summary>
     public class PlayerSession
     {
-        /// <summary>From the start menu through save slot 1, the first fighter, debt level 0 and the lucky paws to floor 1's map.</summary>
+        /// <summary>
+        /// From the start (the intro, when it plays, skipped) through save slot 1, the first fighter, debt
+        /// level 0 and the lucky paws to floor 1's map.
+        /// </summary>
         public static readonly string[] NewRun =
         {
-            "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
+            "wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
             "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
             "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
         };
