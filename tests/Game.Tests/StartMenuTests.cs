@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Platforms;
 using Platforms.Handler;
+using Platforms.Persistency;
 using UI;
 using UnityEngine;
 using Xunit;
@@ -102,6 +103,38 @@ namespace Game.Tests
             Assert.Equal("Rogue", Gameplay.Game.Instance.Data.Fighter.Setting.name);
             Assert.Equal(2, Gameplay.Game.Instance.Data.SaveSlot);
             Assert.Equal(0, Gameplay.Game.Instance.Data.DifficultyLevel);
+        }
+    }
+
+    public class DailyChallengeTests
+    {
+        /// <summary>
+        /// Locked until ten fighters have a completed run; then the entry rolls the day's fighter, deck,
+        /// perks and paws, and Start begins a daily challenge run with them.
+        /// </summary>
+        [Fact]
+        public void DailyChallengeUnlocksAfterTenCompletedRunsAndStartsTheDaysRun()
+        {
+            PlayerSession locked = new PlayerSession();
+            locked.Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)",
+                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
+            Assert.Contains("CharacterSelectionScreen/UnlockLabel: Win 10 runs to unlock.", locked.Screen());
+            Assert.Contains("CharacterSelectionScreen/StartButton [button, disabled]", locked.Screen());
+
+            PlayerSession session = new PlayerSession();
+            for (int i = 0; i < 10; i++)
+            {
+                Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData("Fighter" + i, 0,
+                    Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<Gameplay.Items.Settings.PickupItemSetting>()));
+            }
+            session.Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)",
+                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
+            Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Daily challenge", session.Screen());
+            session.Run("click CharacterSelectionScreen/StartButton", "wait 2");
+
+            Gameplay.GameData data = Gameplay.Game.Instance.Data;
+            Assert.Equal(Gameplay.Difficulty.EGameMode.DailyChallenge, data.GameMode);
+            Assert.Contains(data.Perks, p => p.Setting == Runtime.Configuration.DefaultDailyChallengePerk);
         }
     }
 }
