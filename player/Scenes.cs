@@ -7,8 +7,10 @@ using Gameplay.Items;
 using Platforms;
 using Rewired.Integration.UnityUI;
 using UI;
+using UI.TabbedPopup;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -40,6 +42,10 @@ namespace Player
             // An empty slot's label is part of what the slot shows while empty.
             SaveSlotDisplay slot = startMenu.SaveSlotScreen.SlotPrefab;
             Reparent(slot.EmptyDisplay, slot.EmptyLabel);
+            // The compendium's category tabs and sticker page carry its geometry (see BuildCompendium).
+            BuildCompendium(startMenu.CompendiumScreen);
+            // The start scene holds the analytics starter beside the menu: it starts the cloud services once.
+            new GameObject("Analytics").AddComponent<Analytics.AnalyticsEnabler>();
         }
 
         public static void BuildMainScene()
@@ -64,6 +70,19 @@ namespace Player
             game.PachinkoMachine.ClawPrefab = AssetLoader.Get<PachinkoClaw>("PachinkoClawPrefab");
             game.SlotMachine.RewardItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
             game.TumblerMachine.ItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
+            // The popup window's three tab slots (reward, deck, stats): a button with its icon and background each.
+            for (int i = 1; i <= 3; i++)
+            {
+                ExposedButton tab = Child<ExposedButton>(game.PopupWindow.gameObject, "Tab" + i);
+                Placeholders.Fill(tab.gameObject);
+                game.PopupWindow.Tabs.Add(new TabSettings { TabButton = tab, ButtonSprite = Child<Image>(tab.gameObject, "Icon"), ButtonBackground = Child<Image>(tab.gameObject, "Background").gameObject });
+            }
+            // A buy button's label is an abstract Graphic, which no placeholder fills: it is the button's text.
+            foreach (BuyButton buy in game.GetComponentsInChildren<BuyButton>(true).Append(game.RewardSelectionTabPrefab.RerollButton))
+            {
+                buy.ButtonLabel = Child<TMPro.TextMeshProUGUI>(buy.gameObject, "ButtonLabel");
+            }
+            BuildCompendium(game.PauseScreen.Compendium);
         }
 
         /// <summary>
@@ -75,9 +94,31 @@ namespace Player
             Runtime runtime = Create<Runtime>("Runtime");
             runtime.ActiveConfiguration = AssetLoader.Get<GameConfiguration>("GameConfiguration");
             HideScreens(runtime.gameObject);
+            // The scene holds these beside the Runtime: a later scene's Runtime hands them to the first and destroys itself.
+            foreach (Component shared in new Component[] { runtime.MouseToolTip, runtime.ConfirmationPopup, runtime.InputPopup, runtime.ItemDetails, runtime.NotificationScreen, runtime.Camera })
+            {
+                shared.transform.SetParent(null);
+            }
             GameObject events = new GameObject("EventSystem");
             events.AddComponent<EventSystem>();
             events.AddComponent<RewiredStandaloneInputModule>();
+        }
+
+        /// <summary>
+        /// The compendium's category tabs (the screen reads their height and category) and its sticker
+        /// page's size, in which the stickers are laid out.
+        /// </summary>
+        private static void BuildCompendium(CompendiumScreen compendium)
+        {
+            foreach (ECompendiumCategory category in Enum.GetValues(typeof(ECompendiumCategory)))
+            {
+                CompendiumCategoryButton tab = Child<CompendiumCategoryButton>(compendium.CategoryButtonParent.gameObject, category + "Tab");
+                tab.Category = category;
+                tab.Button = Child<ExposedButton>(tab.gameObject, "Button");
+                Placeholders.Fill(tab.Button.gameObject);
+                compendium.AllButtons.Add(tab);
+            }
+            compendium.StickerList.ItemParent.sizeDelta = new Vector2(1600, 900);
         }
 
         /// <summary>

@@ -1495,7 +1495,7 @@ namespace Gameplay
 				PopupWindow.AddTab(deckTab);
 				PopupWindow.AddTab(statsTab, false);
 
-				yield return PopupWindow.ShowAndWait();
+				yield return PopupWindow.ShowAndWait(true);
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace Gameplay
 			CollectedItem = null;
 
 			_gamblingCoupons = 0;
-			_gamblingCost = Game.Instance.CalculateLuckyWheelCost();
+			_gamblingCost = Game.Instance.CalculatePachinkoCost();
 
 			var price = _gamblingCoupons > 0 ? 0 : _gamblingCost;
 			StartButton.Init(Configuration.MainCurrency, price);

@@ -202,7 +202,6 @@ namespace UI
                 Inventory.AddItem(AfterItem.Item);
 
                 Game.Instance.RegisterChosenItem(AfterItem.Item.Setting);
-                Game.Instance.RegisterChosenItem(AfterItem.Item.Setting);
 
                 // The game data is replaced with the updated inventory before the achievement
                 // check reads it.

@@ -57,7 +57,7 @@ namespace UI.TabbedPopup
         /// Takes the first inactive slot; when all slots are in use the content is ignored and
         /// stays active.
         /// </summary>
-        public void AddTab(TabbedPopupWindowContent content, bool select = false)
+        public void AddTab(TabbedPopupWindowContent content, bool select = true)
         {
             TabSettings freeTab = Tabs.FirstOrDefault(t => !t.IsActive);
 

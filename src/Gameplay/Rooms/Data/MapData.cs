@@ -178,7 +178,7 @@ namespace Gameplay.Rooms.Data
         /// </summary>
         public void GenerateExitNodes()
         {
-            Game.Instance.Data.FoughtBosses.AddRange(SpawnedBosses);
+            Game.Instance.Data.FoughtBosses.AddRange(SpawnedBosses.Except(Game.Instance.Data.FoughtBosses));
             var width = Map.GetLength(0);
             var height = Map.GetLength(1);
             List<string> bosses = new List<string>();

@@ -1,0 +1,128 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using Gameplay;
+using Gameplay.Abilities;
+using Gameplay.Abilities.StatusEffects;
+using Gameplay.Enemies;
+using Gameplay.Items;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A new run walked from floor 1's map into its fight room (right, down): fights played out with the
+    /// claw, and the rules that decide damage, block and status effects checked on the room's combatants.
+    /// </summary>
+    public class CombatTests
+    {
+        private readonly PlayerSession _run = new PlayerSession();
+        private Dungeon Dungeon => Gameplay.Game.Instance.Dungeon;
+
+        public CombatTests()
+        {
+            _run.Run(PlayerSession.NewRun);
+            _run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+        }
+
+        private void Play(IEnumerator routine)
+        {
+            Dungeon.StartCoroutine(routine);
+            _run.Run("wait 0.5");
+        }
+
+        private bool FightOver => Dungeon.Enemies == null || Dungeon.Enemies.Count == 0 || Gameplay.Game.Instance.Data.Fighter.Health < 1;
+
+        [Fact]
+        public void SwordsFromTheClawWinTheFightAndTheEnemyPaysCoins()
+        {
+            ClawMachine machine = Gameplay.Game.Instance.ClawMachine;
+            Assert.Equal("FightRoom", Dungeon.CurrentRoom.Setting.name);
+            double coins = Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency);
+            for (int step = 0; step < 3000 && !FightOver; step++)
+            {
+                _run.Run("wait 0.1");
+                if (machine.CurrentClaw == null || !machine.CurrentClaw.SpawnMovementDone || machine.ClawMachineBox == null)
+                {
+                    continue;
+                }
+                float x = machine.CurrentClaw.Slider.position.x;
+                PickupItem sword = machine.CurrentItems.Where(i => i.Data.Setting.name == "Sword").OrderBy(i => Math.Abs(i.transform.position.x - x)).FirstOrDefault();
+                if (sword != null)
+                {
+                    float distance = sword.transform.position.x - x;
+                    string seconds = (Math.Abs(distance) / machine.CurrentClaw.Data.Setting.HorizontalSpeed / Time.timeScale).ToString(CultureInfo.InvariantCulture);
+                    _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
+                }
+                _run.Run("press DropClaw", "wait 3");
+            }
+            Assert.Empty(Dungeon.Enemies);
+            Assert.True(Gameplay.Game.Instance.Data.Fighter.Health > 0);
+            Assert.True(Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency) > coins);
+            _run.Run("wait 3");
+            Assert.Contains("RewardSelectionTabPrefab(Clone)/TitleText", _run.Screen());
+        }
+
+        [Fact]
+        public void EnemiesAttackUntilTheFighterFallsAndTheRunIsOver()
+        {
+            Gameplay.Game.Instance.Data.Fighter.Health = 3;
+            for (int turn = 0; turn < 40 && !FightOver; turn++)
+            {
+                _run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
+            }
+            Assert.Equal(0, Gameplay.Game.Instance.Data.Fighter.Health);
+            _run.Run("wait 5");
+            Assert.True(Gameplay.Game.Instance.GameOverScreen.IsShown());
+        }
+
+        [Fact]
+        public void BlockAbsorbsDamageFirstUnlessArmorIsIgnored()
+        {
+            Enemy enemy = Dungeon.Enemies[0];
+            enemy.Data.MaxHealth = enemy.Data.Health = 100;
+            enemy.Data.Block = 5;
+            Play(enemy.GetAttacked(Dungeon.Fighter, 12, false, true, false, new System.Random(1)));
+            Assert.Equal(0, enemy.Data.Block);
+            Assert.Equal(93, enemy.Data.Health);
+
+            enemy.Data.Block = 5;
+            Play(enemy.GetAttacked(Dungeon.Fighter, 3.5, true, true, false, new System.Random(1)));
+            Assert.Equal(5, enemy.Data.Block);
+            Assert.Equal(90, enemy.Data.Health);
+        }
+
+        [Fact]
+        public void PoisonHurtsPerStackThroughBlockAtTurnEndAndLosesAStack()
+        {
+            Enemy enemy = Dungeon.Enemies[0];
+            StatusEffectSetting poison = AssetLoader.Get<StatusEffectSetting>("Poison");
+            enemy.Data.MaxHealth = enemy.Data.Health = 100;
+            enemy.Data.Block = 10;
+            Play(enemy.ApplyStatusEffect(Dungeon.Fighter, poison, 3, new System.Random(1), true));
+            Assert.Equal(3, enemy.GetStatusEffectCount(poison));
+
+            Play(enemy.ExecuteStatusEffects(AbilityTriggerType.OnTurnEnd, new System.Random(1)));
+            Assert.Equal(97, enemy.Data.Health);
+            Assert.Equal(10, enemy.Data.Block);
+            Assert.Equal(2, enemy.GetStatusEffectCount(poison));
+        }
+
+        [Fact]
+        public void AWhistleCallsAPupThatBitesAtTurnEnd()
+        {
+            foreach (Enemy enemy in Dungeon.Enemies)
+            {
+                enemy.Data.MaxHealth = enemy.Data.Health = 100;
+                enemy.Data.Block = 0;
+            }
+            Play(Dungeon.Fighter.Use(AssetLoader.Get<Gameplay.Items.Settings.PickupItemSetting>("Whistle").GenerateData(), new System.Random(1)));
+            Assert.Equal("Pup", Assert.Single(Dungeon.Pets).PetData.Setting.name);
+
+            Play(Dungeon.PlayerTurnEnd());
+            Assert.Equal(2, Dungeon.Enemies.Sum(e => 100 - e.Data.Health));
+        }
+    }
+}
