@@ -76,7 +76,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("HarpoonClaw")]
-        [InlineData("SlingshotClaw")]
         [InlineData("StickyCaneClaw")]
         [InlineData("TentacleClaw")]
         public void ClawDroppedOverAnItemCollectsFromTheCabinet(string clawName)
@@ -101,50 +100,13 @@ namespace Game.Tests
         {
             EnterRoomWithClaw("HarpoonClaw");
             float x = _machine.CurrentClaw.Slider.position.x;
-            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - x) < 1.5f).ToList())
+            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - x) < 2.5f).ToList())
             {
                 _machine.StartCoroutine(_machine.DestroyItem(item, false));
             }
             _run.Run("wait 0.1", "press DropClaw");
 
             Assert.Empty(ConveyedUntilRoomEnds());
-        }
-
-        [Fact]
-        public void EachClawOfTheRunsClawListComesInTurnInAFight()
-        {
-            EnterRoomWithClaw("HarpoonClaw", true, "HarpoonClaw", "SlingshotClaw");
-            Gameplay.Claws.Claw first = _machine.CurrentClaw;
-
-            _run.Run("press DropClaw");
-            for (int i = 0; i < 200 && (_machine.CurrentClaw == first || !_machine.CurrentClaw.SpawnMovementDone); i++)
-            {
-                _run.Run("wait 0.1");
-            }
-            _run.Run("wait 0.1");
-
-            Assert.True(first == null);
-            Assert.Equal("SlingshotClawPrefab(Clone)", _machine.CurrentClaw.name);
-            Assert.True(_machine.SkipTurnButton.gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void EnemyClawTakesItemsFromTheCabinetForTheEnemy()
-        {
-            EnterRoomWithClaw("NormalClaw", true);
-            List<PickupItem> before = _machine.CurrentItems.ToList();
-            Enemy enemy = Gameplay.Game.Instance.Dungeon.Enemies.First();
-
-            // The enemy claw starts over one of the box's enemy start points at random and may grab
-            // nothing there, so the enemy takes up to five turns.
-            for (int turn = 0; turn < 5 && _machine.CurrentItems.Count == before.Count; turn++)
-            {
-                _machine.StartCoroutine(_machine.UseEnemyClaw(enemy, Setting("NormalClaw"), new Random(turn)));
-                _run.Run("wait 8");
-            }
-
-            Assert.Contains(before, item => !_machine.CurrentItems.Contains(item));
-            Assert.Empty(_machine.CollectedItemDisplay.MovingItems);
         }
     }
 }

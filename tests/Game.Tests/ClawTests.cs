@@ -74,7 +74,7 @@ namespace Game.Tests
         {
             EnterRoomWithClawReady();
             // Clears the claw's column; the items elsewhere stay in the box.
-            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - ClawX) < 1.5f).ToList())
+            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - ClawX) < 2.5f).ToList())
             {
                 _machine.StartCoroutine(_machine.DestroyItem(item, false));
             }

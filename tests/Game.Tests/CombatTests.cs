@@ -60,8 +60,9 @@ namespace Game.Tests
             }
             Assert.Empty(Dungeon.Enemies);
             Assert.True(Gameplay.Game.Instance.Data.Fighter.Health > 0);
-            Assert.True(Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency) > coins);
+            // The coins are paid halfway through the death animation, after the enemy has left the list.
             _run.Run("wait 3");
+            Assert.True(Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency) > coins);
             Assert.Contains("RewardSelectionTabPrefab(Clone)/TitleText", _run.Screen());
         }
 

@@ -20,7 +20,7 @@ namespace Game.Tests
 
         private static readonly string[] Resume =
         {
-            "wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)", "wait 5",
+            "click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)", "wait 5",
         };
 
         private static MapData Map => Gameplay.Game.Instance.Data.MapData;

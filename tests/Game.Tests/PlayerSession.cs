@@ -6,17 +6,14 @@ namespace Game.Tests
 {
     /// <summary>
     /// The player started in-process, as a person starts it, driven by the README's typed commands.
-    /// Each session begins with a fresh data folder unless told to keep the last one.
+    /// Each session begins at the start menu, with a fresh data folder unless told to keep the last one.
     /// </summary>
     public class PlayerSession
     {
-        /// <summary>
-        /// From the start (the intro, when it plays, skipped) through save slot 1, the first fighter, debt
-        /// level 0 and the lucky paws to floor 1's map.
-        /// </summary>
+        /// <summary>From the start menu through save slot 1, the first fighter, debt level 0 and the lucky paws to floor 1's map.</summary>
         public static readonly string[] NewRun =
         {
-            "wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
+            "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
             "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton",
             "wait 0.5", "click LuckyPawSelectionScreen/StartButton", "wait 2",
         };
@@ -38,6 +35,8 @@ namespace Game.Tests
             }
             Player = new GamePlayer(Output);
             Player.Start();
+            // The intro plays at the first start of the process: skipped, so every session begins at the menu.
+            Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1");
         }
 
         public void Run(params string[] lines)

@@ -89,7 +89,15 @@ namespace Game.Tests
                 {
                     PickupItem sword = Machine.CurrentItems.Where(i => i.Data.Setting.name == "Sword")
                         .OrderBy(i => Math.Abs(i.transform.position.x - Machine.CurrentClaw.Slider.position.x)).FirstOrDefault();
-                    DropOn(sword ?? Machine.CurrentItems.First());
+                    PickupItem target = sword ?? Machine.CurrentItems.FirstOrDefault();
+                    if (target != null)
+                    {
+                        DropOn(target);
+                    }
+                    else
+                    {
+                        _run.Run("click Game/ClawMachine/SkipTurnButton");
+                    }
                     _run.Run("wait 3");
                 }
             }

@@ -116,7 +116,7 @@ namespace Game.Tests
         public void DailyChallengeUnlocksAfterTenCompletedRunsAndStartsTheDaysRun()
         {
             PlayerSession locked = new PlayerSession();
-            locked.Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)",
+            locked.Run("click StartGameButton", "click SlotPrefab(Clone)",
                 "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
             Assert.Contains("CharacterSelectionScreen/UnlockLabel: Win 10 runs to unlock.", locked.Screen());
             Assert.Contains("CharacterSelectionScreen/StartButton [button, disabled]", locked.Screen());
@@ -127,7 +127,7 @@ namespace Game.Tests
                 Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData("Fighter" + i, 0,
                     Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<Gameplay.Items.Settings.PickupItemSetting>()));
             }
-            session.Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1", "click StartGameButton", "click SlotPrefab(Clone)",
+            session.Run("click StartGameButton", "click SlotPrefab(Clone)",
                 "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
             Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Daily challenge", session.Screen());
             session.Run("click CharacterSelectionScreen/StartButton", "wait 2");
