@@ -409,10 +409,10 @@ namespace Gameplay
             DefaultClaw = fighter.DefaultClaw;
             
             //generate first room
+            FoughtBosses = new List<string>();
             var startMapSetting = MapData.GetNextMap(null, new List<EMapType>(), new List<MapSetting>(), 1, rng);
             VisitedMaps = new List<EMapType> { startMapSetting.MapType };
             MapData = startMapSetting.GenerateData(rng, 1, VisitedMaps, new List<string>());
-            FoughtBosses = new List<string>();
 
             //init fixed values
             PetDamageMultiplier = 1;

@@ -94,9 +94,8 @@ public class TumblerMachine : MonoBehaviour
         if (missingItems > 0)
         {
             // Outputs fewer than the reward count are made up from the front of the reward list,
-            // so leaving early still yields exactly _rewardCount items. The range would throw if
-            // missingItems exceeded the list size.
-            items.AddRange(_rewards.GetRange(0, missingItems));
+            // skipping those already won, so leaving early still yields _rewardCount items.
+            items.AddRange(_rewards.Except(items).Take(missingItems));
         }
         
         return items;

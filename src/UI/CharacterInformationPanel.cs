@@ -233,7 +233,7 @@ namespace UI
 				this.DeckPopup.AddTab(tab, true);
 
 				// The coroutine runs until the popup closes.
-				yield return this.DeckPopup.ShowAndWait();
+				yield return this.DeckPopup.ShowAndWait(true);
 			}
 		}
 		

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gameplay;
@@ -122,7 +123,7 @@ namespace UI
             EffectList.DestroyAllChildren();
             SelectionSprite.gameObject.SetActive(false);
 
-            if (_combatants != null && _combatants.Count > _selectedIndex)
+            if (_combatants != null && _selectedIndex >= 0 && _combatants.Count > _selectedIndex)
             {
                 Combatant combatant = _combatants[_selectedIndex];
                 _selectedCombatant = combatant;
@@ -170,7 +171,7 @@ namespace UI
                 EffectListItem healthItem = Instantiate(EffectItemPrefab, EffectList);
                 // Health is always listed; Block and Strength only when above zero.
                 StatSetting healthSetting = Configuration.Stats.First(s => s.Stat == EStatType.Health);
-                healthItem.Init(healthSetting.Icon, healthSetting.Name.ToString(), combatant.Data.Health.ToCompactNumberString(), healthSetting.Description.ToString(), Color.clear);
+                healthItem.Init(healthSetting.Icon, healthSetting.Name.ToString(), Math.Ceiling(combatant.Data.Health).ToCompactNumberString(), healthSetting.Description.ToString(), Color.clear);
                 healthItem.NameLabel.color = healthSetting.TextColor;
 
                 if (combatant.Data.Block > 0)

@@ -648,7 +648,7 @@ namespace Gameplay.Items {
 				if (!Data.ActiveEffects.Any(e => (allowDuplicatesFromSameSource || e.Sources.Contains(source)) && e.Setting == effect)) {
 					ItemEffectData effectData = effect.GenerateData();
 					Data.AddEffect(source, effectData);
-					ApplyItemModifications(effectData);
+					ApplyItemModifications(Data.ActiveEffects.First(e => e.Setting == effect));
 				}
 			}
 		}

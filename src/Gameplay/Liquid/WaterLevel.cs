@@ -157,7 +157,7 @@ namespace Gameplay.Liquid
                         {
                             item.ChangeData(
                                 _setting.ItemReplacement.GenerateData(),
-                                _setting.KeepItemColliders);
+                                keepCollider: _setting.KeepItemColliders);
                         }
                         break;
                 }
