@@ -180,7 +180,7 @@ namespace Player
             return (int)field.GetValue(null);
         }
 
-        private static string FindAssets()
+        public static string FindAssets()
         {
             string configured = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR");
             if (!string.IsNullOrEmpty(configured))

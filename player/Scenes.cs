@@ -39,6 +39,14 @@ namespace Player
             {
                 tab.ToggleGroup.AddRange(tabs);
             }
+            // The deck popup's one tab slot: the deck.
+            AddTabSlots(panel.DeckPopup, 1);
+            // The character screen is the navigation layer its deck popup and list focus check for.
+            UnityEngine.Object.Destroy(characterSelection.Layer.gameObject);
+            characterSelection.Layer = MakeLayer(characterSelection);
+            // The skin popup reads the pick from its own item list's selection group.
+            ItemSelectionPopup skins = characterSelection.FighterDisplay.SkinSelectionPopup;
+            skins.SelectionGroup = skins.ItemList.SelectionGroup;
             // An empty slot's label is part of what the slot shows while empty.
             SaveSlotDisplay slot = startMenu.SaveSlotScreen.SlotPrefab;
             Reparent(slot.EmptyDisplay, slot.EmptyLabel);
@@ -65,18 +73,29 @@ namespace Player
                 point.transform.localPosition = new Vector3(x, 0, 0);
                 conveyor.ItemRollPoints.Add(point.transform);
             }
+            // The claw machine overview shows the item hovered or picked in its own item list's selection group.
+            game.ClawMachineOverview.Group = game.ClawMachineOverview.Items.SelectionGroup;
             // The prefabs with geometry come from the content.
             game.PachinkoMachine.ItemPrefab = AssetLoader.Get<PachinkoItem>("PachinkoItemPrefab");
             game.PachinkoMachine.ClawPrefab = AssetLoader.Get<PachinkoClaw>("PachinkoClawPrefab");
             game.SlotMachine.RewardItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
             game.TumblerMachine.ItemPrefab = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
-            // The popup window's three tab slots (reward, deck, stats): a button with its icon and background each.
-            for (int i = 1; i <= 3; i++)
-            {
-                ExposedButton tab = Child<ExposedButton>(game.PopupWindow.gameObject, "Tab" + i);
-                Placeholders.Fill(tab.gameObject);
-                game.PopupWindow.Tabs.Add(new TabSettings { TabButton = tab, ButtonSprite = Child<Image>(tab.gameObject, "Icon"), ButtonBackground = Child<Image>(tab.gameObject, "Background").gameObject });
-            }
+            game.FortuneTellerUI.RewardItemDisplay = AssetLoader.Get<PhysicalRewardItem>("RewardItemPrefab");
+            // The fortune teller's looks come from the content (no fighter is the teller, so the stand-in shows for none), drawn at full size.
+            FortuneTellerChoiceUI teller = game.FortuneTellerUI.ChoiceUI;
+            teller.FiffyNPC = AssetLoader.Get<Gameplay.NPCs.NPCSetting>("FortuneTeller");
+            teller.StandinNPC = AssetLoader.Get<Gameplay.NPCs.NPCSetting>("Croupier");
+            teller.FiffyScale = teller.StandinScale = 1;
+            // The token choice and the room are navigation layers: the teller is drawn while the choice is the current one.
+            MakeLayer(teller);
+            MakeLayer(game.FortuneTellerUI);
+            // The room reads the card picked in its card list's selection group.
+            game.FortuneTellerUI.SelectionGroup = game.FortuneTellerUI.FortuneCardList.SelectionGroup;
+            // The secret door shows the three door items it asks for, a slot each.
+            game.SecretBossDoorUI.ItemDisplays = Enumerable.Range(1, 3).Select(i => Child<ItemDisplay>(game.SecretBossDoorUI.gameObject, "DoorItem" + i)).ToArray();
+            Array.ForEach(game.SecretBossDoorUI.ItemDisplays, d => Placeholders.Fill(d.gameObject));
+            // The popup window's three tab slots: reward, deck, stats.
+            AddTabSlots(game.PopupWindow, 3);
             // A buy button's label is an abstract Graphic, which no placeholder fills: it is the button's text.
             foreach (BuyButton buy in game.GetComponentsInChildren<BuyButton>(true).Append(game.RewardSelectionTabPrefab.RerollButton))
             {
@@ -152,6 +171,29 @@ namespace Player
             {
                 child.transform.SetParent(parent, false);
             }
+        }
+
+        /// <summary>A popup's tab slots: a button with its icon and background each.</summary>
+        private static void AddTabSlots(TabbedPopupWindow popup, int count)
+        {
+            for (int i = 1; i <= count; i++)
+            {
+                ExposedButton tab = Child<ExposedButton>(popup.gameObject, "Tab" + i);
+                Placeholders.Fill(tab.gameObject);
+                popup.Tabs.Add(new TabSettings { TabButton = tab, ButtonSprite = Child<Image>(tab.gameObject, "Icon"), ButtonBackground = Child<Image>(tab.gameObject, "Background").gameObject });
+            }
+        }
+
+        /// <summary>The panel is a navigation layer holding its buttons (in place of a blank layer each).</summary>
+        private static NavigationLayer MakeLayer(Component panel)
+        {
+            NavigationLayer layer = panel.gameObject.AddComponent<NavigationLayer>();
+            foreach (ExposedButton button in panel.GetComponentsInChildren<ExposedButton>(true).Where(b => b.Layer != null && b.Layer.transform.parent == b.transform))
+            {
+                UnityEngine.Object.Destroy(button.Layer.gameObject);
+                button.Layer = layer;
+            }
+            return layer;
         }
 
         private static T Child<T>(GameObject parent, string name) where T : Component

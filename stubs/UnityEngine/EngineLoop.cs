@@ -81,6 +81,7 @@ namespace UnityEngine
             Lifecycle.ProcessDestroys();
             Application.HasQuit = false;
             Application._persistentDataPath = null;
+            Physics2D.gravity = new Vector2(0f, -9.81f);
         }
 
         /// <summary>Runs frames until that much unscaled time has passed.</summary>

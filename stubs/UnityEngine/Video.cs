@@ -1,4 +1,4 @@
-// Stand-in for the engine's video playback (UnityEngine.Video): a clip plays for its length of game time, then raises loopPointReached.
+// Stand-in for the engine's video playback (UnityEngine.Video): a clip plays for its length of real (unscaled) time, as a paused game still shows its videos, then raises loopPointReached.
 using System;
 using System.Collections.Generic;
 
@@ -95,7 +95,7 @@ namespace UnityEngine.Video
             {
                 return;
             }
-            _playTime += Time.deltaTime;
+            _playTime += Time.unscaledDeltaTime;
             if (_playTime >= clip.length)
             {
                 _playing = false;

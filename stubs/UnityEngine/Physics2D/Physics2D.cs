@@ -274,13 +274,26 @@ namespace UnityEngine
                     }
                     List<int> inside = _own[b].Where(i => !_colliders[i].usedByEffector
                         && (!e.useColliderMask || (e.colliderMask & (1 << _colliders[i].gameObject.layer)) != 0)
-                        && region.Any(r => LayersCollide(_colliders[r], _colliders[i]) && Meet(_colliders[r], _boxes[r], _colliders[i], _boxes[i], ContactGap))).ToList();
+                        && region.Any(r => LayersCollide(_colliders[r], _colliders[i]) && InRegion(r, i))).ToList();
                     if (inside.Count > 0)
                     {
                         b._force += Push(e, region, b, inside);
                         b._asleep = false;
                     }
                 }
+            }
+
+            /// <summary>A turned box region is tested in its own frame (a wind stream is not its bounds).</summary>
+            private bool InRegion(int r, int i)
+            {
+                Collider2D c = _colliders[r];
+                if (c.IsCircle || c is PolygonCollider2D)
+                {
+                    return Meet(c, _boxes[r], _colliders[i], _boxes[i], ContactGap);
+                }
+                Vector2 local = Rotate(_boxes[i].center - c.Center, -c.Angle);
+                Vector2 half = Vector2.Scale(c.HalfSize, c.Scale2());
+                return Math.Abs(local.x) < half.x + _boxes[i].width / 2f && Math.Abs(local.y) < half.y + _boxes[i].height / 2f;
             }
 
             private Vector2 Push(Effector2D e, List<int> region, Rigidbody2D b, List<int> inside)
@@ -539,7 +552,7 @@ namespace UnityEngine
                     }
                     Vector2 velocity = momentum / total;
                     group.ForEach(b => b._stepVelocity = velocity);
-                    Move(group, velocity * _dt, ref velocity);
+                    Move(group, velocity * _dt, ref velocity, true);
                     group.ForEach(b => b.linearVelocity = velocity);
                 }
             }
@@ -549,7 +562,7 @@ namespace UnityEngine
             /// that it did not already overlap (that velocity component becomes zero); two circles
             /// meet along the line between their centres.
             /// </summary>
-            private Vector2 Move(List<Rigidbody2D> group, Vector2 delta, ref Vector2 velocity)
+            private Vector2 Move(List<Rigidbody2D> group, Vector2 delta, ref Vector2 velocity, bool free = false)
             {
                 List<int> mine = group.SelectMany(b => _own[b]).Where(Solid).ToList();
                 Rect reach = mine.Count == 0 ? default : mine.Select(i => _boxes[i]).Aggregate(Union);
@@ -581,6 +594,23 @@ namespace UnityEngine
                         {
                             velocity -= normal * into;
                         }
+                    }
+                }
+                // A falling circle resting on a box's corner, its centre past the edge, rolls off that edge.
+                float down = Math.Sign(gravity.y * group[0].gravityScale);
+                foreach (int m in free && down != 0f ? mine.Where(i => _colliders[i].IsCircle) : new List<int>())
+                {
+                    foreach (int o in others.Where(i => !_colliders[i].IsCircle && LayersCollide(_colliders[m], _colliders[i])))
+                    {
+                        Rect a = _boxes[m];
+                        Rect b = _boxes[o];
+                        float gap = down < 0f ? a.yMin - b.yMax : b.yMin - a.yMax;
+                        if (Math.Abs(gap) > ContactGap || a.xMin >= b.xMax || b.xMin >= a.xMax || (a.center.x >= b.xMin && a.center.x <= b.xMax))
+                        {
+                            continue;
+                        }
+                        Vector2 unused = velocity;
+                        moved += Sweep(group, mine, others, new Vector2(a.center.x > b.xMax ? b.xMax - a.xMin : b.xMin - a.xMax, 0f), ref unused);
                     }
                 }
                 return moved;
