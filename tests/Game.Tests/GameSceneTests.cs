@@ -102,5 +102,79 @@ namespace Game.Tests
             run.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 2");
             Assert.Contains("StartMenu/StartGameButton", run.Screen());
         }
+
+        [Fact]
+        public void AFallenFighterLosesTheSaveSeesTheRunAndRestarts()
+        {
+            PlayerSession run = new PlayerSession(assets: PlayerSession.ContentCopy(("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 1")));
+            run.Run(PlayerSession.NewRun);
+            run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            Assert.True(Runtime.PlatformHandler.HasSave(1));
+            for (int turn = 0; turn < 30 && !Gameplay.Game.Instance.GameOverScreen.IsShown(); turn++)
+            {
+                run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
+            }
+            Assert.False(Runtime.PlatformHandler.HasSave(1));
+            // The screen pauses the game, so the outro video is skipped.
+            run.Run("click Game/VideoPlayer/SkipButton", "wait 1", "click HiddenButtonParent/StatsButton", "wait 0.5");
+            string screen = run.Screen();
+            Assert.Contains("GameOverScreen/Title: Game over", screen);
+            Assert.Contains("GameOverScreen/FloorLabel: Floor 1", screen);
+            Assert.Contains("GameOverScreen/DebtLevelLabel: Debt 0", screen);
+            Assert.Contains("GameOverScreen/TimeLabel: 0h ", screen);
+            Assert.Contains("GameOverScreen/StatList/ItemListParent/ItemPrefab(Clone)/Label: Floor reached", screen);
+
+            run.Run("click GameOverScreen/RestartRunButton", "wait 3");
+            Assert.Equal(new UnityEngine.Vector2Int(1, 2), Map.CurrentMapPosition);
+            Assert.Equal(1, Gameplay.Game.Instance.Data.Fighter.Health);
+            Assert.Contains(Runtime.Progress.ProgressData.FloorRecords, r => r.FighterId == "Knight");
+        }
+
+        /// <summary>A copy whose floor 1 fight room holds a one-health boss and ends the run, and a Knight with swords only.</summary>
+        private static PlayerSession AtRunEnd()
+        {
+            PlayerSession run = new PlayerSession(assets: PlayerSession.ContentCopy(
+                ("Maps/StartMap.json", "\"Empty\", \"Fight\", \"Nothing\"]", "\"Empty\", \"Bossfight\", \"Nothing\"]"),
+                ("Config/GameConfiguration.json", "\"EndFloor\": 5", "\"EndFloor\": 1"),
+                ("Enemies/Dragon.json", "\"BaseHealth\": 80", "\"BaseHealth\": 1"),
+                ("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 500"),
+                ("Decks/KnightDeck.json", "\"FluffCount\": 5", "\"FluffCount\": 0"), ("Decks/KnightDeck.json", "@Shield", "@Sword"),
+                ("Decks/KnightDeck.json", "@Bandage", "@Sword"), ("Decks/KnightDeck.json", "@Dumbbell", "@Sword")));
+            run.Run(PlayerSession.NewRun);
+            run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            Assert.Equal(Gameplay.Rooms.EMapTileType.Bossfight, Map.CurrentMapTile.Type);
+            for (int drop = 0; drop < 40 && !Gameplay.Game.Instance.RunEndScreen.IsShown(); drop++)
+            {
+                run.Run("press DropClaw", "wait 4");
+            }
+            run.Run("click Game/VideoPlayer/SkipButton", "wait 1");
+            return run;
+        }
+
+        [Fact]
+        public void TheRunEndAfterTheLastBossContinuesIntoEndlessFloors()
+        {
+            PlayerSession run = AtRunEnd();
+            string screen = run.Screen();
+            Assert.Contains("RunEndScreen/PawItemDisplay/NameLabel: ", screen);
+            Assert.Contains("RunEndScreen/DebtLevelLabel: Debt level 1 unlocked", screen);
+            run.Run("click RunEndScreen/StartButton", "wait 3", "click RewardSelectionTabPrefab(Clone)/SkipButton", "wait 4");
+            Assert.Equal(2, Map.Floor);
+            Assert.Contains("Game/MapUI/FloorLabel: Floor 2/∞", run.Screen());
+            // The floor 1 boss counts as fought.
+            Assert.Contains("Dragon", Gameplay.Game.Instance.Data.FoughtBosses);
+        }
+
+        [Fact]
+        public void TheRunEndExitShowsTheWinAndTheHighscore()
+        {
+            PlayerSession run = AtRunEnd();
+            run.Run("click RunEndScreen/ExitButton", "wait 5");
+            Assert.False(Runtime.PlatformHandler.HasSave(1));
+            Assert.Contains("GameOverScreen/Title: You won", run.Screen());
+            run.Run("click GameOverScreen/ExitToMenuButton", "wait 2", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1",
+                "click CharacterInfoPanel/HighscoreToggle", "wait 0.1");
+            Assert.Contains("HighscoreDisplay/ListParent/EntryPrefab(Clone)/FloorLabel: Floor 2", run.Screen());
+        }
     }
 }

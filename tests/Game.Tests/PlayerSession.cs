@@ -27,16 +27,45 @@ namespace Game.Tests
         public readonly StringWriter Output = new StringWriter();
         public readonly GamePlayer Player;
 
-        public PlayerSession(bool keepData = false)
+        /// <param name="assets">Content to start on (a copy from ContentCopy); the shipped content when null.</param>
+        public PlayerSession(bool keepData = false, string assets = null)
         {
             if (!keepData)
             {
                 Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid()));
             }
             Player = new GamePlayer(Output);
-            Player.Start();
+            string shipped = Environment.GetEnvironmentVariable("GAME_ASSETS_DIR");
+            Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", assets ?? shipped);
+            try
+            {
+                Player.Start();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_ASSETS_DIR", shipped);
+            }
             // The intro plays at the first start of the process: skipped, so every session begins at the menu.
             Run("wait 0.1", "click IntroVideoPlayer/SkipButton", "wait 0.1");
+        }
+
+        /// <summary>A copy of the shipped content with each (file, old text, new text) replaced; no old text: a new file.</summary>
+        public static string ContentCopy(params (string File, string Old, string New)[] edits)
+        {
+            string shipped = GamePlayer.FindAssets();
+            string copy = Path.Combine(Path.GetTempPath(), "game-assets-" + Guid.NewGuid());
+            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, Path.GetRelativePath(shipped, file))));
+                File.Copy(file, Path.Combine(copy, Path.GetRelativePath(shipped, file)));
+            }
+            foreach ((string file, string old, string replacement) in edits)
+            {
+                string text = old.Length == 0 ? "" : File.ReadAllText(Path.Combine(copy, file));
+                Xunit.Assert.Contains(old, text);
+                File.WriteAllText(Path.Combine(copy, file), old.Length == 0 ? replacement : text.Replace(old, replacement));
+            }
+            return copy;
         }
 
         public void Run(params string[] lines)

@@ -5,8 +5,11 @@ using Gameplay;
 using Gameplay.Items;
 using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
+using Gameplay.Rooms;
 using Platforms;
+using UI;
 using UI.TabbedPopup;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -143,6 +146,109 @@ namespace Game.Tests
             Assert.Equal(30f, sword.CalculateDropProbability());
             Assert.Equal(20f, sword.CalculateDropProbability(true, true));
             Assert.Equal(20f, bucket.CalculateDropProbability());
+        }
+    }
+    /// <summary>
+    /// Rewards on copies of the content that make them reach: a mystery claw machine as the first room,
+    /// a boss of 1 health as the first fight with a fighter holding the reroll coupon, and the
+    /// character panel's deck popup.
+    /// </summary>
+    public class RewardRoomTests
+    {
+        private PlayerSession _run;
+        private Gameplay.Game Game => Gameplay.Game.Instance;
+        private ClawMachine Machine => Game.ClawMachine;
+
+        /// <summary>A new run on a copy of the content with each (file, old, new) text replaced.</summary>
+        private void NewRunOn(params (string, string, string)[] edits)
+        {
+            _run = new PlayerSession(assets: PlayerSession.ContentCopy(edits));
+            _run.Run(PlayerSession.NewRun);
+        }
+
+        /// <summary>Until the popup shows: drops each ready claw over the nearest item, or skips the turn.</summary>
+        private void PlayUntilPopup()
+        {
+            for (int step = 0; step < 3000 && !Game.PopupWindow.IsShown(); step++)
+            {
+                _run.Run("wait 0.1");
+                if (Machine.CurrentClaw != null && Machine.CurrentClaw.SpawnMovementDone && Machine.ClawMachineBox != null)
+                {
+                    Rigidbody2D claw = Machine.CurrentClaw.Slider;
+                    PickupItem target = Machine.CurrentItems.OrderBy(i => Math.Abs(i.transform.position.x - claw.position.x)).FirstOrDefault();
+                    if (target == null)
+                    {
+                        _run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
+                        continue;
+                    }
+                    float distance = target.transform.position.x - claw.position.x;
+                    string seconds = (Math.Abs(distance) / Machine.CurrentClaw.Data.Setting.HorizontalSpeed / Time.timeScale).ToString(CultureInfo.InvariantCulture);
+                    _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds, "press DropClaw", "wait 3");
+                }
+            }
+        }
+
+        [Fact]
+        public void MysteryClawMachineGivesWhatItsChestsHold()
+        {
+            NewRunOn(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""),
+                ("Rooms/MysteryRoom.json", "\"Amount\": 1}", "\"Amount\": 4}"),
+                ("Rooms/MysteryRoom.json", "\"Amount\": 5}", "\"Amount\": 0}"),
+                ("Rooms/MysteryRoom.json", "\"Amount\": 3", "\"Amount\": 0"));
+            _run.Run(PlayerSession.IntoFirstRoom);
+            Assert.Equal(EMapTileType.MysteryClawMachine, Game.Data.MapData.CurrentMapTile.Type);
+            PlayUntilPopup();
+            var rewards = Game.PopupWindow.ContentParent.GetComponentInChildren<ItemRewardSelectionTab>().Items;
+            Assert.Equal(Game.Dungeon.RewardItems.Take(3), rewards);
+            Assert.All(rewards, r => Assert.True(r.Setting.Type == EPickupItemType.Perk || r.Setting.Rarity >= EItemRarity.Rare));
+            Assert.DoesNotContain("Enums/EItemTag/", _run.Screen());
+            for (int i = 1; i <= rewards.Count; i++)
+            {
+                _run.Run("click ItemRewardPrefab(Clone)" + (i > 1 ? "#" + i : ""), "wait 0.1");
+            }
+            _run.Run("click TakeButton", "wait 1");
+            Assert.False(Game.PopupWindow.IsShown());
+            Assert.Empty(rewards.Except(Game.Data.Items).Except(Game.Data.Perks));
+        }
+
+        [Fact]
+        public void BossGivesAPerkAndACouponMakesTheFirstRerollFree()
+        {
+            NewRunOn(("Maps/StartMap.json", "\"Fight\", \"Nothing\"", "\"Bossfight\", \"Nothing\""),
+                ("Enemies/Dragon.json", "\"BaseHealth\": 80", "\"BaseHealth\": 1"),
+                ("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 500"),
+                ("Fighters/Knight.json", "@KnightPerk", "@RerollCoupon"));
+            _run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            Assert.Equal(EMapTileType.Bossfight, Game.Data.MapData.CurrentMapTile.Type);
+            PlayUntilPopup();
+            ItemRewardSelectionTab tab = Game.PopupWindow.ContentParent.GetComponentInChildren<ItemRewardSelectionTab>();
+            Assert.Equal(3, tab.Items.Count);
+            Assert.All(tab.Items, p => Assert.Equal(EPickupItemType.Perk, p.Setting.Type));
+            Assert.Contains("RerollButton/CurrencyDisplay/AmountLabel: 0", _run.Screen());
+            double coins = Game.GetCurrency(Runtime.Configuration.MainCurrency);
+            var offered = tab.Items;
+            _run.Run("click RerollButton/Button", "wait 0.1");
+            Assert.Equal(coins, Game.GetCurrency(Runtime.Configuration.MainCurrency));
+            Assert.Empty(tab.Items.Select(i => i.Setting).Intersect(offered.Select(i => i.Setting)));
+            Assert.Contains("RerollButton/CurrencyDisplay/AmountLabel: " + Game.CalculateRerollCost(Runtime.Configuration.PerkRerollCost), _run.Screen());
+            // A second coupon would stack onto the first: another perk is taken.
+            int pick = tab.Items.FindIndex(p => p.Setting.name != "RerollCoupon");
+            PickupItemData perk = tab.Items[pick];
+            _run.Run("click ItemRewardPrefab(Clone)" + (pick > 0 ? "#" + (pick + 1) : ""), "wait 0.1", "click TakeButton", "wait 1");
+            Assert.False(Game.PopupWindow.IsShown());
+            Assert.Contains(perk, Game.Data.Perks);
+        }
+
+        [Fact]
+        public void CharacterPanelDeckPopupStaysOpenUntilClosed()
+        {
+            _run = new PlayerSession();
+            _run.Run("click StartGameButton", "click SlotPrefab(Clone)", "wait 0.5");
+            CharacterSelectionScreen screen = UnityEngine.Object.FindFirstObjectByType<CharacterSelectionScreen>();
+            _run.Run("wait 0.1", "press None", "wait 0.5");
+            Assert.True(screen.CharacterInfoPanel.DeckPopup.IsShown());
+            _run.Run("click DeckPopup/CloseButton", "wait 0.1");
+            Assert.False(screen.CharacterInfoPanel.DeckPopup.IsShown());
         }
     }
 }

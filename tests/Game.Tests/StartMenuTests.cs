@@ -137,4 +137,62 @@ namespace Game.Tests
             Assert.Contains(data.Perks, p => p.Setting == Runtime.Configuration.DefaultDailyChallengePerk);
         }
     }
+
+    /// <summary>
+    /// A skin unlocked by the game's own unlock (saved to Progress.json) is picked through the skin popup,
+    /// kept as the fighter's default skin across a restart, and worn by the runs; a slot emptied by Delete
+    /// starts a new run instead of continuing the deleted one.
+    /// </summary>
+    public sealed class StartMenuSkinFixture
+    {
+        public readonly string PickedRunSkin, DefaultAfterRestart, SavedSlot, EmptiedSlot, NextRunSkin;
+        public readonly int NextRunSlot;
+
+        public StartMenuSkinFixture()
+        {
+            new PlayerSession();
+            Runtime.ProgressData.UnlockItem(Runtime.Configuration.ReaperSkin);
+            PlayerSession session = new PlayerSession(keepData: true);
+            session.Run("click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click SkinSelectionButton", "wait 0.1",
+                "click SkinSelectionPopup/ItemList/ItemListParent/ItemPrefab(Clone)", "wait 0.2");
+            session.Run(PlayerSession.NewRun[4..]);
+            PickedRunSkin = Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name;
+            session.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 1");
+            PlayerSession restarted = new PlayerSession(keepData: true);
+            DefaultAfterRestart = Runtime.ProgressData.GetDefaultSkin(Runtime.Configuration.Fighters[0]).name;
+            restarted.Run("click StartGameButton", "wait 0.1");
+            SavedSlot = restarted.Screen();
+            restarted.Run("click SlotPrefab(Clone)/DeleteButton", "wait 0.1", "click SlotPrefab(Clone)", "wait 0.1");
+            EmptiedSlot = restarted.Screen();
+            restarted.Run(PlayerSession.NewRun[4..]);
+            NextRunSkin = Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name;
+            NextRunSlot = Gameplay.Game.Instance.Data.SaveSlot;
+        }
+    }
+
+    public class StartMenuSkinTests : IClassFixture<StartMenuSkinFixture>
+    {
+        private readonly StartMenuSkinFixture _run;
+
+        public StartMenuSkinTests(StartMenuSkinFixture run)
+        {
+            _run = run;
+        }
+
+        [Fact]
+        public void ThePickedSkinIsKeptAsTheDefaultAndWornByTheRuns()
+        {
+            Assert.Equal("KnightReaperSkin", _run.PickedRunSkin);
+            Assert.Equal("KnightReaperSkin", _run.DefaultAfterRestart);
+            Assert.Equal("KnightReaperSkin", _run.NextRunSkin);
+        }
+
+        [Fact]
+        public void AnEmptiedSlotStartsANewRunInsteadOfContinuing()
+        {
+            Assert.Contains("SlotPrefab(Clone)/SaveInfoDisplay/NameLabel: Knight", _run.SavedSlot);
+            Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Knight", _run.EmptiedSlot);
+            Assert.Equal(1, _run.NextRunSlot);
+        }
+    }
 }
