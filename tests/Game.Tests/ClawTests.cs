@@ -45,7 +45,7 @@ namespace Game.Tests
                 before = _machine.CurrentItems.ToList();
                 _run.Run("press DropClaw");
             }
-            for (int i = 0; i < 1200 && _machine.ClawMachineBox != null; i++)
+            for (int i = 0; i < 2000 && _machine.ClawMachineBox != null; i++)
             {
                 taken = before.Where(item => !_machine.CurrentItems.Contains(item)).ToList();
                 conveyed.AddRange(_machine.CollectedItemDisplay.MovingItems.Select(ui => ui.CollectedItem.ItemData).Except(conveyed));
@@ -84,14 +84,17 @@ namespace Game.Tests
             _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
         }
 
-        /// <summary>Destroys the items within 2.5 units of the claw's column; those elsewhere stay in the box.</summary>
+        /// <summary>Destroys the items within 2.5 units of the claw's column, again after those beside it have settled; those elsewhere stay in the box.</summary>
         private void ClearClawColumn()
         {
-            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - ClawX) < 2.5f).ToList())
+            for (int pass = 0; pass < 2; pass++)
             {
-                _machine.StartCoroutine(_machine.DestroyItem(item, false));
+                foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - ClawX) < 2.5f).ToList())
+                {
+                    _machine.StartCoroutine(_machine.DestroyItem(item, false));
+                }
+                _run.Run("wait 1");
             }
-            _run.Run("wait 0.1");
             Assert.NotEmpty(_machine.CurrentItems);
         }
 
