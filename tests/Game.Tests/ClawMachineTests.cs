@@ -84,10 +84,9 @@ namespace Game.Tests
             float x = _machine.CurrentClaw.Slider.position.x;
             PickupItem target = _machine.CurrentItems.Where(i => i.Data.Setting.Type != EPickupItemType.Filler)
                 .OrderBy(i => Math.Abs(i.transform.position.x - x)).First();
-            float distance = target.transform.position.x - x;
-            string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
             List<PickupItemData> inCabinet = _machine.CurrentItems.Select(i => i.Data).ToList();
-            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds, "press DropClaw");
+            _run.MoveClawOver(target);
+            _run.Run("press DropClaw");
 
             List<PickupItemData> conveyed = ConveyedUntilRoomEnds();
 

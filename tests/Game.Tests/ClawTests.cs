@@ -77,13 +77,6 @@ namespace Game.Tests
         }
 
         /// <summary>Moves the claw over the item by holding the arrow for the time its speed needs.</summary>
-        private void MoveOver(PickupItem target)
-        {
-            float distance = target.transform.position.x - ClawX;
-            string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
-            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
-        }
-
         /// <summary>Destroys the items within 2.5 units of the claw's column, again after those beside it have settled; those elsewhere stay in the box.</summary>
         private void ClearClawColumn()
         {
@@ -106,9 +99,7 @@ namespace Game.Tests
             PickupItem target = _machine.CurrentItems
                 .Where(i => i.Data.Setting.Type != EPickupItemType.Filler && i.transform.position.x > left && i.transform.position.x < right)
                 .OrderBy(i => Math.Abs(i.transform.position.x - ClawX)).First();
-            float distance = target.transform.position.x - ClawX;
-            string seconds = (Math.Abs(distance) / _machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
-            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
+            _run.MoveClawOver(target);
 
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();
 
@@ -120,13 +111,7 @@ namespace Game.Tests
         public void ClawDroppedOverEmptySpaceCollectsNothing()
         {
             EnterRoomWithClawReady();
-            // Clears the claw's column; the items elsewhere stay in the box.
-            foreach (PickupItem item in _machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - ClawX) < 2.5f).ToList())
-            {
-                _machine.StartCoroutine(_machine.DestroyItem(item, false));
-            }
-            _run.Run("wait 0.1");
-            Assert.NotEmpty(_machine.CurrentItems);
+            ClearClawColumn();
 
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();
 
@@ -142,7 +127,7 @@ namespace Game.Tests
             // The highest coin within the claw's reach is the nearest to the magnet.
             PickupItem coin = _machine.CurrentItems.Where(i => i.Data.Setting.name == "Coin" && i.transform.position.x > left && i.transform.position.x < right)
                 .OrderByDescending(i => i.transform.position.y).First();
-            MoveOver(coin);
+            _run.MoveClawOver(coin);
             double coins = Coins;
 
             (List<PickupItemData> _, List<PickupItem> taken) = DropAndCollect();
@@ -264,7 +249,7 @@ namespace Game.Tests
             float left = _machine.ClawMachineBox.LeftLimit.position.x, right = _machine.ClawMachineBox.RightLimit.position.x;
             PickupItem key = _machine.CurrentItems.Where(i => i.Data.Setting.Type == EPickupItemType.SecretDoorItem && i.transform.position.x > left && i.transform.position.x < right)
                 .OrderBy(i => Math.Abs(i.transform.position.x - ClawX)).First();
-            MoveOver(key);
+            _run.MoveClawOver(key);
             // Only keys are left in the claw's column.
             foreach (PickupItem item in _machine.CurrentItems.Where(i => i.Data.Setting.Type != EPickupItemType.SecretDoorItem && Math.Abs(i.transform.position.x - ClawX) < 2.5f).ToList())
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Gameplay;
@@ -53,9 +52,7 @@ namespace Game.Tests
                 PickupItem sword = machine.CurrentItems.Where(i => i.Data.Setting.name == "Sword").OrderBy(i => Math.Abs(i.transform.position.x - x)).FirstOrDefault();
                 if (sword != null)
                 {
-                    float distance = sword.transform.position.x - x;
-                    string seconds = (Math.Abs(distance) / machine.CurrentClaw.Data.Setting.HorizontalSpeed / Time.timeScale).ToString(CultureInfo.InvariantCulture);
-                    _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
+                    _run.MoveClawOver(sword);
                 }
                 _run.Run("press DropClaw", "wait 3");
             }
@@ -247,9 +244,8 @@ namespace Game.Tests
             {
                 _run.Run("wait 0.1");
             }
-            float distance = machine.CurrentItems.First(i => i.Data.Setting.name == "MysteryChest").transform.position.x - machine.CurrentClaw.Slider.position.x;
-            string seconds = (Math.Abs(distance) / machine.CurrentClaw.Data.Setting.HorizontalSpeed / Time.timeScale).ToString(CultureInfo.InvariantCulture);
-            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds, "press DropClaw");
+            _run.MoveClawOver(machine.CurrentItems.First(i => i.Data.Setting.name == "MysteryChest"));
+            _run.Run("press DropClaw");
             for (int i = 0; i < 300 && !Gameplay.Game.Instance.PopupWindow.IsShown(); i++)
             {
                 _run.Run("wait 0.1");

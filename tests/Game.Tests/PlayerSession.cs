@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Player;
 
@@ -66,6 +67,15 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(copy, file), old.Length == 0 ? replacement : text.Replace(old, replacement));
             }
             return copy;
+        }
+
+        /// <summary>Holds left or right until the current claw stands over the item (it moves at its horizontal speed in game time).</summary>
+        public void MoveClawOver(Gameplay.Items.PickupItem item)
+        {
+            Gameplay.Claws.Claw claw = Gameplay.Game.Instance.ClawMachine.CurrentClaw;
+            float distance = item.transform.position.x - claw.Slider.position.x;
+            string seconds = (Math.Abs(distance) / claw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
+            Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds);
         }
 
         public void Run(params string[] lines)

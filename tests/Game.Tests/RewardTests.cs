@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Gameplay;
 using Gameplay.Items;
@@ -33,9 +32,8 @@ namespace Game.Tests
         /// <summary>Moves the ready claw over the item and drops it.</summary>
         private void DropOn(PickupItem item)
         {
-            float distance = item.transform.position.x - Machine.CurrentClaw.Slider.position.x;
-            string seconds = (Math.Abs(distance) / Machine.CurrentClaw.Data.Setting.HorizontalSpeed / UnityEngine.Time.timeScale).ToString(CultureInfo.InvariantCulture);
-            _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds, "press DropClaw");
+            _run.MoveClawOver(item);
+            _run.Run("press DropClaw");
         }
 
         private bool ClawReady => Machine.CurrentClaw != null && Machine.CurrentClaw.SpawnMovementDone && Machine.ClawMachineBox != null;
@@ -181,9 +179,8 @@ namespace Game.Tests
                         _run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
                         continue;
                     }
-                    float distance = target.transform.position.x - claw.position.x;
-                    string seconds = (Math.Abs(distance) / Machine.CurrentClaw.Data.Setting.HorizontalSpeed / Time.timeScale).ToString(CultureInfo.InvariantCulture);
-                    _run.Run((distance > 0 ? "hold UIRightButton " : "hold UILeftButton ") + seconds, "press DropClaw", "wait 3");
+                    _run.MoveClawOver(target);
+                    _run.Run("press DropClaw", "wait 3");
                 }
             }
         }
