@@ -142,6 +142,12 @@ namespace Game.Tests
         {
             EnterRoomWithClaw("MagnetClaw");
             ClearClawColumn();
+            // Metal beside the column could slide into the magnet's field while it descends: none is left.
+            foreach (PickupItem metal in _machine.CurrentItems.Where(i => i.Data.Material.name == "Metal").ToList())
+            {
+                _machine.StartCoroutine(_machine.DestroyItem(metal, false));
+            }
+            _run.Run("wait 0.1");
             double coins = Coins;
 
             (List<PickupItemData> conveyed, List<PickupItem> taken) = DropAndCollect();
