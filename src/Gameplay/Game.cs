@@ -161,7 +161,7 @@ namespace Gameplay
 
 				if (Runtime.CurrentControlScheme is Platforms.EControlScheme.Mouse or Platforms.EControlScheme.Keyboard)
 				{
-					// On touch and keyboard the same short cooldown also applies to overlays, so
+					// On mouse and keyboard the same short cooldown also applies to overlays, so
 					// an exit press that closes an overlay does not fall through and open the
 					// pause screen.
 					var overlayShown = Time.realtimeSinceStartupAsDouble - _lastOverlayTime < Mathf.Min(0.1f, Time.unscaledDeltaTime * 2);

@@ -42,22 +42,6 @@ namespace RewiredConsts {
 		public const int UIPrimaryDownButton = 61;
 		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="UIScrollOnly")]
 		public const int UIScrollOnly = 64;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="PrimaryNavigateRight")]
-		public const int PrimaryNavigateRight = UIPrimaryRightButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="PrimaryNavigateLeft")]
-		public const int PrimaryNavigateLeft = UIPrimaryLeftButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="PrimaryNavigateUp")]
-		public const int PrimaryNavigateUp = UIPrimaryUpButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="PrimaryNavigateDown")]
-		public const int PrimaryNavigateDown = UIPrimaryDownButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="UINavigateRight")]
-		public const int UINavigateRight = UIRightButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="UINavigateLeft")]
-		public const int UINavigateLeft = UILeftButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="UINavigateUp")]
-		public const int UINavigateUp = UIUpButton;
-		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="UI Navigation", friendlyName="UINavigateDown")]
-		public const int UINavigateDown = UIDownButton;
 		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="PopupUI", friendlyName="OpenItemOverview")]
 		public const int OpenItemOverview = 12;
 		[Rewired.Dev.ActionIdFieldInfoAttribute(categoryName="PopupUI", friendlyName="SelectLeftItemList")]

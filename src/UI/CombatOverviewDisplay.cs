@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gameplay;
@@ -171,7 +170,7 @@ namespace UI
                 EffectListItem healthItem = Instantiate(EffectItemPrefab, EffectList);
                 // Health is always listed; Block and Strength only when above zero.
                 StatSetting healthSetting = Configuration.Stats.First(s => s.Stat == EStatType.Health);
-                healthItem.Init(healthSetting.Icon, healthSetting.Name.ToString(), Math.Ceiling(combatant.Data.Health).ToCompactNumberString(), healthSetting.Description.ToString(), Color.clear);
+                healthItem.Init(healthSetting.Icon, healthSetting.Name.ToString(), combatant.Data.Health.ToCompactNumberString(), healthSetting.Description.ToString(), Color.clear);
                 healthItem.NameLabel.color = healthSetting.TextColor;
 
                 if (combatant.Data.Block > 0)

@@ -159,17 +159,17 @@ namespace UI
         
             if (UsePrimaryNavigationInputOnly)
             {
-                nextButton = player.GetButtonDown(RewiredConsts.Action.PrimaryNavigateRight);
-                prevButton = player.GetButtonDown(RewiredConsts.Action.PrimaryNavigateLeft);
-                upButton = player.GetButtonDown(RewiredConsts.Action.PrimaryNavigateUp);
-                downButton = player.GetButtonDown(RewiredConsts.Action.PrimaryNavigateDown);
+                nextButton = player.GetButtonDown(RewiredConsts.Action.UIPrimaryRightButton);
+                prevButton = player.GetButtonDown(RewiredConsts.Action.UIPrimaryLeftButton);
+                upButton = player.GetButtonDown(RewiredConsts.Action.UIPrimaryUpButton);
+                downButton = player.GetButtonDown(RewiredConsts.Action.UIPrimaryDownButton);
             }
             else
             {
-                nextButton = player.GetButtonDown(RewiredConsts.Action.UINavigateRight);
-                prevButton = player.GetButtonDown(RewiredConsts.Action.UINavigateLeft);
-                upButton = player.GetButtonDown(RewiredConsts.Action.UINavigateUp);
-                downButton = player.GetButtonDown(RewiredConsts.Action.UINavigateDown);
+                nextButton = player.GetButtonDown(RewiredConsts.Action.UIRightButton);
+                prevButton = player.GetButtonDown(RewiredConsts.Action.UILeftButton);
+                upButton = player.GetButtonDown(RewiredConsts.Action.UIUpButton);
+                downButton = player.GetButtonDown(RewiredConsts.Action.UIDownButton);
             }
       
             

@@ -25,8 +25,6 @@ namespace UI {
         protected override void Init() {
             SlotContainer.DestroyAllChildren();
             _saveSlots = new List<SaveSlotDisplay>();
-            // GameData.Load replaces ActiveSaveSettings; the preview keeps the current ones.
-            SaveSettings activeSettings = Runtime.ActiveSaveSettings;
             for (int i = 0; i < 3; i++) {
                 int slot = i + 1;
                 if (!Runtime.PlatformHandler.HasSave(slot)) {
@@ -51,7 +49,6 @@ namespace UI {
                     _saveSlots.Add(saveSlot);
                 }
             }
-            Runtime.ActiveSaveSettings = activeSettings;
 
             for (int i = 0; i < _saveSlots.Count; i++) {
                 SaveSlotDisplay display = _saveSlots[i];

@@ -62,8 +62,8 @@ namespace UI
         {
             if (!Application.isPlaying) { return; }
 
-            // Clicked is passed whether this row is selected, with repeat enabled, so holding a
-            // direction keeps stepping.
+            // Clicked uses the event (click sound, flags cleared) and checks the buttons' input
+            // actions only while this row is selected.
             if (RightButton.Clicked(useEvent: true, _selected))
             {
                 RightButtonClicked();

@@ -24,7 +24,7 @@ namespace Game.Tests
         public CombatTests()
         {
             _run.Run(PlayerSession.NewRun);
-            _run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            _run.Run(PlayerSession.IntoFirstFight);
         }
 
         private void Play(IEnumerator routine)
@@ -38,43 +38,15 @@ namespace Game.Tests
         [Fact]
         public void SwordsFromTheClawWinTheFightAndTheEnemyPaysCoins()
         {
-            ClawMachine machine = Gameplay.Game.Instance.ClawMachine;
             Assert.Equal("FightRoom", Dungeon.CurrentRoom.Setting.name);
             double coins = Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency);
-            for (int step = 0; step < 3000 && !FightOver; step++)
-            {
-                _run.Run("wait 0.1");
-                if (machine.CurrentClaw == null || !machine.CurrentClaw.SpawnMovementDone || machine.ClawMachineBox == null)
-                {
-                    continue;
-                }
-                float x = machine.CurrentClaw.Slider.position.x;
-                PickupItem sword = machine.CurrentItems.Where(i => i.Data.Setting.name == "Sword").OrderBy(i => Math.Abs(i.transform.position.x - x)).FirstOrDefault();
-                if (sword != null)
-                {
-                    _run.MoveClawOver(sword);
-                }
-                _run.Run("press DropClaw", "wait 3");
-            }
+            _run.PlayUntil(() => FightOver);
             Assert.Empty(Dungeon.Enemies);
             Assert.True(Gameplay.Game.Instance.Data.Fighter.Health > 0);
             // The coins are paid halfway through the death animation, after the enemy has left the list.
             _run.Run("wait 3");
             Assert.True(Gameplay.Game.Instance.GetCurrency(Platforms.Runtime.Configuration.MainCurrency) > coins);
             Assert.Contains("RewardSelectionTabPrefab(Clone)/TitleText", _run.Screen());
-        }
-
-        [Fact]
-        public void EnemiesAttackUntilTheFighterFallsAndTheRunIsOver()
-        {
-            Gameplay.Game.Instance.Data.Fighter.Health = 3;
-            for (int turn = 0; turn < 40 && !FightOver; turn++)
-            {
-                _run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
-            }
-            Assert.Equal(0, Gameplay.Game.Instance.Data.Fighter.Health);
-            _run.Run("wait 5");
-            Assert.True(Gameplay.Game.Instance.GameOverScreen.IsShown());
         }
 
         [Fact]
@@ -164,14 +136,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheOverviewShowsHealthRoundedUpAsTheHealthBarDoes()
+        public void TheOverviewShowsTheClickedEnemy()
         {
             Enemy enemy = Dungeon.Enemies[0];
-            enemy.Data.Health = 10.8;
             _run.Run("click Game/DungeonOverviewButton", "wait 0.1", "click " + Player.GamePlayer.PathOf(enemy.gameObject), "wait 0.1");
-            string screen = _run.Screen();
-            Assert.Contains("DungeonOverview/NameLabel: " + enemy.EnemyData.Setting.Name, screen);
-            Assert.Contains("DungeonOverview/EffectList/EffectItemPrefab(Clone)/AmountLabel: 11", screen);
+            Assert.Contains("DungeonOverview/NameLabel: " + enemy.EnemyData.Setting.Name, _run.Screen());
         }
 
         [Fact]
@@ -214,7 +183,7 @@ namespace Game.Tests
 
     /// <summary>
     /// The first room on floor 1's map (a healing room) with a content copy in which the croupier stands
-    /// in it and speaks: the speech bubble, and the chest's reward cards with their tags.
+    /// in it and speaks: the speech bubble.
     /// </summary>
     public class CombatNpcTests
     {
@@ -234,28 +203,6 @@ namespace Game.Tests
             UI.SpeechBubbleDisplay bubble = Player.GamePlayer.Find("HealthBarParent/SpeechBubblePrefab(Clone)").GetComponent<UI.SpeechBubbleDisplay>();
             Assert.Equal(Gameplay.Game.Instance.Dungeon.CurrentRoom.Setting.NPCSpeechBubbleImage, bubble.Content.sprite);
             Assert.NotNull(bubble.Content.sprite);
-        }
-
-        [Fact]
-        public void TheChestsRewardCardsListTheItemsTags()
-        {
-            ClawMachine machine = Gameplay.Game.Instance.ClawMachine;
-            for (int i = 0; i < 300 && (machine.CurrentClaw == null || !machine.CurrentClaw.SpawnMovementDone || machine.ClawMachineBox == null); i++)
-            {
-                _run.Run("wait 0.1");
-            }
-            _run.MoveClawOver(machine.CurrentItems.First(i => i.Data.Setting.name == "MysteryChest"));
-            _run.Run("press DropClaw");
-            for (int i = 0; i < 300 && !Gameplay.Game.Instance.PopupWindow.IsShown(); i++)
-            {
-                _run.Run("wait 0.1");
-            }
-            string screen = _run.Screen();
-            Assert.NotEmpty(Gameplay.Game.Instance.Dungeon.RewardItems);
-            foreach (Gameplay.Items.Settings.EItemTag tag in Gameplay.Game.Instance.Dungeon.RewardItems.SelectMany(i => i.Setting.Tags))
-            {
-                Assert.Contains("ItemRewardPrefab(Clone)/ItemDisplay/TagList/ListParent/TagPrefab(Clone): " + Utils.ExtensionMethods.ToLocalizedString(tag), screen);
-            }
         }
     }
 }

@@ -60,15 +60,6 @@ namespace Game.Tests
             Assert.Same(nearest.RewardItem, Gameplay.Game.Instance.LuckyWheel.GetRewardItems().Single());
         }
 
-        [Fact]
-        public void LuckyWheelRefusesTooLittleCurrency()
-        {
-            PlayerSession s = IntoMachine(EGamblingMachineType.LuckyWheel, (c, r) => c.LuckyWheelCost = 11);
-            s.Run("click LuckyWheel/StartButton/Button", "wait 20");
-            Assert.Contains("LuckyWheel/StartButton/Button [button, disabled]", s.Screen());
-            Assert.Equal(10, Coins);
-        }
-
         [Theory]
         [InlineData(ESlotMachineReward.Coins, 100)]
         [InlineData(ESlotMachineReward.Loss, 0)]

@@ -108,7 +108,7 @@ namespace Game.Tests
         {
             PlayerSession run = new PlayerSession(assets: PlayerSession.ContentCopy(("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 1")));
             run.Run(PlayerSession.NewRun);
-            run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            run.Run(PlayerSession.IntoFirstFight);
             Assert.True(Runtime.PlatformHandler.HasSave(1));
             for (int turn = 0; turn < 30 && !Gameplay.Game.Instance.GameOverScreen.IsShown(); turn++)
             {
@@ -141,7 +141,7 @@ namespace Game.Tests
                 ("Decks/KnightDeck.json", "\"FluffCount\": 5", "\"FluffCount\": 0"), ("Decks/KnightDeck.json", "@Shield", "@Sword"),
                 ("Decks/KnightDeck.json", "@Bandage", "@Sword"), ("Decks/KnightDeck.json", "@Dumbbell", "@Sword")));
             run.Run(PlayerSession.NewRun);
-            run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            run.Run(PlayerSession.IntoFirstFight);
             Assert.Equal(Gameplay.Rooms.EMapTileType.Bossfight, Map.CurrentMapTile.Type);
             for (int drop = 0; drop < 40 && !Gameplay.Game.Instance.RunEndScreen.IsShown(); drop++)
             {

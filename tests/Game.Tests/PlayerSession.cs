@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using Gameplay;
+using Gameplay.Items;
+using Gameplay.Items.Data;
 using Player;
 
 namespace Game.Tests
@@ -24,6 +29,14 @@ namespace Game.Tests
         {
             "press UIRightButton", "wait 1", "press UIUpButton", "wait 1", "press UIDownButton", "wait 4",
         };
+
+        /// <summary>From floor 1's map into its fight room.</summary>
+        public static readonly string[] IntoFirstFight = { "press UIRightButton", "wait 1", "press UIDownButton", "wait 4" };
+
+        private static ClawMachine Machine => Gameplay.Game.Instance.ClawMachine;
+
+        /// <summary>The current claw has come in and waits for the player, over a standing box.</summary>
+        public static bool ClawReady => Machine.CurrentClaw != null && Machine.CurrentClaw.SpawnMovementDone && Machine.ClawMachineBox != null;
 
         public readonly StringWriter Output = new StringWriter();
         public readonly GamePlayer Player;
@@ -67,6 +80,99 @@ namespace Game.Tests
                 File.WriteAllText(Path.Combine(copy, file), old.Length == 0 ? replacement : text.Replace(old, replacement));
             }
             return copy;
+        }
+
+        /// <summary>
+        /// A new run, on the shipped content or on a copy with the given edits, whose first room (or
+        /// first fight) gets the named claw as its default claw and whose fights get the given claws,
+        /// walked into that room until the claw is ready.
+        /// </summary>
+        public static PlayerSession EnterRoomWithClaw(string clawName, bool fight = false, (string, string, string)[] edits = null, params string[] fightClaws)
+        {
+            PlayerSession run = new PlayerSession(assets: edits == null ? null : ContentCopy(edits));
+            run.Run(NewRun);
+            Gameplay.Game.Instance.Data.DefaultClaw = Platforms.Runtime.Configuration.Claws.First(c => c.name == clawName);
+            if (fightClaws.Length > 0)
+            {
+                Gameplay.Game.Instance.Data.Claws = fightClaws.Select(c => Platforms.Runtime.Configuration.Claws.First(s => s.name == c).GenerateData()).ToList();
+            }
+            run.Run(fight ? IntoFirstFight : IntoFirstRoom);
+            run.WaitFor(() => ClawReady);
+            Xunit.Assert.Equal(clawName + "Prefab(Clone)", Machine.CurrentClaw.name);
+            return run;
+        }
+
+        /// <summary>Waits in steps of 0.1 s until the condition holds, for at most the given seconds of game time.</summary>
+        public void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            for (int i = 0; i < seconds * 10 && !condition(); i++)
+            {
+                Run("wait 0.1");
+            }
+        }
+
+        /// <summary>
+        /// Drops the claw (unless already dropped over the given items) and plays out its action while
+        /// the box stands; returns the items that reached the conveyor and those that left the box.
+        /// </summary>
+        public (List<PickupItemData> Conveyed, List<PickupItem> Taken) DropAndCollect(List<PickupItem> before = null)
+        {
+            List<PickupItemData> conveyed = new List<PickupItemData>();
+            List<PickupItem> taken = new List<PickupItem>();
+            if (before == null)
+            {
+                before = Machine.CurrentItems.ToList();
+                Run("press DropClaw");
+            }
+            for (int i = 0; i < 2000 && Machine.ClawMachineBox != null; i++)
+            {
+                taken = before.Where(item => !Machine.CurrentItems.Contains(item)).ToList();
+                conveyed.AddRange(Machine.CollectedItemDisplay.MovingItems.Select(ui => ui.CollectedItem.ItemData).Except(conveyed));
+                Run("wait 0.01");
+            }
+            return (conveyed, taken);
+        }
+
+        /// <summary>
+        /// Destroys the items within 2.5 units of the claw's column but those spared, again after those
+        /// beside it have settled; those elsewhere stay in the box.
+        /// </summary>
+        public void ClearClawColumn(Func<PickupItem, bool> spared = null)
+        {
+            for (int pass = 0; pass < 2; pass++)
+            {
+                foreach (PickupItem item in Machine.CurrentItems.Where(i => Math.Abs(i.transform.position.x - Machine.CurrentClaw.Slider.position.x) < 2.5f && spared?.Invoke(i) != true).ToList())
+                {
+                    Machine.StartCoroutine(Machine.DestroyItem(item, false));
+                }
+                Run("wait 1");
+            }
+            Xunit.Assert.NotEmpty(Machine.CurrentItems);
+        }
+
+        /// <summary>
+        /// Until done: moves each ready claw over the nearest sword (else the nearest item) and drops it,
+        /// or skips the turn when the box is empty.
+        /// </summary>
+        public void PlayUntil(Func<bool> done)
+        {
+            for (int step = 0; step < 3000 && !done(); step++)
+            {
+                Run("wait 0.1");
+                if (!ClawReady)
+                {
+                    continue;
+                }
+                float x = Machine.CurrentClaw.Slider.position.x;
+                PickupItem target = Machine.CurrentItems.OrderBy(i => i.Data.Setting.name != "Sword").ThenBy(i => Math.Abs(i.transform.position.x - x)).FirstOrDefault();
+                if (target == null)
+                {
+                    Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
+                    continue;
+                }
+                MoveClawOver(target);
+                Run("press DropClaw", "wait 3");
+            }
         }
 
         /// <summary>Holds left or right until the current claw stands over the item (it moves at its horizontal speed in game time).</summary>

@@ -21,29 +21,11 @@ namespace Game.Tests
     {
         private readonly PlayerSession _run = new PlayerSession();
         private Gameplay.Game Game => Gameplay.Game.Instance;
-        private ClawMachine Machine => Game.ClawMachine;
         private double Coins => Game.GetCurrency(Runtime.Configuration.MainCurrency);
 
         public RewardTests()
         {
             _run.Run(PlayerSession.NewRun);
-        }
-
-        /// <summary>Moves the ready claw over the item and drops it.</summary>
-        private void DropOn(PickupItem item)
-        {
-            _run.MoveClawOver(item);
-            _run.Run("press DropClaw");
-        }
-
-        private bool ClawReady => Machine.CurrentClaw != null && Machine.CurrentClaw.SpawnMovementDone && Machine.ClawMachineBox != null;
-
-        private void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                _run.Run("wait 0.1");
-            }
         }
 
         [Fact]
@@ -64,11 +46,18 @@ namespace Game.Tests
         public void HealingRoomChestGivesAnItemThatJoinsTheDeck()
         {
             _run.Run(PlayerSession.IntoFirstRoom);
-            WaitFor(() => ClawReady);
+            _run.WaitFor(() => PlayerSession.ClawReady);
             int deckSize = Game.Data.Items.Count;
-            DropOn(Machine.CurrentItems.First(i => i.Data.Setting.name == "MysteryChest"));
-            WaitFor(() => Game.PopupWindow.IsShown());
+            _run.MoveClawOver(Game.ClawMachine.CurrentItems.First(i => i.Data.Setting.name == "MysteryChest"));
+            _run.Run("press DropClaw");
+            _run.WaitFor(() => Game.PopupWindow.IsShown());
             Assert.InRange(Game.Dungeon.RewardItems.Count, 1, 3);
+            // Each card lists its item's tags.
+            string screen = _run.Screen();
+            foreach (EItemTag tag in Game.Dungeon.RewardItems.SelectMany(i => i.Setting.Tags))
+            {
+                Assert.Contains("ItemRewardPrefab(Clone)/ItemDisplay/TagList/ListParent/TagPrefab(Clone): " + Utils.ExtensionMethods.ToLocalizedString(tag), screen);
+            }
             foreach (string card in new[] { "ItemRewardPrefab(Clone)", "ItemRewardPrefab(Clone)#2", "ItemRewardPrefab(Clone)#3" }.Take(Game.Dungeon.RewardItems.Count))
             {
                 _run.Run("click " + card, "wait 0.1");
@@ -82,26 +71,8 @@ namespace Game.Tests
         [Fact]
         public void FightRewardOffersThreeItemsAndRerollsDoubleInCostUntilRefused()
         {
-            _run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
-            for (int step = 0; step < 3000 && !Game.PopupWindow.IsShown(); step++)
-            {
-                _run.Run("wait 0.1");
-                if (ClawReady)
-                {
-                    PickupItem sword = Machine.CurrentItems.Where(i => i.Data.Setting.name == "Sword")
-                        .OrderBy(i => Math.Abs(i.transform.position.x - Machine.CurrentClaw.Slider.position.x)).FirstOrDefault();
-                    PickupItem target = sword ?? Machine.CurrentItems.FirstOrDefault();
-                    if (target != null)
-                    {
-                        DropOn(target);
-                    }
-                    else
-                    {
-                        _run.Run("click Game/ClawMachine/SkipTurnButton");
-                    }
-                    _run.Run("wait 3");
-                }
-            }
+            _run.Run(PlayerSession.IntoFirstFight);
+            _run.PlayUntil(() => Game.PopupWindow.IsShown());
             ItemRewardSelectionTab tab = Game.PopupWindow.ContentParent.GetComponentInChildren<ItemRewardSelectionTab>();
             Assert.Equal(3, tab.Items.Count);
             double cost = Game.CalculateRerollCost(Runtime.Configuration.RerollCost);
@@ -155,34 +126,12 @@ namespace Game.Tests
     {
         private PlayerSession _run;
         private Gameplay.Game Game => Gameplay.Game.Instance;
-        private ClawMachine Machine => Game.ClawMachine;
 
         /// <summary>A new run on a copy of the content with each (file, old, new) text replaced.</summary>
         private void NewRunOn(params (string, string, string)[] edits)
         {
             _run = new PlayerSession(assets: PlayerSession.ContentCopy(edits));
             _run.Run(PlayerSession.NewRun);
-        }
-
-        /// <summary>Until the popup shows: drops each ready claw over the nearest item, or skips the turn.</summary>
-        private void PlayUntilPopup()
-        {
-            for (int step = 0; step < 3000 && !Game.PopupWindow.IsShown(); step++)
-            {
-                _run.Run("wait 0.1");
-                if (Machine.CurrentClaw != null && Machine.CurrentClaw.SpawnMovementDone && Machine.ClawMachineBox != null)
-                {
-                    Rigidbody2D claw = Machine.CurrentClaw.Slider;
-                    PickupItem target = Machine.CurrentItems.OrderBy(i => Math.Abs(i.transform.position.x - claw.position.x)).FirstOrDefault();
-                    if (target == null)
-                    {
-                        _run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
-                        continue;
-                    }
-                    _run.MoveClawOver(target);
-                    _run.Run("press DropClaw", "wait 3");
-                }
-            }
         }
 
         [Fact]
@@ -194,7 +143,7 @@ namespace Game.Tests
                 ("Rooms/MysteryRoom.json", "\"Amount\": 3", "\"Amount\": 0"));
             _run.Run(PlayerSession.IntoFirstRoom);
             Assert.Equal(EMapTileType.MysteryClawMachine, Game.Data.MapData.CurrentMapTile.Type);
-            PlayUntilPopup();
+            _run.PlayUntil(() => Game.PopupWindow.IsShown());
             var rewards = Game.PopupWindow.ContentParent.GetComponentInChildren<ItemRewardSelectionTab>().Items;
             Assert.Equal(Game.Dungeon.RewardItems.Take(3), rewards);
             Assert.All(rewards, r => Assert.True(r.Setting.Type == EPickupItemType.Perk || r.Setting.Rarity >= EItemRarity.Rare));
@@ -215,9 +164,9 @@ namespace Game.Tests
                 ("Enemies/Dragon.json", "\"BaseHealth\": 80", "\"BaseHealth\": 1"),
                 ("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 500"),
                 ("Fighters/Knight.json", "@KnightPerk", "@RerollCoupon"));
-            _run.Run("press UIRightButton", "wait 1", "press UIDownButton", "wait 4");
+            _run.Run(PlayerSession.IntoFirstFight);
             Assert.Equal(EMapTileType.Bossfight, Game.Data.MapData.CurrentMapTile.Type);
-            PlayUntilPopup();
+            _run.PlayUntil(() => Game.PopupWindow.IsShown());
             ItemRewardSelectionTab tab = Game.PopupWindow.ContentParent.GetComponentInChildren<ItemRewardSelectionTab>();
             Assert.Equal(3, tab.Items.Count);
             Assert.All(tab.Items, p => Assert.Equal(EPickupItemType.Perk, p.Setting.Type));

@@ -32,10 +32,10 @@ namespace Game.Tests
             Run("press UIUpButton", "wait 4");
             int items = Game.Data.Items.Count;
             BuyAndRead("RecycleUI", "BuyButton");
-            string screen = BuyAndRead("RecycleUI", "BuyButton");
+            BuyAndRead("RecycleUI", "BuyButton");
             Assert.Equal(items - 2, Game.Data.Items.Count);
             Assert.Equal(0, Coins);
-            screen = BuyAndRead("RecycleUI", "BuyButton");
+            string screen = BuyAndRead("RecycleUI", "BuyButton");
             Assert.Contains("Game/RecycleUI/BuyButton/Button [button, disabled]", screen);
             Assert.Equal(items - 2, Game.Data.Items.Count);
             Run("click Game/RecycleUI/FinishButton", "wait 3");

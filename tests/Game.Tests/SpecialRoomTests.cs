@@ -82,29 +82,35 @@ namespace Game.Tests
             Assert.Equal(Game.Data.MaxPerkChoiceCount, OfferedNames().Length);
         }
 
-        [Theory]
-        [InlineData(3)]
-        [InlineData(2)]
-        public void SecretDoorOpensToTheSecretBossWithThreeDoorItems(int doorItems)
+        /// <summary>The first fighter starts with the given number of door keys as perks and walks to the secret door.</summary>
+        private void AtTheSecretDoorWith(int doorItems)
         {
-            // The first fighter starts with the door keys as perks.
             var perks = Configuration.Items.Where(i => i.Type == EPickupItemType.SecretDoorItem).Take(doorItems).ToList();
             AssetLoader.Get<Gameplay.StartConfiguration>("KnightDeck").Perks = perks.Select(p => new Gameplay.StartItem { Item = p, Amount = 1 }).ToList();
             Run(NewRun);
             Run("press UILeftButton", "wait 4");
             Assert.Equal(perks, Game.SecretBossDoorUI.ItemDisplays.Where(d => d.gameObject.activeSelf).Select(d => d.Item.Setting).ToList());
-            Assert.Equal(doorItems < 3, Screen().Contains("SecretBossDoorUI/EnterDoorButton [button, disabled]"));
+        }
+
+        [Fact]
+        public void SecretDoorOpensToTheSecretBossWithThreeDoorItems()
+        {
+            AtTheSecretDoorWith(3);
             Run("click SecretBossDoorUI/EnterDoorButton", "wait 8");
-            if (doorItems < 3)
-            {
-                Run("click SecretBossDoorUI/LeaveButton", "wait 3");
-                Assert.Contains("Game/MapUI/FloorLabel", Screen());
-                return;
-            }
             Assert.Equal(EMapTileType.GrannyFight, Game.Data.MapData.CurrentMapTile.Type);
             Assert.Contains(Game.Data.MapData.CurrentMapTile.Enemies, e => e.name == "Witch");
             Assert.Contains("Game/StageChange/Text: Your turn", Screen());
             Assert.DoesNotContain(Game.Data.Perks, p => p.Setting.Type == EPickupItemType.SecretDoorItem);
+        }
+
+        [Fact]
+        public void SecretDoorStaysShutWithTwoDoorItemsAndIsLeft()
+        {
+            AtTheSecretDoorWith(2);
+            Assert.Contains("SecretBossDoorUI/EnterDoorButton [button, disabled]", Screen());
+            Run("click SecretBossDoorUI/EnterDoorButton", "wait 8", "click SecretBossDoorUI/LeaveButton", "wait 3");
+            Assert.Contains("Game/MapUI/FloorLabel", Screen());
+            Assert.NotEqual(EMapTileType.GrannyFight, Game.Data.MapData.CurrentMapTile.Type);
         }
     }
 }

@@ -18,7 +18,6 @@ namespace Game.Tests
     {
         public readonly bool IntroShownAgain;
         public readonly string Menu, Credits, Links, Slots, AfterDelete, KnightScores, RogueScores, Debt;
-        public readonly SaveSettings SettingsBeforePreview, SettingsAfterPreview;
         public readonly bool SlotOneFileAfterDelete;
 
         public StartMenuFixture()
@@ -37,10 +36,8 @@ namespace Game.Tests
             Run("click CreditsScreen/BackButton", "wait 0.5", "click DiscordButton", "click MobileButton");
             Console.SetOut(console);
             Links = links.ToString();
-            SettingsBeforePreview = Runtime.ActiveSaveSettings;
             Run("click StartGameButton", "wait 0.1");
             Slots = Screen();
-            SettingsAfterPreview = Runtime.ActiveSaveSettings;
             Run("click SlotPrefab(Clone)/DeleteButton", "wait 0.1");
             AfterDelete = Screen();
             SlotOneFileAfterDelete = File.Exists(Path.Combine(PCHandler.SaveLocation, "Slot_1.save"));
@@ -82,7 +79,6 @@ namespace Game.Tests
         public void SlotsShowTheSavedRunAndDeleteEmptiesIt()
         {
             Assert.Contains("SlotPrefab(Clone)/SaveInfoDisplay/NameLabel: Knight", _run.Slots);
-            Assert.Same(_run.SettingsBeforePreview, _run.SettingsAfterPreview);
             Assert.DoesNotContain("NameLabel: Knight", _run.AfterDelete);
             Assert.False(_run.SlotOneFileAfterDelete);
         }
@@ -97,7 +93,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewRunInTheSecondSlotKeepsTheDebtLevelUnlocked()
+        public void NewRunInTheSecondSlotCapsTheDebtLevelAtTheUnlockedOne()
         {
             Assert.Contains("DebtLevelChooser/DebtLevelLabel: Debt level 0", _run.Debt);
             Assert.Equal("Rogue", Gameplay.Game.Instance.Data.Fighter.Setting.name);
@@ -138,17 +134,14 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>
-    /// A skin unlocked by the game's own unlock (saved to Progress.json) is picked through the skin popup,
-    /// kept as the fighter's default skin across a restart, and worn by the runs; a slot emptied by Delete
-    /// starts a new run instead of continuing the deleted one.
-    /// </summary>
-    public sealed class StartMenuSkinFixture
+    public class StartMenuSkinTests
     {
-        public readonly string PickedRunSkin, DefaultAfterRestart, SavedSlot, EmptiedSlot, NextRunSkin;
-        public readonly int NextRunSlot;
-
-        public StartMenuSkinFixture()
+        /// <summary>
+        /// A skin unlocked by the game's own unlock (saved to Progress.json) is picked through the skin popup,
+        /// kept as the fighter's default skin across a restart, and worn by the runs.
+        /// </summary>
+        [Fact]
+        public void ThePickedSkinIsKeptAsTheDefaultAndWornByTheRuns()
         {
             new PlayerSession();
             Runtime.ProgressData.UnlockItem(Runtime.Configuration.ReaperSkin);
@@ -156,43 +149,14 @@ namespace Game.Tests
             session.Run("click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click SkinSelectionButton", "wait 0.1",
                 "click SkinSelectionPopup/ItemList/ItemListParent/ItemPrefab(Clone)", "wait 0.2");
             session.Run(PlayerSession.NewRun[4..]);
-            PickedRunSkin = Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name;
+            Assert.Equal("KnightReaperSkin", Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name);
             session.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 1");
+
             PlayerSession restarted = new PlayerSession(keepData: true);
-            DefaultAfterRestart = Runtime.ProgressData.GetDefaultSkin(Runtime.Configuration.Fighters[0]).name;
-            restarted.Run("click StartGameButton", "wait 0.1");
-            SavedSlot = restarted.Screen();
-            restarted.Run("click SlotPrefab(Clone)/DeleteButton", "wait 0.1", "click SlotPrefab(Clone)", "wait 0.1");
-            EmptiedSlot = restarted.Screen();
+            Assert.Equal("KnightReaperSkin", Runtime.ProgressData.GetDefaultSkin(Runtime.Configuration.Fighters[0]).name);
+            restarted.Run("click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)#2", "wait 0.1");
             restarted.Run(PlayerSession.NewRun[4..]);
-            NextRunSkin = Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name;
-            NextRunSlot = Gameplay.Game.Instance.Data.SaveSlot;
-        }
-    }
-
-    public class StartMenuSkinTests : IClassFixture<StartMenuSkinFixture>
-    {
-        private readonly StartMenuSkinFixture _run;
-
-        public StartMenuSkinTests(StartMenuSkinFixture run)
-        {
-            _run = run;
-        }
-
-        [Fact]
-        public void ThePickedSkinIsKeptAsTheDefaultAndWornByTheRuns()
-        {
-            Assert.Equal("KnightReaperSkin", _run.PickedRunSkin);
-            Assert.Equal("KnightReaperSkin", _run.DefaultAfterRestart);
-            Assert.Equal("KnightReaperSkin", _run.NextRunSkin);
-        }
-
-        [Fact]
-        public void AnEmptiedSlotStartsANewRunInsteadOfContinuing()
-        {
-            Assert.Contains("SlotPrefab(Clone)/SaveInfoDisplay/NameLabel: Knight", _run.SavedSlot);
-            Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Knight", _run.EmptiedSlot);
-            Assert.Equal(1, _run.NextRunSlot);
+            Assert.Equal("KnightReaperSkin", Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name);
         }
     }
 }

@@ -65,7 +65,7 @@ namespace Gameplay.Boxes
 		}
 
 		/// <summary>
-		/// Counts only CommonReward items in the drop zone; at most 100 overlapping colliders are
+		/// Counts only Combat items in the drop zone; at most 100 overlapping colliders are
 		/// seen, any beyond are not counted.
 		/// </summary>
 		public int CountItemsInDropZone()
@@ -90,7 +90,7 @@ namespace Gameplay.Boxes
 		}
 
 		/// <summary>
-		/// Returns the size of the largest group of CommonReward items sharing one setting; 3 of A
+		/// Returns the size of the largest group of Combat items sharing one setting; 3 of A
 		/// and 2 of B give 3, an empty zone gives 0.
 		/// </summary>
 		public int CountIdenticalItemsInDropZone()

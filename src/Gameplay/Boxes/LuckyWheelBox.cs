@@ -120,7 +120,7 @@ namespace Gameplay.Boxes
             var data = slice.RewardItem;
             item.Init(Runtime.Instance.MouseToolTip, this, data);
             RewardItems.Add(data);
-            // Epic and above get the big-win sound; this depends on ERarity ordering.
+            // Epic and above get the big-win sound; this depends on EItemRarity ordering.
             if (data.Setting.Rarity >= EItemRarity.Epic)
             {
                 AudioSystem.PlaySoundEffect(Platforms.Runtime.Configuration.AudioSettings.LuckyWheelBigWin);

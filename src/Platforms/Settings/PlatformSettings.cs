@@ -58,7 +58,6 @@ namespace Platforms.Settings
             newData.FullscreenMode = FullscreenMode;
             newData.Speed = this.Speed;
             newData.TouchInput = this.TouchInput;
-            newData.GamepadOnly = GamepadOnly;
             newData.ShowResolutionSettings = ShowResolutionSettings;
             newData.MusicVolume = MusicVolume;
             newData.LanguageCode = LanguageCode;

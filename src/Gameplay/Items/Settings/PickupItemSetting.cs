@@ -160,7 +160,7 @@ namespace Gameplay.Items.Settings
         public bool CanDrop(bool checkLocked = true)
         {
             // When checkLocked is true a locked item never drops; otherwise it drops only if not
-            // flagged DontDrop and its rarity is above None.
+            // flagged DontDrop and its rarity is above DontDrop.
             return !IsLocked || !checkLocked ? !DontDrop && Rarity > EItemRarity.DontDrop : false;
         }
 
