@@ -127,7 +127,7 @@ namespace UI
                     return DebtLevel20Sprite;
                 }
 
-                if (data.DifficultyLevel >= 0)
+                if (data.DifficultyLevel >= 10)
                 {
                     return DebtLevel10Sprite;
                 }

@@ -158,7 +158,7 @@ namespace UI
             }
             else
             {
-                DebtLevelLabel.text = LocaHelper.GetTranslation(" StartScene/CharacterSelectionScreen/DailyChallenge");
+                DebtLevelLabel.text = LocaHelper.GetTranslation("StartScene/CharacterSelectionScreen/DailyChallenge");
             }
 
             StatList.Init();
@@ -203,13 +203,13 @@ namespace UI
         
         
         /// <summary>
-        /// Hours use TotalHours so runs over a day keep counting hours; "F0" rounds, so 5400 s
-        /// gives "2h 30m 0s", not 1h.
+        /// Hours use TotalHours so runs over a day keep counting hours; only whole hours are shown,
+        /// so 5400 s gives "1h 30m 0s".
         /// </summary>
         private string TimeFormatter(double value)
         {
             var timeSpan = TimeSpan.FromSeconds(value);
-            return timeSpan.TotalHours.ToString("F0") + "h " + timeSpan.Minutes + "m " + timeSpan.Seconds + "s";
+            return Math.Floor(timeSpan.TotalHours) + "h " + timeSpan.Minutes + "m " + timeSpan.Seconds + "s";
         }
 
         private void ForceUpdateUnlockStatus()

@@ -50,6 +50,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACollectedItemIsUsedOnceAndComesBackOnce()
+        {
+            // At the fastest game speed most frames run two fixed steps, each seeing the item in the target box.
+            Platforms.Runtime.Settings.ActiveSettings.Speed = Platforms.Settings.GameSpeed.Ultra;
+            var deck = Gameplay.Game.Instance.Data.Items.GroupBy(i => i.Setting).ToDictionary(g => g.Key, g => g.Count());
+            ClawMachine machine = Gameplay.Game.Instance.ClawMachine;
+            _run.Run("wait 0.1");
+            _run.WaitFor(() => PlayerSession.ClawReady);
+            PickupItem dumbbell = machine.CurrentItems.First(i => i.Data.Setting.name == "Dumbbell");
+            _run.MoveClawOver(dumbbell);
+            _run.Run("press DropClaw");
+            _run.WaitFor(() => dumbbell == null);
+            _run.Run("wait 5");
+            Assert.Equal(1, Dungeon.Fighter.Data.Strength);
+            _run.PlayUntil(() =>
+            {
+                Assert.All(machine.CurrentItems.GroupBy(i => i.Data.Setting).Where(g => deck.ContainsKey(g.Key)), g => Assert.InRange(g.Count(), 1, deck[g.Key]));
+                return FightOver;
+            });
+        }
+
+        [Fact]
         public void BlockAbsorbsDamageFirstUnlessArmorIsIgnored()
         {
             Enemy enemy = Dungeon.Enemies[0];

@@ -110,6 +110,8 @@ namespace Game.Tests
             run.Run(PlayerSession.NewRun);
             run.Run(PlayerSession.IntoFirstFight);
             Assert.True(Runtime.PlatformHandler.HasSave(1));
+            // Fifty minutes of an earlier session: the hours are whole ones, not rounded.
+            Gameplay.Game.Instance.Data.SavedRunTime = 3000;
             for (int turn = 0; turn < 30 && !Gameplay.Game.Instance.GameOverScreen.IsShown(); turn++)
             {
                 run.Run("click Game/ClawMachine/SkipTurnButton", "wait 3");
@@ -121,7 +123,7 @@ namespace Game.Tests
             Assert.Contains("GameOverScreen/Title: Game over", screen);
             Assert.Contains("GameOverScreen/FloorLabel: Floor 1", screen);
             Assert.Contains("GameOverScreen/DebtLevelLabel: Debt 0", screen);
-            Assert.Contains("GameOverScreen/TimeLabel: 0h ", screen);
+            Assert.Contains("GameOverScreen/TimeLabel: 0h 5", screen);
             Assert.Contains("GameOverScreen/StatList/ItemListParent/ItemPrefab(Clone)/Label: Floor reached", screen);
 
             run.Run("click GameOverScreen/RestartRunButton", "wait 3");

@@ -8,15 +8,16 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The start menu shows the news and the promo the news stand-in serves for this game version, hides
-    /// the one for another version, and still starts once the server is gone.
+    /// The start menu shows the news and the promo the news stand-in serves for this game version and
+    /// player (first start or returning), hides the one for another version, and still starts once the
+    /// server is gone.
     /// </summary>
     public class NewsTests
     {
         private PlayerSession _session;
 
         [Fact]
-        public void StartMenuShowsNewsForThisVersionAndStartsWithoutServer()
+        public void StartMenuShowsNewsForThisVersionAndPlayerAndStartsWithoutServer()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -25,16 +26,21 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_HOSTS", "directus.news.example=http://127.0.0.1:" + port);
             try
             {
-                string online;
+                string first, next, returning;
                 using (NewsServer.Start(port, Path.Combine(AppContext.BaseDirectory, "data")))
                 {
-                    online = StartMenuScreen();
+                    first = StartMenuScreen();
+                    _session.Run("click NewsPanel/CloseButton", "wait 0.1");
+                    next = _session.Screen();
                     // Closing the promo acknowledges it, so no later player in this process shows it.
-                    _session.Run("click PromoPanel/CloseButton");
+                    _session.Run("click PromoPanel/CloseButton", "quit");
+                    returning = StartMenuScreen(true);
                 }
-                Assert.Contains("StartMenu/NewsPanel/HeaderLabel: New claws in the shop", online);
-                Assert.Contains("StartMenu/PromoPanel/BodyLabel: The soundtrack is out now.", online);
-                Assert.DoesNotContain("Version 2 preview", online);
+                Assert.Contains("StartMenu/NewsPanel/HeaderLabel: Welcome\n", first);
+                Assert.Contains("StartMenu/PromoPanel/BodyLabel: The soundtrack is out now.", first);
+                Assert.Contains("StartMenu/NewsPanel/HeaderLabel: New claws in the shop", next);
+                Assert.DoesNotContain("Version 2 preview", next);
+                Assert.Contains("StartMenu/NewsPanel/HeaderLabel: Welcome back", returning);
 
                 string offline = StartMenuScreen();
                 Assert.Contains("StartMenu/StartGameButton", offline);
@@ -47,9 +53,9 @@ namespace Game.Tests
             }
         }
 
-        private string StartMenuScreen()
+        private string StartMenuScreen(bool keepData = false)
         {
-            _session = new PlayerSession();
+            _session = new PlayerSession(keepData);
             _session.Run("wait 1");
             return _session.Screen();
         }

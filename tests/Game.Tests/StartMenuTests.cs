@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Platforms;
 using Platforms.Handler;
 using Platforms.Persistency;
@@ -106,7 +107,8 @@ namespace Game.Tests
     {
         /// <summary>
         /// Locked until ten fighters have a completed run; then the entry rolls the day's fighter, deck,
-        /// perks and paws, and Start begins a daily challenge run with them.
+        /// perks and paws, wears the won-run badge for today's won challenge at debt level 0, and Start
+        /// begins a daily challenge run with them.
         /// </summary>
         [Fact]
         public void DailyChallengeUnlocksAfterTenCompletedRunsAndStartsTheDaysRun()
@@ -123,9 +125,12 @@ namespace Game.Tests
                 Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData("Fighter" + i, 0,
                     Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<Gameplay.Items.Settings.PickupItemSetting>()));
             }
+            Runtime.ProgressData.DailyChallengeHigscores.Add(new DifficultyLevelHighscore(0, Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<string>()));
             session.Run("click StartGameButton", "click SlotPrefab(Clone)",
                 "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
             Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Daily challenge", session.Screen());
+            CharacterSelectionScreen characters = UnityEngine.Object.FindFirstObjectByType<CharacterSelectionScreen>();
+            Assert.Same(characters.RunWonSprite, characters.CharacterList.Items.Single(i => i.Element is DailyChallengeMode).Background.sprite);
             session.Run("click CharacterSelectionScreen/StartButton", "wait 2");
 
             Gameplay.GameData data = Gameplay.Game.Instance.Data;

@@ -222,8 +222,13 @@ namespace Gameplay.Items {
 			}
 			UpdateItemEffects();
 			// Pickup is checked before the proximity effects and returns early, so a collected
-			// item does not act on its neighbours in the frame it is destroyed.
+			// item does not act on its neighbours in the frame it is destroyed; HasBeenRemoved
+			// keeps a second fixed step of that frame from picking it up again.
+			if (HasBeenRemoved) {
+				return;
+			}
 			if (_machine.ClawMachineBox.TargetBoxTrigger.IsTouching(MainCollider)) {
+				HasBeenRemoved = true;
 				_machine.OnPickedUp(this);
 				Destroy(gameObject);
 				return;

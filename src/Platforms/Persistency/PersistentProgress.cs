@@ -102,6 +102,8 @@ namespace Platforms.Persistency
 
             if (loadedData != null)
             {
+                // A saved profile means the first start is over; Init saves the cleared flag.
+                loadedData.NewsData.IsFirstAppStart = false;
                 this.ProgressData = loadedData;
             }
             else
