@@ -21,8 +21,6 @@ namespace DG.Tweening
         Fast,
     }
 
-    public delegate void TweenCallback();
-
     /// <summary>A running tween: its value is set from the start value (read when it first updates) by the eased progress.</summary>
     public abstract class Tween
     {
@@ -33,7 +31,6 @@ namespace DG.Tweening
         internal bool IsIndependentUpdate;
         internal bool Started;
         internal bool Active = true;
-        internal TweenCallback OnCompleteCallback;
 
         internal abstract void Startup();
 
@@ -56,7 +53,7 @@ namespace DG.Tweening
             Apply(Easing.Evaluate(EaseType, t));
             if (t >= 1)
             {
-                Finish();
+                Active = false;
             }
         }
 
@@ -68,19 +65,6 @@ namespace DG.Tweening
                 Update(0);
             }
             Active = false;
-        }
-
-        private void Finish()
-        {
-            Active = false;
-            try
-            {
-                OnCompleteCallback?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
         }
     }
 
@@ -161,12 +145,6 @@ namespace DG.Tweening
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
             t.IsIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.OnCompleteCallback = action;
             return t;
         }
     }

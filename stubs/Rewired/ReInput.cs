@@ -1,4 +1,4 @@
-// Stand-in for the input-mapping plug-in's ReInput (Rewired): player 0 and the keyboard, a joystick and a mouse.
+// Stand-in for the input-mapping plug-in's ReInput (Rewired): player 0, the keyboard and a joystick.
 namespace Rewired
 {
     /// <summary>
@@ -26,14 +26,15 @@ namespace Rewired
         public class ControllerHelper
         {
             private readonly Controller _joystick = new Controller(ControllerType.Joystick);
-            private readonly Controller _mouse = new Controller(ControllerType.Mouse);
-            private Controller _lastActive;
 
             public Keyboard Keyboard { get; } = new Keyboard();
 
+            /// <summary>
+            /// The stand-in's player uses the keyboard: it is always the last active controller.
+            /// </summary>
             public Controller GetLastActiveController()
             {
-                return _lastActive ?? Keyboard;
+                return Keyboard;
             }
 
             /// <summary>
@@ -42,14 +43,6 @@ namespace Rewired
             public Controller GetJoystick(int joystickId)
             {
                 return joystickId == 0 ? _joystick : null;
-            }
-
-            /// <summary>
-            /// Stand-in for the player program: which controller the player last used (keyboard by default).
-            /// </summary>
-            public void SetLastActiveController(ControllerType type)
-            {
-                _lastActive = type == ControllerType.Joystick ? _joystick : type == ControllerType.Mouse ? _mouse : Keyboard;
             }
         }
     }

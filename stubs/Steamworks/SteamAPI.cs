@@ -165,13 +165,11 @@ namespace Steamworks
     public static class SteamApps
     {
         /// <summary>
-        /// Stand-in: DLC app ids counted as installed; only tests add to it.
+        /// Stand-in: no DLC is installed.
         /// </summary>
-        public static readonly HashSet<uint> InstalledDlcs = new HashSet<uint>();
-
         public static bool BIsDlcInstalled(AppId_t appID)
         {
-            return InstalledDlcs.Contains(appID.m_AppId);
+            return false;
         }
     }
 

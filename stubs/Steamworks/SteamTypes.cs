@@ -73,7 +73,6 @@ namespace Steamworks
     public struct UserAchievementStored_t
     {
         public ulong m_nGameID;
-        public string m_rgchAchievementName;
     }
 
     public struct GameOverlayActivated_t

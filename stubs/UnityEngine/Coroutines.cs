@@ -49,30 +49,6 @@ namespace UnityEngine
         public override bool keepWaiting => Time.realtimeSinceStartupAsDouble < _until - 1e-6;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting => _predicate();
-    }
-
     /// <summary>A running coroutine: a stack of enumerators and what the top one waits for.</summary>
     public sealed class Coroutine : YieldInstruction
     {

@@ -25,7 +25,8 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
         private static readonly Dictionary<KeyCode, int> _changedFrame = new Dictionary<KeyCode, int>();
 
-        public static Vector3 mousePosition { get; private set; }
+        /// <summary>Stand-in: the pointer stays at (0, 0).</summary>
+        public static Vector3 mousePosition { get; }
 
         /// <summary>Stand-in: the player program presses or releases a key (Mouse0.. for mouse buttons).</summary>
         public static void SetKey(KeyCode key, bool down)
@@ -34,12 +35,6 @@ namespace UnityEngine
             {
                 _changedFrame[key] = Time.frameCount;
             }
-        }
-
-        /// <summary>Stand-in: the player program moves the pointer (screen pixels).</summary>
-        public static void SetMousePosition(Vector3 position)
-        {
-            mousePosition = position;
         }
 
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key) && ChangedNow(key);
