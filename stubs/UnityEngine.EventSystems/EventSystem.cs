@@ -97,7 +97,7 @@ namespace UnityEngine.EventSystems
     /// <summary>
     /// Keeps the selected object and sends events to handlers as the engine's ExecuteEvents does: only to
     /// active and enabled components; pointer presses and clicks go to the first object up the hierarchy
-    /// that handles them. Click/Hover/Submit are the stand-in's entry points for the player's commands.
+    /// that handles them. Click/Hover are the stand-in's entry points for the player's commands.
     /// </summary>
     public class EventSystem : UIBehaviour
     {
@@ -183,13 +183,6 @@ namespace UnityEngine.EventSystems
             }
             _hovered.Clear();
             _hovered.AddRange(chain);
-        }
-
-        /// <summary>Stand-in: a UI submit sent to target, as the input module sends it to the selected object.</summary>
-        public void Submit(GameObject target)
-        {
-            BaseEventData data = new BaseEventData(this);
-            Execute<ISubmitHandler>(target, h => h.OnSubmit(data));
         }
 
         private static bool CanReceive(Component c) => c is not Behaviour b || b.isActiveAndEnabled;

@@ -28,10 +28,6 @@ namespace UnityEngine.UI
             _crossFade?.Kill();
             _crossFade = DOTween.Make(this, () => CanvasAlpha, a => CanvasAlpha = a, (s, t) => s + (alpha - s) * t, duration).SetEase(Ease.Linear).SetUpdate(ignoreTimeScale);
         }
-
-        public virtual void SetNativeSize()
-        {
-        }
     }
 
     public class Image : Graphic
@@ -48,7 +44,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Sizes the rect to the sprite's size in pixels.</summary>
-        public override void SetNativeSize()
+        public void SetNativeSize()
         {
             if (sprite != null)
             {

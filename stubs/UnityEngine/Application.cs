@@ -119,45 +119,20 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> _completed;
-
         public bool isDone { get; private set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    _completed += value;
-                }
-            }
-            remove => _completed -= value;
-        }
 
         internal void Complete()
         {
             isDone = true;
-            Action<AsyncOperation> handlers = _completed;
-            _completed = null;
-            handlers?.Invoke(this);
         }
     }
 }
 
 namespace UnityEngine.Device
 {
-    /// <summary>The simulator-aware view of Application; on this player the same as UnityEngine.Application.</summary>
+    /// <summary>The simulator-aware view of Application; the game names it but uses none of its members.</summary>
     public static class Application
     {
-        public static string persistentDataPath => UnityEngine.Application.persistentDataPath;
-        public static RuntimePlatform platform => UnityEngine.Application.platform;
-        public static string version => UnityEngine.Application.version;
-        public static bool isEditor => UnityEngine.Application.isEditor;
     }
 
     public static class Screen

@@ -98,11 +98,6 @@ namespace UnityEngine
             return found;
         }
 
-        public static IEnumerable<T> All<T>() where T : class
-        {
-            return _assets.Values.SelectMany(l => l).OfType<T>().Distinct();
-        }
-
         private static void Register(string name, Object asset)
         {
             if (!_assets.TryGetValue(name, out List<Object> list))

@@ -65,13 +65,11 @@ namespace UnityEngine
         private int _waitFrame;
         private float _waitUntil;
         internal readonly MonoBehaviour _owner;
-        internal readonly IEnumerator _routine;
         internal bool _done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            _routine = routine;
             _stack.Push(routine);
         }
 
@@ -211,11 +209,6 @@ namespace UnityEngine
             {
                 Coroutine.StopMatching(this, c => c == routine);
             }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Coroutine.StopMatching(this, c => c._routine == routine);
         }
 
         public void StopAllCoroutines() => Coroutine.StopAll(this);

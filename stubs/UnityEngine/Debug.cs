@@ -7,13 +7,10 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write("Log", message);
-        public static void Log(object message, Object context) => Write("Log", message);
         public static void LogWarning(object message) => Write("Warning", message);
-        public static void LogWarning(object message, Object context) => Write("Warning", message);
         public static void LogError(object message) => Write("Error", message);
         public static void LogError(object message, Object context) => Write("Error", message);
         public static void LogException(Exception exception) => Write("Exception", Trim(exception));
-        public static void LogException(Exception exception, Object context) => Write("Exception", Trim(exception));
 
         /// <summary>The exception without the stand-in's reflection frames that called the game's method.</summary>
         private static string Trim(Exception exception)

@@ -16,11 +16,6 @@ namespace UnityEngine
         /// <summary>Set on a prefab template root: the object is an asset, never active in the scene.</summary>
         internal bool _isTemplate;
 
-        public GameObject()
-            : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -76,12 +71,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != null && GetComponent(required) == null && !required.IsAbstract)
                 {
-                    if (required != null && GetComponent(required) == null && !required.IsAbstract)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(required);
                 }
             }
             Component component = (Component)Activator.CreateInstance(type, true);

@@ -27,23 +27,11 @@ namespace UnityEngine.Networking
         private static readonly List<Task> _inFlight = new List<Task>();
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
 
-        public UnityWebRequest()
-        {
-        }
-
-        public UnityWebRequest(string url, string method)
-        {
-            this.url = url;
-            this.method = method;
-        }
-
         public string url { get; set; }
         public string method { get; set; } = kHttpVerbGET;
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
-        public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public void SetRequestHeader(string name, string value)
         {
@@ -52,7 +40,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation(this);
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
             TaskCompletionSource<UnityWebRequest> source = new TaskCompletionSource<UnityWebRequest>();
             op.Task = source.Task;
             SynchronizationContext loop = SynchronizationContext.Current;
@@ -89,7 +77,7 @@ namespace UnityEngine.Networking
             Uri target = Resolve(url);
             if (target == null)
             {
-                Fail(Result.ConnectionError, "Cannot resolve destination host");
+                result = Result.ConnectionError;
                 return;
             }
             try
@@ -109,7 +97,6 @@ namespace UnityEngine.Networking
                     }
                 }
                 using HttpResponseMessage response = await _client.SendAsync(request).ConfigureAwait(false);
-                responseCode = (long)response.StatusCode;
                 byte[] body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                 downloadHandler?.SetData(body);
                 if (response.IsSuccessStatusCode)
@@ -118,19 +105,13 @@ namespace UnityEngine.Networking
                 }
                 else
                 {
-                    Fail(Result.ProtocolError, $"HTTP/1.1 {responseCode} {response.ReasonPhrase}");
+                    result = Result.ProtocolError;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                Fail(Result.ConnectionError, e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host");
+                result = Result.ConnectionError;
             }
-        }
-
-        private void Fail(Result kind, string message)
-        {
-            error = message;
-            result = kind;
         }
 
         /// <summary>GAME_HOSTS ("host=http://127.0.0.1:port,...") points named hosts here; any other host is offline (null).</summary>
@@ -174,12 +155,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        internal UnityWebRequestAsyncOperation()
         {
-            webRequest = request;
         }
-
-        public UnityWebRequest webRequest { get; }
 
         internal Task<UnityWebRequest> Task { get; set; }
     }

@@ -118,8 +118,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive = false) => _gameObject.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type type, bool includeInactive = false) => _gameObject.GetComponentInParent(type, includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -144,15 +142,5 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            SerializationDefaults.Apply(so);
-            Lifecycle.Invoke(so, "Awake");
-            Lifecycle.Invoke(so, "OnEnable");
-            return so;
-        }
     }
 }

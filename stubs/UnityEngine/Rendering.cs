@@ -216,12 +216,6 @@ namespace UnityEngine
             }
         }
 
-        public Material sharedMaterial
-        {
-            get => _material;
-            set => material = value;
-        }
-
         /// <summary>World-space box of what the renderer draws (a point at its position when nothing).</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
@@ -279,10 +273,13 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
+        public void Play()
+        {
+        }
 
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Stop()
+        {
+        }
     }
 
     public sealed class Camera : Behaviour
@@ -380,12 +377,6 @@ namespace UnityEngine
     {
         public float time;
         public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
     }
 
     /// <summary>A curve evaluated linearly between its keys (0 when empty, clamped outside).</summary>
@@ -393,15 +384,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         public Keyframe[] keys = Array.Empty<Keyframe>();
-
-        public AnimationCurve()
-        {
-        }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys ?? Array.Empty<Keyframe>();
-        }
 
         public float Evaluate(float time)
         {
@@ -421,9 +403,7 @@ namespace UnityEngine.Rendering
 {
     public struct RenderTargetIdentifier
     {
-        public Texture Texture { get; private set; }
-
-        public static implicit operator RenderTargetIdentifier(Texture texture) => new RenderTargetIdentifier { Texture = texture };
+        public static implicit operator RenderTargetIdentifier(Texture texture) => new RenderTargetIdentifier();
     }
 
     /// <summary>Recorded rendering commands; nothing renders here, so they do nothing.</summary>

@@ -115,12 +115,6 @@ namespace UnityEngine
             set => _localRotation = Quaternion.Euler(value);
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale
         {
             get
@@ -143,7 +137,6 @@ namespace UnityEngine
         }
 
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 local) => position + rotation * Vector3.Scale(lossyScale, local);
 
@@ -158,8 +151,6 @@ namespace UnityEngine
         {
             _localRotation = _localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
     }
 
     public sealed class RectTransform : Transform

@@ -50,10 +50,7 @@ namespace UnityEngine
     {
         public Collider2D collider;
         public Rigidbody2D rigidbody;
-        public Vector2 point;
         public float distance;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     /// <summary>

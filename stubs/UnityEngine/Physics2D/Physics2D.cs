@@ -160,9 +160,7 @@ namespace UnityEngine
                 }
                 if (enter <= exit && enter <= distance)
                 {
-                    Vector2 at = origin + dir * enter;
-                    Vector2 point = new Vector2(Mathf.Clamp(at.x, box.xMin, box.xMax), Mathf.Clamp(at.y, box.yMin, box.yMax));
-                    yield return new RaycastHit2D { collider = c, rigidbody = c.attachedRigidbody, point = point, distance = enter };
+                    yield return new RaycastHit2D { collider = c, rigidbody = c.attachedRigidbody, distance = enter };
                 }
             }
         }
