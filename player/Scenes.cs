@@ -47,6 +47,11 @@ namespace Player
             // The skin popup reads the pick from its own item list's selection group.
             ItemSelectionPopup skins = characterSelection.FighterDisplay.SkinSelectionPopup;
             skins.SelectionGroup = skins.ItemList.SelectionGroup;
+            // The paw screen's three slots (as many paws as a daily challenge's run carries) show while paws are
+            // unlocked; its popup reads the pick from its own item list's selection group.
+            LuckyPawSelectionScreen paws = characterSelection.DifficultySelectionScreen.LuckyPawSelectionScreen;
+            paws.LuckyPawSlots.AddRange(Slots<ItemSelectionButton>(paws.PawDisplay, "PawSlot", 3));
+            paws.ItemSelectionPopup.SelectionGroup = paws.ItemSelectionPopup.ItemList.SelectionGroup;
             // An empty slot's label is part of what the slot shows while empty.
             SaveSlotDisplay slot = startMenu.SaveSlotScreen.SlotPrefab;
             Reparent(slot.EmptyDisplay, slot.EmptyLabel);
@@ -92,8 +97,7 @@ namespace Player
             // The room reads the card picked in its card list's selection group.
             game.FortuneTellerUI.SelectionGroup = game.FortuneTellerUI.FortuneCardList.SelectionGroup;
             // The secret door shows the three door items it asks for, a slot each.
-            game.SecretBossDoorUI.ItemDisplays = Enumerable.Range(1, 3).Select(i => Child<ItemDisplay>(game.SecretBossDoorUI.gameObject, "DoorItem" + i)).ToArray();
-            Array.ForEach(game.SecretBossDoorUI.ItemDisplays, d => Placeholders.Fill(d.gameObject));
+            game.SecretBossDoorUI.ItemDisplays = Slots<ItemDisplay>(game.SecretBossDoorUI.gameObject, "DoorItem", 3);
             // The popup window's three tab slots: reward, deck, stats.
             AddTabSlots(game.PopupWindow, 3);
             // A buy button's label is an abstract Graphic, which no placeholder fills: it is the button's text.
@@ -194,6 +198,14 @@ namespace Player
                 button.Layer = layer;
             }
             return layer;
+        }
+
+        /// <summary>Filled children name1..nameN, the slots a display lays out.</summary>
+        private static T[] Slots<T>(GameObject parent, string name, int count) where T : Component
+        {
+            T[] slots = Enumerable.Range(1, count).Select(i => Child<T>(parent, name + i)).ToArray();
+            Array.ForEach(slots, s => Placeholders.Fill(s.gameObject));
+            return slots;
         }
 
         private static T Child<T>(GameObject parent, string name) where T : Component

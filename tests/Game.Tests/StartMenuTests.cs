@@ -139,6 +139,31 @@ namespace Game.Tests
         }
     }
 
+    public class LuckyPawTests
+    {
+        /// <summary>A fighter without a won run has no paw slot; the Knight with one fills two and starts with both paws.</summary>
+        [Fact]
+        public void AFighterWithAWonRunStartsWithThePawsPicked()
+        {
+            PlayerSession session = new PlayerSession();
+            Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData("Knight", 0,
+                Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<Gameplay.Items.Settings.PickupItemSetting>()));
+            session.Run("wait 1", "click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#2",
+                "wait 0.1", "click CharacterSelectionScreen/StartButton", "wait 0.5", "click DifficultySelectionScreen/NextButton", "wait 0.5");
+            Assert.DoesNotContain("PawSlot", session.Screen());
+
+            session.Run("click LuckyPawSelectionScreen/BackButton", "wait 0.5", "click DifficultySelectionScreen/BackButton", "wait 0.5",
+                "click CharacterList/ItemListParent/ItemPrefab(Clone)", "wait 0.1", "click CharacterSelectionScreen/StartButton", "wait 0.5",
+                "click DifficultySelectionScreen/NextButton", "wait 0.5");
+            foreach (string slot in new[] { "PawSlot1", "PawSlot2" })
+            {
+                session.Run("click " + slot, "wait 0.1", "click ItemSelectionPopup/ItemList/ItemListParent/ItemPrefab(Clone)", "wait 0.2");
+            }
+            session.Run("click LuckyPawSelectionScreen/StartButton", "wait 2");
+            Assert.Equal(2, Gameplay.Game.Instance.Data.Perks.Count(p => p.Setting.name == "KnightPaw"));
+        }
+    }
+
     public class StartMenuSkinTests
     {
         /// <summary>
