@@ -52,6 +52,8 @@ namespace Player
             LuckyPawSelectionScreen paws = characterSelection.DifficultySelectionScreen.LuckyPawSelectionScreen;
             paws.LuckyPawSlots.AddRange(Slots<ItemSelectionButton>(paws.PawDisplay, "PawSlot", 3));
             paws.ItemSelectionPopup.SelectionGroup = paws.ItemSelectionPopup.ItemList.SelectionGroup;
+            // A locked fighter's unlock text is part of what the locked display shows.
+            Reparent(characterSelection.UnlockedDisplay, characterSelection.UnlockLabel);
             // An empty slot's label is part of what the slot shows while empty.
             SaveSlotDisplay slot = startMenu.SaveSlotScreen.SlotPrefab;
             Reparent(slot.EmptyDisplay, slot.EmptyLabel);
@@ -106,6 +108,13 @@ namespace Player
                 buy.ButtonLabel = Child<TMPro.TextMeshProUGUI>(buy.gameObject, "ButtonLabel");
             }
             BuildCompendium(game.PauseScreen.Compendium);
+            // What the code shows and hides as one: the on-screen claw and map buttons, the shop previews.
+            ClawMachine claw = game.ClawMachine;
+            Reparent(claw.ClawMachineButtonParent, claw.LeftButton, claw.RightButton, claw.DropButton);
+            Reparent(game.Map.MapButtonsParent, game.Map.UpButton, game.Map.DownButton, game.Map.RightButton, game.Map.LeftButton);
+            Reparent(game.UpgradeUI.PreviewParent, game.UpgradeUI.BeforeItem, game.UpgradeUI.AfterItem);
+            Reparent(game.RecycleUI.PreviewParent, game.RecycleUI.SelectedItemDisplay);
+            Reparent(game.AlchemistUI.TransmutePreviewParent, game.AlchemistUI.BeforeItem, game.AlchemistUI.AfterItem);
         }
 
         /// <summary>
@@ -122,6 +131,8 @@ namespace Player
             {
                 shared.transform.SetParent(null);
             }
+            // A notification's label and icon show with its panel.
+            Reparent(runtime.NotificationScreen.Panel.transform, runtime.NotificationScreen.Label, runtime.NotificationScreen.Icon);
             GameObject events = new GameObject("EventSystem");
             events.AddComponent<EventSystem>();
             events.AddComponent<RewiredStandaloneInputModule>();
@@ -142,6 +153,8 @@ namespace Player
                 compendium.AllButtons.Add(tab);
             }
             compendium.StickerList.ItemParent.sizeDelta = new Vector2(1600, 900);
+            // The enemy's shiny image shows only with its parent.
+            Reparent(compendium.EnemyDisplay.ShinyImageParent, compendium.EnemyDisplay.ShinyImage);
         }
 
         /// <summary>

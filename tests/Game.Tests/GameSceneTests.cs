@@ -15,7 +15,7 @@ namespace Game.Tests
         /// <summary>One drop in a rest room, then any reward skipped, back to the map.</summary>
         private static readonly string[] FinishRestRoom =
         {
-            "click ClawMachine/DropButton", "wait 15", "click RewardSelectionTabPrefab(Clone)/SkipButton", "wait 3",
+            "click ClawMachineButtonParent/DropButton", "wait 15", "click RewardSelectionTabPrefab(Clone)/SkipButton", "wait 3",
         };
 
         private static readonly string[] Resume =

@@ -53,7 +53,7 @@ namespace Game.Tests
             PlayerSession run = new PlayerSession(keepData: true);
             string screens = string.Concat(Enumerable.Range(0, 10).Select(_ => { run.Run("wait 1"); return run.Screen(); }));
 
-            Assert.Contains("NotificationScreen/Label: New fighter: Hermit", screens);
+            Assert.Contains("NotificationScreen/Panel/Label: New fighter: Hermit", screens);
             Assert.Contains("Hermit", JObject.Parse(File.ReadAllText(ProgressFile))["UnlockedItemsGUIDs"].Values<string>());
             Assert.Contains("WinRunSirBunalot", SteamUserStats.Achievements);
             Assert.DoesNotContain("WinRunScrappy", SteamUserStats.Achievements);

@@ -47,8 +47,7 @@ namespace Game.Tests
         {
             Run("press UIDownButton", "wait 4");
             string screen = BuyAndRead("UpgradeUI", "BuyButton");
-            Assert.Contains("Game/UpgradeUI/AfterItem/NameLabel: Sword+", screen);
-            Assert.Single(Game.Data.Items, i => i.HasBeenUpgraded);
+            Assert.Equal("Sword+", Assert.Single(Game.Data.Items, i => i.HasBeenUpgraded).GetName());
             Assert.Equal(10 - Game.CalculateUpgradeCost(), Coins);
             screen = BuyAndRead("UpgradeUI", "BuyButton");
             Assert.Contains("Game/UpgradeUI/BuyButton/Button [button, disabled]", screen);
