@@ -59,6 +59,7 @@ namespace Player
             Reparent(slot.EmptyDisplay, slot.EmptyLabel);
             // The compendium's category tabs and sticker page carry its geometry (see BuildCompendium).
             BuildCompendium(startMenu.CompendiumScreen);
+            BindSkipAndClose(menu);
             // The start scene holds the analytics starter beside the menu: it starts the cloud services once.
             new GameObject("Analytics").AddComponent<Analytics.AnalyticsEnabler>();
         }
@@ -115,6 +116,15 @@ namespace Player
             Reparent(game.UpgradeUI.PreviewParent, game.UpgradeUI.BeforeItem, game.UpgradeUI.AfterItem);
             Reparent(game.RecycleUI.PreviewParent, game.RecycleUI.SelectedItemDisplay);
             Reparent(game.AlchemistUI.TransmutePreviewParent, game.AlchemistUI.BeforeItem, game.AlchemistUI.AfterItem);
+            // The buttons whose input action is named for them.
+            Bind(RewiredConsts.Action.OpenPauseMenu, game.ExitButton);
+            Bind(RewiredConsts.Action.OpenBackpack, game.BackpackButton);
+            Bind(RewiredConsts.Action.OpenItemOverview, game.ClawMachineOverviewButton);
+            Bind(RewiredConsts.Action.SkipTurn, claw.SkipTurnButton);
+            Bind(RewiredConsts.Action.SkipButton, game.RewardSelectionTabPrefab.SkipButton);
+            Bind(RewiredConsts.Action.RerollButton, game.RewardSelectionTabPrefab.RerollButton.Button);
+            Bind(RewiredConsts.Action.TakeItemsButton, game.RewardSelectionTabPrefab.TakeButton);
+            BindSkipAndClose(game.gameObject);
         }
 
         /// <summary>
@@ -155,6 +165,22 @@ namespace Player
             compendium.StickerList.ItemParent.sizeDelta = new Vector2(1600, 900);
             // The enemy's shiny image shows only with its parent.
             Reparent(compendium.EnemyDisplay.ShinyImageParent, compendium.EnemyDisplay.ShinyImage);
+        }
+
+        /// <summary>The intro's skip and the popups' close buttons are clicked by the actions named for them.</summary>
+        private static void BindSkipAndClose(GameObject root)
+        {
+            Bind(RewiredConsts.Action.UISkipIntro, root.GetComponentsInChildren<IntroVideoPlayer>(true).Select(v => v.SkipButton).ToArray());
+            Bind(RewiredConsts.Action.UIClosePopup, root.GetComponentsInChildren<TabbedPopupWindow>(true).Select(p => p.CloseButton)
+                .Concat(root.GetComponentsInChildren<ItemSelectionPopup>(true).Select(p => p.CloseButton)).ToArray());
+        }
+
+        private static void Bind(int action, params ExposedButton[] buttons)
+        {
+            foreach (ExposedButton button in buttons)
+            {
+                button.InputAction = action;
+            }
         }
 
         /// <summary>

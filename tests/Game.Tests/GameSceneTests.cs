@@ -104,6 +104,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThePauseKeyOpensThePauseScreen()
+        {
+            PlayerSession run = new PlayerSession();
+            run.Run(PlayerSession.NewRun);
+            run.Run("press OpenPauseMenu", "wait 0.5");
+            Assert.Contains("Game/PauseScreen/ResumeButton", run.Screen());
+        }
+
+        [Fact]
         public void AFallenFighterLosesTheSaveSeesTheRunAndRestarts()
         {
             PlayerSession run = new PlayerSession(assets: PlayerSession.ContentCopy(("Fighters/Knight.json", "\"BaseHealth\": 50", "\"BaseHealth\": 1")));
