@@ -70,5 +70,12 @@ namespace Game.Tests
             Assert.Contains("Game/AlchemistUI/TransmuteButton/Button [button, disabled]", screen);
             Assert.Equal(woods + 1, Game.Data.Items.Count(i => i.Material == wood));
         }
+
+        [Fact]
+        public void TheMapGoesOnPastTheAlchemist()
+        {
+            Run("press UILeftButton", "wait 4", "click Game/AlchemistUI/FinishButton", "wait 3", "press UIUpButton", "wait 1", "press UIRightButton", "wait 4");
+            Assert.Contains("Game/RecycleUI/FinishButton", Screen());
+        }
     }
 }
