@@ -116,7 +116,7 @@ namespace Game.Tests
             PlayerSession locked = new PlayerSession();
             locked.Run("click StartGameButton", "click SlotPrefab(Clone)",
                 "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
-            Assert.Contains("CharacterSelectionScreen/UnlockedDisplay/UnlockLabel: Win 10 runs to unlock.", locked.Screen());
+            Assert.Contains("CharacterSelectionScreen/UnlockedDisplay/UnlockLabel: Win a run with 10 different fighters to unlock.", locked.Screen());
             Assert.Contains("CharacterSelectionScreen/StartButton [button, disabled]", locked.Screen());
 
             PlayerSession session = new PlayerSession();
