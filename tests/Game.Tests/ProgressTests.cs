@@ -55,8 +55,8 @@ namespace Game.Tests
 
             Assert.Contains("NotificationScreen/Panel/Label: New fighter: Hermit", screens);
             Assert.Contains("Hermit", JObject.Parse(File.ReadAllText(ProgressFile))["UnlockedItemsGUIDs"].Values<string>());
-            Assert.Contains("WinRunSirBunalot", SteamUserStats.Achievements);
-            Assert.DoesNotContain("WinRunScrappy", SteamUserStats.Achievements);
+            // The Hermit's unlock earns no other fighter's unlock achievement.
+            Assert.Equal(new[] { "WinRunSirBunalot" }, SteamUserStats.Achievements);
 
             run.Run("click CompendiumButton", "wait 0.5", "click PawsTab/Button", "wait 0.5");
             StickerItem[] paws = Object.FindFirstObjectByType<StartMenu>().CompendiumScreen.StickerList.ItemParent.GetComponentsInChildren<StickerItem>();
