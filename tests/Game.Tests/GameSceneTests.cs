@@ -92,8 +92,9 @@ namespace Game.Tests
             run.Run("click PauseScreen/ResumeButton", "wait 0.5");
             Assert.DoesNotContain("Game/PauseScreen/", run.Screen());
 
+            // The pause key opens it as the button does.
             run.Run(PlayerSession.IntoFirstRoom);
-            run.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/RestartRun", "wait 0.5");
+            run.Run("press OpenPauseMenu", "wait 0.5", "click PauseScreen/RestartRun", "wait 0.5");
             Assert.Contains("ConfirmationPopup/Description: ", run.Screen());
             run.Run("click ConfirmationPopup/OkButton", "wait 3");
             Assert.Equal(new UnityEngine.Vector2Int(1, 2), Map.CurrentMapPosition);
@@ -101,15 +102,6 @@ namespace Game.Tests
 
             run.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 2");
             Assert.Contains("StartMenu/StartGameButton", run.Screen());
-        }
-
-        [Fact]
-        public void ThePauseKeyOpensThePauseScreen()
-        {
-            PlayerSession run = new PlayerSession();
-            run.Run(PlayerSession.NewRun);
-            run.Run("press OpenPauseMenu", "wait 0.5");
-            Assert.Contains("Game/PauseScreen/ResumeButton", run.Screen());
         }
 
         [Fact]
