@@ -89,12 +89,13 @@ namespace Game.Tests
         /// </summary>
         public static PlayerSession EnterRoomWithClaw(string clawName, bool fight = false, (string, string, string)[] edits = null, params string[] fightClaws)
         {
+            Gameplay.Claws.Settings.ClawSetting Setting(string name) => Platforms.Runtime.Configuration.Claws.First(c => c.name == name);
             PlayerSession run = new PlayerSession(assets: edits == null ? null : ContentCopy(edits));
             run.Run(NewRun);
-            Gameplay.Game.Instance.Data.DefaultClaw = Platforms.Runtime.Configuration.Claws.First(c => c.name == clawName);
+            Gameplay.Game.Instance.Data.DefaultClaw = Setting(clawName);
             if (fightClaws.Length > 0)
             {
-                Gameplay.Game.Instance.Data.Claws = fightClaws.Select(c => Platforms.Runtime.Configuration.Claws.First(s => s.name == c).GenerateData()).ToList();
+                Gameplay.Game.Instance.Data.Claws = fightClaws.Select(c => Setting(c).GenerateData()).ToList();
             }
             run.Run(fight ? IntoFirstFight : IntoFirstRoom);
             run.WaitFor(() => ClawReady);
