@@ -109,10 +109,11 @@ namespace Player
                 buy.ButtonLabel = Child<TMPro.TextMeshProUGUI>(buy.gameObject, "ButtonLabel");
             }
             BuildCompendium(game.PauseScreen.Compendium);
-            // What the code shows and hides as one: the on-screen claw and map buttons, the shop previews.
+            // What the code shows and hides as one: the on-screen claw and map buttons (with the map's screen), the shop previews.
             ClawMachine claw = game.ClawMachine;
             Reparent(claw.ClawMachineButtonParent, claw.LeftButton, claw.RightButton, claw.DropButton);
             Reparent(game.Map.MapButtonsParent, game.Map.UpButton, game.Map.DownButton, game.Map.RightButton, game.Map.LeftButton);
+            Reparent(game.MapUI.transform, game.Map.MapButtonsParent);
             Reparent(game.UpgradeUI.PreviewParent, game.UpgradeUI.BeforeItem, game.UpgradeUI.AfterItem);
             Reparent(game.RecycleUI.PreviewParent, game.RecycleUI.SelectedItemDisplay);
             Reparent(game.AlchemistUI.TransmutePreviewParent, game.AlchemistUI.BeforeItem, game.AlchemistUI.AfterItem);
