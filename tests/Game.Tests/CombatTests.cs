@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using Gameplay;
 using Gameplay.Abilities;
@@ -170,18 +169,7 @@ namespace Game.Tests
         {
             _run.Run("click Game/DungeonOverviewButton", "wait 0.1");
             Play(Dungeon.Fighter.Use(Item("Whistle"), new System.Random(1)));
-            TextWriter error = Console.Error;
-            StringWriter log = new StringWriter();
-            Console.SetError(log);
-            try
-            {
-                _run.Run("click Pup", "wait 0.1");
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
-            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.DoesNotContain("[Exception]", _run.RunLogged("click Pup", "wait 0.1"));
             Assert.DoesNotContain("DungeonOverview/NameLabel", _run.Screen());
         }
 

@@ -193,6 +193,23 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Runs the lines and returns what the game logged to stderr meanwhile.</summary>
+        public string RunLogged(params string[] lines)
+        {
+            TextWriter error = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            try
+            {
+                Run(lines);
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return log.ToString();
+        }
+
         public string Screen()
         {
             Output.GetStringBuilder().Clear();

@@ -168,13 +168,15 @@ namespace Game.Tests
     {
         /// <summary>
         /// A skin unlocked by the game's own unlock (saved to Progress.json) is picked through the skin popup,
-        /// kept as the fighter's default skin across a restart, and worn by the runs.
+        /// kept as the fighter's default skin across a restart, and worn by the runs; on a first start, an unlocked
+        /// Hermit is shown when picked.
         /// </summary>
         [Fact]
         public void ThePickedSkinIsKeptAsTheDefaultAndWornByTheRuns()
         {
             new PlayerSession();
             Runtime.ProgressData.UnlockItem(Runtime.Configuration.ReaperSkin);
+            Runtime.ProgressData.UnlockItem(Runtime.Configuration.Fighters.First(f => f.name == "Hermit"));
             PlayerSession session = new PlayerSession(keepData: true);
             session.Run("click StartGameButton", "click SlotPrefab(Clone)", "wait 0.1", "click SkinSelectionButton", "wait 0.1",
                 "click SkinSelectionPopup/ItemList/ItemListParent/ItemPrefab(Clone)", "wait 0.2");
@@ -185,6 +187,10 @@ namespace Game.Tests
             PlayerSession restarted = new PlayerSession(keepData: true);
             Assert.Equal("KnightReaperSkin", Runtime.ProgressData.GetDefaultSkin(Runtime.Configuration.Fighters[0]).name);
             restarted.Run("click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)#2", "wait 0.1");
+            // The Hermit's deck is drawn to be shown in the menu, where no run has started yet.
+            Assert.DoesNotContain("[Exception]", restarted.RunLogged("click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1"));
+            Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Hermit", restarted.Screen());
+            restarted.Run("click CharacterList/ItemListParent/ItemPrefab(Clone)", "wait 0.1");
             restarted.Run(PlayerSession.NewRun[4..]);
             Assert.Equal("KnightReaperSkin", Gameplay.Game.Instance.Data.Fighter.CurrentSkin.name);
         }
