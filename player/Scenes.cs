@@ -116,7 +116,7 @@ namespace Player
             Reparent(game.MapUI.transform, game.Map.MapButtonsParent);
             Reparent(game.UpgradeUI.PreviewParent, game.UpgradeUI.BeforeItem, game.UpgradeUI.AfterItem);
             Reparent(game.RecycleUI.PreviewParent, game.RecycleUI.SelectedItemDisplay);
-            Reparent(game.AlchemistUI.TransmutePreviewParent, game.AlchemistUI.BeforeItem, game.AlchemistUI.AfterItem);
+            Reparent(game.AlchemistUI.TransmutePreviewParent, game.AlchemistUI.BeforeItem, game.AlchemistUI.AfterItem, game.AlchemistUI.TransmuteButton);
             // The buttons whose input action is named for them.
             Bind(RewiredConsts.Action.OpenPauseMenu, game.ExitButton);
             Bind(RewiredConsts.Action.OpenBackpack, game.BackpackButton);

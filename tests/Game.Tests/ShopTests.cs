@@ -57,17 +57,21 @@ namespace Game.Tests
         [Fact]
         public void AlchemistTransmutesOneItemAndRegistersItOnce()
         {
-            Run("press UILeftButton", "wait 4");
+            // With nothing picked, the Transmute button is hidden with its preview: a click costs nothing.
+            Run("press UILeftButton", "wait 4", "click TransmuteButton/Button", "wait 0.1");
+            Assert.Equal(10, Coins);
             ItemMaterialSetting wood = Configuration.ItemMaterials.First(m => m.name == "Wood");
             int swords = Game.Data.Items.Count(i => i.Setting.name == "Sword");
             int woods = Game.Data.Items.Count(i => i.Material == wood);
             Game.Data.ItemTags.TryGetValue(EItemTag.DealDamage, out int tags);
-            BuyAndRead("AlchemistUI", "TransmuteButton");
+            BuyAndRead("AlchemistUI", "TransmutePreviewParent/TransmuteButton");
             Assert.Equal(woods + 1, Game.Data.Items.Count(i => i.Material == wood));
             Assert.Equal(swords, Game.Data.Items.Count(i => i.Setting.name == "Sword"));
             Assert.Equal(tags + 1, Game.Data.ItemTags[EItemTag.DealDamage]);
-            string screen = BuyAndRead("AlchemistUI", "TransmuteButton");
-            Assert.Contains("Game/AlchemistUI/TransmuteButton/Button [button, disabled]", screen);
+            // The picked row stays picked, its preview shown again.
+            Run("click Game/AlchemistUI/TransmutePreviewParent/TransmuteButton/Button", "wait 0.1");
+            string screen = Screen();
+            Assert.Contains("Game/AlchemistUI/TransmutePreviewParent/TransmuteButton/Button [button, disabled]", screen);
             Assert.Equal(woods + 1, Game.Data.Items.Count(i => i.Material == wood));
         }
 
