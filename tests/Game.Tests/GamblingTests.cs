@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
 using Gameplay;
-using Gameplay.Fighters.Settings;
 using Gameplay.Rooms;
 using Gameplay.Rooms.Settings;
 using Platforms;
+using Steamworks;
 using UnityEngine;
 using Xunit;
 
@@ -80,15 +80,11 @@ namespace Game.Tests
             PlayerSession s = IntoMachine(EGamblingMachineType.SlotMachine, (c, r) => r.SlotMachineSettings.First(x => x.Reward == ESlotMachineReward.Item).Probability = 1e9f);
             s.Run("click SlotMachine/StartButton/Button", "wait 8", "click SlotMachine/LeaveButton", "wait 2");
             Assert.Contains(Popup, s.Screen());
-            s = IntoMachine(EGamblingMachineType.SlotMachine, (c, r) =>
-            {
-                var symbol = r.SlotMachineSettings.First(x => x.Reward == ESlotMachineReward.Coins);
-                symbol.Reward = ESlotMachineReward.UnlockCharacter;
-                symbol.Character = AssetLoader.Get<FighterSetting>("Hermit");
-                symbol.Probability = 1e9f;
-            });
+            SteamUserStats.Achievements.Clear();
+            s = IntoMachine(EGamblingMachineType.SlotMachine, (c, r) => r.SlotMachineSettings.First(x => x.Character?.name == "MrBoney").Probability = 1e9f);
             s.Run("click SlotMachine/StartButton/Button", "wait 8");
-            Assert.Contains("Hermit", Runtime.ProgressData.UnlockedItemsGUIDs);
+            Assert.Contains("MrBoney", Runtime.ProgressData.UnlockedItemsGUIDs);
+            Assert.Contains("UnlockMrBoney", SteamUserStats.Achievements);
             Assert.Equal(100, Coins);
         }
     }
