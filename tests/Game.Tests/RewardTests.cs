@@ -137,7 +137,7 @@ namespace Game.Tests
         [Fact]
         public void MysteryClawMachineGivesWhatItsChestsHold()
         {
-            NewRunOn(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""),
+            NewRunOn(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""), ("Config/GameConfiguration.json", "\"@HareRoom\",", ""),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 1}", "\"Amount\": 4}"),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 5}", "\"Amount\": 0}"),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 3", "\"Amount\": 0"));
@@ -155,6 +155,51 @@ namespace Game.Tests
             _run.Run("click TakeButton", "wait 1");
             Assert.False(Game.PopupWindow.IsShown());
             Assert.Empty(rewards.Except(Game.Data.Items).Except(Game.Data.Perks));
+        }
+
+        /// <summary>From floor 1's map into the hare's room: takes the first key that fits, once the claw stands over it.</summary>
+        private string TakeHareKey(Func<string, bool> fits)
+        {
+            _run.Run(PlayerSession.IntoFirstRoom);
+            _run.WaitFor(() => PlayerSession.ClawReady);
+            PickupItem key = Game.ClawMachine.CurrentItems.First(i => i.Data.Setting.IsHareLeQuinnKey && fits(i.Data.Setting.PersistentId));
+            _run.MoveClawOver(key);
+            _run.Run("press DropClaw");
+            _run.WaitFor(() => !Game.ClawMachine.CurrentItems.Contains(key));
+            return key.Data.Setting.PersistentId;
+        }
+
+        /// <summary>
+        /// The hare's room in place of floor 1's rest rooms. On a first visit no key is the right one: the
+        /// taken key is kept as used across a restart, and leaving picks the right one from the others,
+        /// which rescues the hare on the next visit.
+        /// </summary>
+        [Fact]
+        public void TheHaresRightKeyRescuesItAfterAWrongOneIsKeptAsUsed()
+        {
+            string content = PlayerSession.ContentCopy(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""),
+                ("Config/GameConfiguration.json", "\"@MysteryRoom\",", ""));
+            Steamworks.SteamUserStats.Achievements.Clear();
+            _run = new PlayerSession(assets: content);
+            _run.Run(PlayerSession.NewRun);
+            string wrong = TakeHareKey(k => true);
+            _run.Run("wait 3", "click Game/ClawMachine/SkipTurnButton", "wait 3", "click Game/ClawMachine/SkipTurnButton");
+            _run.WaitFor(() => Runtime.ProgressData.MatchingHareLeQuinnKey != null);
+            // The claw may bring a neighbouring key along: each one taken is kept as used.
+            string[] used = Runtime.ProgressData.UsedHareLeQuinnKeys.ToArray();
+            Assert.Contains(wrong, used);
+            _run.Run("quit");
+
+            _run = new PlayerSession(keepData: true, assets: content);
+            Assert.Equal(used, Runtime.ProgressData.UsedHareLeQuinnKeys);
+            string right = Runtime.ProgressData.MatchingHareLeQuinnKey;
+            Assert.DoesNotContain(right, used);
+            _run.Run("click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)#2", "wait 0.1");
+            _run.Run(PlayerSession.NewRun[4..]);
+            TakeHareKey(k => k == right);
+            _run.WaitFor(() => Steamworks.SteamUserStats.Achievements.Contains("RescueHareLQuinn"));
+            Assert.Contains("HareLQuinn", Runtime.ProgressData.UnlockedItemsGUIDs);
+            Assert.Contains("RescueHareLQuinn", Steamworks.SteamUserStats.Achievements);
         }
 
         [Fact]
