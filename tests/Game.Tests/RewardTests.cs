@@ -6,6 +6,7 @@ using Gameplay.Items.Data;
 using Gameplay.Items.Settings;
 using Gameplay.Rooms;
 using Platforms;
+using Steamworks;
 using UI;
 using UI.TabbedPopup;
 using UnityEngine;
@@ -137,7 +138,8 @@ namespace Game.Tests
         [Fact]
         public void MysteryClawMachineGivesWhatItsChestsHold()
         {
-            NewRunOn(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""), ("Config/GameConfiguration.json", "\"@HareRoom\",", ""),
+            NewRunOn(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""),
+                ("Config/GameConfiguration.json", "\"@HareRoom\",", ""),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 1}", "\"Amount\": 4}"),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 5}", "\"Amount\": 0}"),
                 ("Rooms/MysteryRoom.json", "\"Amount\": 3", "\"Amount\": 0"));
@@ -179,7 +181,7 @@ namespace Game.Tests
         {
             string content = PlayerSession.ContentCopy(("Maps/StartMap.json", "\"Healing\"", "\"MysteryClawMachine\""),
                 ("Config/GameConfiguration.json", "\"@MysteryRoom\",", ""));
-            Steamworks.SteamUserStats.Achievements.Clear();
+            SteamUserStats.Achievements.Clear();
             _run = new PlayerSession(assets: content);
             _run.Run(PlayerSession.NewRun);
             string wrong = TakeHareKey(k => true);
@@ -197,9 +199,9 @@ namespace Game.Tests
             _run.Run("click StartGameButton", "wait 0.1", "click SlotPrefab(Clone)#2", "wait 0.1");
             _run.Run(PlayerSession.NewRun[4..]);
             TakeHareKey(k => k == right);
-            _run.WaitFor(() => Steamworks.SteamUserStats.Achievements.Contains("RescueHareLQuinn"));
+            _run.WaitFor(() => SteamUserStats.Achievements.Contains("RescueHareLQuinn"));
             Assert.Contains("HareLQuinn", Runtime.ProgressData.UnlockedItemsGUIDs);
-            Assert.Contains("RescueHareLQuinn", Steamworks.SteamUserStats.Achievements);
+            Assert.Contains("RescueHareLQuinn", SteamUserStats.Achievements);
         }
 
         [Fact]
