@@ -115,19 +115,19 @@ namespace Game.Tests
         {
             PlayerSession locked = new PlayerSession();
             locked.Run("click StartGameButton", "click SlotPrefab(Clone)",
-                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
+                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#5", "wait 0.1");
             Assert.Contains("CharacterSelectionScreen/UnlockedDisplay/UnlockLabel: Win a run with 10 different fighters to unlock.", locked.Screen());
             Assert.Contains("CharacterSelectionScreen/StartButton [button, disabled]", locked.Screen());
 
             PlayerSession session = new PlayerSession();
-            for (int i = 0; i < 10; i++)
+            foreach (Gameplay.Fighters.Settings.FighterSetting fighter in Runtime.Configuration.Fighters)
             {
-                Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData("Fighter" + i, 0,
+                Runtime.Progress.ProgressData.FloorRecords.Add(new FighterHighScoreData(fighter.PersistentId, 0,
                     Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<Gameplay.Items.Settings.PickupItemSetting>()));
             }
             Runtime.ProgressData.DailyChallengeHigscores.Add(new DifficultyLevelHighscore(0, Runtime.Configuration.EndFloor + 1, new System.Collections.Generic.List<string>()));
             session.Run("click StartGameButton", "click SlotPrefab(Clone)",
-                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#3", "wait 0.1");
+                "wait 0.1", "click CharacterList/ItemListParent/ItemPrefab(Clone)#5", "wait 0.1");
             Assert.Contains("CharacterSelectionScreen/CharacterNameLabel: Daily challenge", session.Screen());
             CharacterSelectionScreen characters = UnityEngine.Object.FindFirstObjectByType<CharacterSelectionScreen>();
             Assert.Same(characters.RunWonSprite, characters.CharacterList.Items.Single(i => i.Element is DailyChallengeMode).Background.sprite);
