@@ -60,6 +60,7 @@ namespace Player
             // The compendium's category tabs and sticker page carry its geometry (see BuildCompendium).
             BuildCompendium(startMenu.CompendiumScreen);
             BindSkipAndClose(menu);
+            SizeItemLists(menu.transform);
             // The start scene holds the analytics starter beside the menu: it starts the cloud services once.
             new GameObject("Analytics").AddComponent<Analytics.AnalyticsEnabler>();
         }
@@ -126,6 +127,7 @@ namespace Player
             Bind(RewiredConsts.Action.RerollButton, game.RewardSelectionTabPrefab.RerollButton.Button);
             Bind(RewiredConsts.Action.TakeItemsButton, game.RewardSelectionTabPrefab.TakeButton);
             BindSkipAndClose(game.gameObject);
+            SizeItemLists(game, game.DeckTabPrefab, game.RewardSelectionTabPrefab, game.StatsTabPrefab);
         }
 
         /// <summary>
@@ -174,6 +176,16 @@ namespace Player
             Bind(RewiredConsts.Action.UISkipIntro, root.GetComponentsInChildren<IntroVideoPlayer>(true).Select(v => v.SkipButton).ToArray());
             Bind(RewiredConsts.Action.UIClosePopup, root.GetComponentsInChildren<TabbedPopupWindow>(true).Select(p => p.CloseButton)
                 .Concat(root.GetComponentsInChildren<ItemSelectionPopup>(true).Select(p => p.CloseButton)).ToArray());
+        }
+
+        /// <summary>Every item list of the scene, its prefab templates' included, pages ten tiles in rows of five.</summary>
+        private static void SizeItemLists(params Component[] roots)
+        {
+            foreach (ItemDeckDisplay list in roots.SelectMany(r => r.GetComponentsInChildren<ItemDeckDisplay>(true)))
+            {
+                list.ItemsPerPage = 10;
+                list.ItemsPerRow = 5;
+            }
         }
 
         private static void Bind(int action, params ExposedButton[] buttons)

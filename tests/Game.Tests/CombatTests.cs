@@ -180,13 +180,10 @@ namespace Game.Tests
             _run.Run("hover " + Player.GamePlayer.PathOf(enemy.gameObject));
             Assert.Contains("MouseToolTip/Title: " + enemy.EnemyData.Setting.Name, _run.Screen());
             _run.Run("click Game/ClawMachineOverviewButton", "wait 0.1");
-            string screen = "";
-            for (int page = 0; page < 10 && !screen.Contains("ItemDetails/ItemDisplay/NameLabel: Dumbbell"); page++)
-            {
-                _run.Run("press UICancel", "wait 0.1", "click ClawMachineOverview/Items/NextPageButton", "wait 0.1");
-                _run.Run("click ClawMachineOverview/Items/ItemListParent/ItemPrefab(Clone)", "click ClawMachineOverview/ItemDisplay/ShowDetailsButton", "wait 0.1");
-                screen = _run.Screen();
-            }
+            int dumbbell = Gameplay.Game.Instance.ClawMachineOverview.Items.Items.FindIndex(i => i.Item.Setting.name == "Dumbbell") + 1;
+            _run.Run("click ClawMachineOverview/Items/ItemListParent/ItemPrefab(Clone)#" + dumbbell, "click ClawMachineOverview/ItemDisplay/ShowDetailsButton", "wait 0.1");
+            string screen = _run.Screen();
+            Assert.Contains("ItemDetails/ItemDisplay/NameLabel: Dumbbell", screen);
             Assert.Contains("ItemDetails/TooltipExplanation/ListParent/EntryPrefab(Clone)/NameLabel: Strength", screen);
         }
     }

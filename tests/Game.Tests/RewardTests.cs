@@ -238,6 +238,9 @@ namespace Game.Tests
             _run = new PlayerSession();
             _run.Run("click StartGameButton", "click SlotPrefab(Clone)", "wait 0.5");
             CharacterSelectionScreen screen = UnityEngine.Object.FindFirstObjectByType<CharacterSelectionScreen>();
+            // The deck preview shows the Knight's four kinds of items on one page.
+            Assert.Equal(4, screen.CharacterInfoPanel.Deck.Items.Count(i => i.gameObject.activeInHierarchy));
+            Assert.DoesNotContain("Deck/NextPageButton", _run.Screen());
             _run.Run("wait 0.1", "press None", "wait 0.5");
             Assert.True(screen.CharacterInfoPanel.DeckPopup.IsShown());
             _run.Run("click DeckPopup/CloseButton", "wait 0.1");
