@@ -87,7 +87,7 @@ namespace Gameplay.Boxes
             // seconds and 2000 would take 10.
             var finalRotation = rnd.Next(800, 2000);
             var time = ((float)finalRotation) / 2000f * 10f;
-            var rotateTween = Wheel.DORotate(finalRotation, time);
+            var rotateTween = Wheel.DORotate(Wheel.rotation + finalRotation, time);
             yield return rotateTween.WaitForCompletion();
              // Winning slices are whatever Update last picked while spinning, so Update must have
              // run during the tween.
