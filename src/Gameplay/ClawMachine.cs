@@ -926,7 +926,7 @@ namespace Gameplay
         /// <summary>
         /// Runs an enemy's claw turn and uses each item it grabs on the enemy's behalf. A claw set
         /// by SetNextEnemyClaw overrides the given one, once. The per-turn counters are overwritten
-        /// with the enemy's results. Grabbed items return to the reusable pool before their
+        /// with the enemy's results. Grabbed deck items return to the reusable pool before their
         /// abilities run.
         /// </summary>
         public IEnumerator UseEnemyClaw(Enemy source, ClawSetting clawSetting, System.Random rnd)
@@ -950,7 +950,7 @@ namespace Gameplay
                     yield return claw.EnemyClawRoutine(startPosition);
 
                     // Items destroyed during the grab are left out before anything is counted.
-                    List<PickupItem> pickedUpItems = claw.GetItemsCollectedByEnemy().Where(i => i.gameObject != null).ToList();
+                    List<PickupItem> pickedUpItems = claw.GetItemsCollectedByEnemy().Where(i => i != null).ToList();
                     NumberOfItemsThisTurn = pickedUpItems.Count(i => i.Data.Setting.Type == EPickupItemType.Combat);
                     
                     CollectedFluffThisTurn = pickedUpItems.Count(i => i.Data.Setting.Group == EItemGroup.Fluff);
@@ -959,7 +959,11 @@ namespace Gameplay
         
                     foreach (PickupItem itemCollected in pickedUpItems)
                     {
-                        RemoveItem(itemCollected, true);
+                        RemoveItem(itemCollected, false);
+                        if (!itemCollected.RemoveWhenCollected)
+                        {
+                            _reusableItems.Add(itemCollected.RemoveUpgradeWhenCollected ? itemCollected.DeckItem : itemCollected.Data);
+                        }
                     }
                     
                     foreach (PickupItem itemCollected in pickedUpItems)
