@@ -180,7 +180,10 @@ namespace Gameplay.Claws
             WindEffector.forceAngle = Config.BlowAngle; 
             if (State == EPropellerClawState.Blowing)
             {
-                HandleInput();
+                if (_usedByEnemy == false)
+                {
+                    HandleInput();
+                }
                 UpdateBlowTimer();
                 PropellerRotator.localEulerAngles = new Vector3(0, 0, PropellerRotator.localEulerAngles.z + Config.PropellerSpriteRotationSpeed * Time.deltaTime);
                 _propellerSound.volume = _defaultPropellerVolume;
@@ -231,13 +234,13 @@ namespace Gameplay.Claws
         /// </summary>
         public override void MoveRight(float speedModifier = 1f)
         {
-            _targetRotation -= Config.RotationSpeed * speedModifier * Time.fixedDeltaTime;
+            _targetRotation -= Config.RotationSpeed * speedModifier * Time.deltaTime;
             _targetRotation = Mathf.Max(-120, _targetRotation);
         }
 
         public override void MoveLeft(float speedModifier = 1f)
         {
-            _targetRotation += Config.RotationSpeed * speedModifier * Time.fixedDeltaTime;
+            _targetRotation += Config.RotationSpeed * speedModifier * Time.deltaTime;
             _targetRotation = Mathf.Min(120, _targetRotation);
         }
     }
