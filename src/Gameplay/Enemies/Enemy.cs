@@ -294,7 +294,8 @@ namespace Gameplay.Enemies
 
         /// <summary>
         /// Removal and the death animation start at once. The object is destroyed after the
-        /// animation's full length, while the coin reward and progress updates run halfway through.
+        /// animation's full length, or after the coin reward and progress updates if those end later;
+        /// they start halfway through.
         /// </summary>
         public override IEnumerator Die()
         {
@@ -304,8 +305,8 @@ namespace Gameplay.Enemies
             Dungeon.OnEnemyDied(this);
 
             float duration = _animations[EAnimation.Death].AnimationSetting.GetDuration();
+            float destroyTime = Time.time + duration;
             yield return new WaitForSeconds(duration / 2);
-            Destroy(gameObject, duration / 2);
             
             // Award player with coins
             double coinValue = CalculateKillReward();
@@ -322,6 +323,7 @@ namespace Gameplay.Enemies
             }
             
             ProgressData.IncreaseEncounterCount(EnemyData.Setting);
+            Destroy(gameObject, Mathf.Max(0f, destroyTime - Time.time));
         }
 
         public override IEnumerator Vanish()
