@@ -829,9 +829,9 @@ namespace Gameplay
                 FrostDamageIncrease = 0;
             }
 
-            // The condition uses the SaveVersion constant, not the file's version. While
-            // SaveVersion is 27 or higher this read never happens.
-            if (version >= 25 && SaveVersion < 27)
+            // Files of version 25 and 26 hold an obsolete integer here that must be read and
+            // discarded to stay aligned.
+            if (version >= 25 && version < 27)
             {
                 reader.ReadInt32(); //used to be MaxLuckyPaws - now removed
             }
