@@ -47,12 +47,11 @@ namespace Gameplay.Items.Data
         /// </summary>
         public PickupItemData CreateDuplicate()
         {
-            // new Guid() is the all-default Guid, so every duplicate gets the same ID string
-            // rather than a fresh one.
+            // Guid.NewGuid() gives every duplicate a fresh ID string.
             PickupItemData duplicate = new PickupItemData
             {
                 PerkCount = PerkCount,
-                ID = new Guid().ToString(),
+                ID = Guid.NewGuid().ToString(),
                 Seed = UnityEngine.Random.Range(int.MinValue, int.MaxValue),
                 HasBeenUpgraded = HasBeenUpgraded,
                 Setting = Setting,
