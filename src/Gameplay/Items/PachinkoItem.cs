@@ -45,8 +45,7 @@ namespace Gameplay.Items
             Sprite.sprite = data.Setting.GetImage(random);
             Bubble.color = data.GetBubbleColor();
 
-            // Added once here only; ChangeItem keeps this updater, which still holds the data
-            // passed to Init.
+            // Added once here only; ChangeItem keeps this updater and hands it the new data.
             this._colorUpdater = gameObject.AddComponent<UpdateItemEffectColor>();
             this._colorUpdater.Init(Data, this.Sprite, true);
         }
@@ -64,6 +63,7 @@ namespace Gameplay.Items
             Sprite.color = data.Setting.GetColor(random);
             Sprite.sprite = data.Setting.GetImage(random);
             Bubble.color = data.GetBubbleColor();
+            this._colorUpdater.ChangeItem(Data);
         }
 
 
