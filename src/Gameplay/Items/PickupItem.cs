@@ -669,8 +669,9 @@ namespace Gameplay.Items {
 			_jumpAround = false;
 			Data.AdditionalLuckyChance = 0;
 			RigidBody.sharedMaterial = Platforms.Runtime.Configuration.DefaultPhysicsMaterial;
-			for (int i = 0; i < effectData.Count; i++) { 
-				foreach (var modification in effectData.Setting.ItemModifications) {
+			foreach (var activeEffect in Data.ActiveEffects) {
+			for (int i = 0; i < activeEffect.Count; i++) { 
+				foreach (var modification in activeEffect.Setting.ItemModifications) {
 					if (modification is ChangeItemSize ChangeItemSize) { 
 						size *= (float)ChangeItemSize.Size.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
 						adapt = true;
@@ -691,6 +692,7 @@ namespace Gameplay.Items {
 						_maxJumpDelay = (float)hauntItem.MaxDelay.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
 					}
 				}
+			}
 			}
 
 			if (adapt) {
