@@ -117,7 +117,7 @@ namespace Gameplay.Liquid
                     UpdateWaterLevel(target);
                 }
                 // Each frame is placed before progress advances, so the loop ends on the last
-                // frame placed below 1 and the exact target may never be set.
+                // frame placed below 1, and the exact target is set after it.
                 while (progress < 1)
                 {
                     var lerp = Mathf.Lerp(startLevel, target, progress);
@@ -125,6 +125,7 @@ namespace Gameplay.Liquid
                     yield return true;
                     progress += Time.deltaTime / time;
                 }
+                UpdateWaterLevel(target);
             }
         }
 
