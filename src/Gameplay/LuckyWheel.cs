@@ -200,7 +200,7 @@ namespace Gameplay
 			// second spin mid-spin.
 			StartButton.gameObject.SetActive(_state == ELuckyWheelState.WaitingForCoin);
 
-			if (LeaveButton.Clicked(true, true))
+			if (LeaveButton.Clicked(true, true) && _state != ELuckyWheelState.Spinning)
 			{
 				LeaveButtonClicked();
 			}

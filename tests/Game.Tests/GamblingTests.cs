@@ -52,7 +52,8 @@ namespace Game.Tests
         public void LuckyWheelPaysTheSliceNearestThePeg()
         {
             PlayerSession s = IntoMachine(EGamblingMachineType.LuckyWheel);
-            s.Run("click LuckyWheel/StartButton/Button", "wait 20");
+            // Leave is refused while the paid spin runs.
+            s.Run("click LuckyWheel/StartButton/Button", "wait 2", "click LuckyWheel/LeaveButton", "wait 18");
             Assert.Contains(Popup, s.Screen());
             Assert.Equal(0, Coins);
             var box = Gameplay.Game.Instance.LuckyWheel.LuckyWheelBox;
