@@ -228,7 +228,7 @@ namespace Gameplay
 			}
 
 			StartButton.gameObject.SetActive(State == EPachinkoState.WaitingForCoin);
-			RerollButton.gameObject.SetActive(State == EPachinkoState.WaitingForCoin);
+			RerollButton.gameObject.SetActive(State == EPachinkoState.WaitingForCoin && !Game.HasSpecialPerk(ESpecialPerkEffect.NoRerolls));
 
 			if (LeaveButton.Clicked(true, true))
 			{
