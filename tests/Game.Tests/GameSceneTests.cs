@@ -52,6 +52,8 @@ namespace Game.Tests
             Assert.Equal(2, Map.Floor);
             Assert.Equal(EMapType.Bossfight, Map.Setting.MapType);
             Assert.Contains("Game/MapUI/FloorLabel: Floor 2/", run.Screen());
+            // The rebuilt map holds one fighter: the first floor's is gone.
+            Assert.Single(Gameplay.Game.Instance.Map.FighterParent.GetComponentsInChildren<Gameplay.Rooms.MapFighter>());
 
             // Exit to the menu keeps the run shown on the map; the slot continues it.
             run.Run("click Game/ExitButton", "wait 0.5", "click PauseScreen/ExitToMainMenuButton", "wait 2");

@@ -262,10 +262,15 @@ namespace Gameplay.Rooms
         {
             foreach (var p in path)
             {
+                if (_hasEnteredNextRoom)
+                    yield break;
+
                 MovePlayerToTile(p);
 
                 while (Game.Instance.Data.MapData.CurrentMapPosition != p)
                 {
+                    if (_hasEnteredNextRoom || _targetTilePosition != p)
+                        yield break;
                     yield return true;
                 }
             }
@@ -320,6 +325,8 @@ namespace Gameplay.Rooms
             }
 
             // A new fighter is created each time the map is rebuilt.
+            if (_fighter != null)
+                Destroy(_fighter.gameObject);
             _fighter = Instantiate(FighterPrefab, FighterParent);
             _fighter.Init(this, Game.Instance.Data.Fighter);
             _targetTilePosition = map.CurrentMapPosition;
