@@ -236,7 +236,7 @@ namespace Gameplay.Rooms.Settings
                 DateTime now = DateTime.UtcNow;
                 // The window start is built for the current UTC year, so a window that crosses New
                 // Year is closed after the turn of the year. Invalid month or day values throw.
-                DateTime startDate = new DateTime(now.Year, StartMonth, StartDay, StartHourUTC, 0, 0);
+                DateTime startDate = EasterHoliday ? DateTime.MinValue : new DateTime(now.Year, StartMonth, StartDay, StartHourUTC, 0, 0);
 
                 if (EasterHoliday)
                 {
