@@ -33,7 +33,7 @@ namespace Platforms.Audio
                 _currentPlayListPosition = Random.Range(0, playlist.MusicTracks.Length);
 
                 ArrayUtils.Shuffle(_currentPlaylist.MusicTracks, new System.Random());
-                PlayMusic(_currentPlaylist.MusicTracks[_currentPlayListPosition]);
+                PlayMusic(_currentPlaylist.MusicTracks[_currentPlayListPosition], false);
             }
         }
 
@@ -160,8 +160,6 @@ namespace Platforms.Audio
                     if (a != null)
                     {
                         a.DOFade(0, 2);
-                        new WaitForSecondsRealtime(2);
-                        a.gameObject.SetActive(false);
                         Destroy(a.gameObject, 3);
                     }
                 }
