@@ -126,9 +126,10 @@ namespace Platforms.News
 
         private static async Task RefreshAsync()
         {
-            // The flag is set only after both awaits and is reset in finally, so it never blocks a
-            // call that overlaps an awaited fetch.
+            // The flag is set before the awaits and is reset in finally, so a call that overlaps an
+            // awaited fetch returns at once.
             if (_isRefreshing) return;
+            _isRefreshing = true;
             try
             {
                 // Replacing the queue throws away items not yet shown. The first item of the new
@@ -145,7 +146,6 @@ namespace Platforms.News
                     OnActivePromoItemChanged?.Invoke(ActivePromoItem);
                 }
 
-                _isRefreshing = true;
             }
             finally
             {
@@ -369,7 +369,7 @@ namespace Platforms.News
         }
 
         /// <summary>
-        /// The download result is not checked. The texture starts at 1x1 and keeps that size if
+        /// A failed download gives no sprite. The texture starts at 1x1 and keeps that size if
         /// LoadImage cannot decode the data. The pivot is passed in pixels, and Sprite.Create
         /// expects a normalized pivot.
         /// </summary>
@@ -382,7 +382,17 @@ namespace Platforms.News
                 .ToUri();
 
             var request = UnityWebRequestHelper.Get(assetUri);
-            await request.SendWebRequest();
+            try
+            {
+                await request.SendWebRequest();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return null;
+            }
+
+            if (request.result != UnityWebRequest.Result.Success) return null;
 
             Texture2D texture = new(1, 1);
             texture.LoadImage(request.downloadHandler.data);
