@@ -48,6 +48,8 @@ namespace Game.Tests
             new PlayerSession().Run("quit");
             JObject progress = JObject.Parse(File.ReadAllText(ProgressFile));
             progress["FloorRecords"] = JArray.Parse("[{'FighterId':'Knight','FloorRecords':[{'Version':3,'DifficultyLevel':0,'MaxFloor':6,'UsedPaws':[]}]}]");
+            // An older file, from before the daily challenge's scores.
+            progress.Remove("DailyChallengeHigscores");
             File.WriteAllText(ProgressFile, progress.ToString());
 
             PlayerSession run = new PlayerSession(keepData: true);

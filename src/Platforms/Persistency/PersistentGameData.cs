@@ -193,7 +193,7 @@ namespace Platforms.Persistency
             // matches today.
             if (DateTime.Now.Date != LastDailyChallengeTime.Date)
             {
-                DailyChallengeHigscores.Clear();
+                DailyChallengeHigscores = new List<DifficultyLevelHighscore>();
             }
 
             if (SlotJackpot <= 0)
