@@ -47,7 +47,7 @@ namespace Platforms.Persistency
                         ProgressData.IncreaseEncounterCount(fighter);
                     }
 
-                    if (!fighter.RewardPaw.IsLocked)
+                    if (fighter.RewardPaw != null && !fighter.RewardPaw.IsLocked)
                     {
                         if (ProgressData.GetEncounters(fighter.RewardPaw) <= 0)
                         {
