@@ -158,6 +158,7 @@ namespace Platforms
             }
             
             Rewired.Controller controller = Rewired.ReInput.controllers.GetLastActiveController();
+            if (controller == null) return;
 
             if (controller.type == Rewired.ControllerType.Joystick)
             {
