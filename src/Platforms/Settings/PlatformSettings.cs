@@ -58,6 +58,7 @@ namespace Platforms.Settings
             newData.FullscreenMode = FullscreenMode;
             newData.Speed = this.Speed;
             newData.TouchInput = this.TouchInput;
+            newData.GamepadOnly = this.GamepadOnly;
             newData.ShowResolutionSettings = ShowResolutionSettings;
             newData.MusicVolume = MusicVolume;
             newData.LanguageCode = LanguageCode;
