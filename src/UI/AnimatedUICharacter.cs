@@ -58,7 +58,7 @@ namespace UI
             _animationList.Add(enemy.GetAnimation(EAnimation.Death));
 
             _defaultAnimation = enemy.GetAnimation(EAnimation.Idle);
-            Renderer.material = Configuration.EnemyMaterial;
+            Renderer.material = new Material(Configuration.EnemyMaterial);
             _material = Renderer.material;
 
             StartCoroutine(LoopAnimations());
