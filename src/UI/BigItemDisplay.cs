@@ -252,7 +252,7 @@ namespace UI
 			if (_show != show)
 			{
 				_show = show;
-				_changeTime = Time.time;
+				_changeTime = Time.unscaledTime;
 				_changed = true;
 				// Without the timer, visibility changes at once by toggling the object, and no
 				// fade is used.
@@ -271,7 +271,7 @@ namespace UI
 				{
 					// The fade starts only after the appear or disappear delay has passed since
 					// the last change.
-					if ((_show && Time.time - _changeTime >= AppearTimer) || (!_show && Time.time - _changeTime >= DisappearTimer))
+					if ((_show && Time.unscaledTime - _changeTime >= AppearTimer) || (!_show && Time.unscaledTime - _changeTime >= DisappearTimer))
 					{
 						// While timeScale is 0 the alpha is set directly instead of tweened.
 						if (UnityEngine.Time.timeScale == 0)
