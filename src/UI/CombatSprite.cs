@@ -13,10 +13,12 @@ namespace UI
 
         public void Init(Sprite sprite, float width, float height, float duration, bool scaleDown)
         {
-            // Rect is a struct, so these width and height changes do not reach the RectTransform.
+            // Rect is a struct, so the new width and height are applied to the RectTransform below.
             Rect rect = Sprite.rectTransform.rect;
             rect.width = width;
             rect.height = height;
+            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rect.width);
+            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rect.height);
             Sprite.sprite = sprite;
 
             if (scaleDown)

@@ -175,6 +175,18 @@ namespace UnityEngine
 
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
+        public enum Axis
+        {
+            Horizontal,
+            Vertical,
+        }
+
+        /// <summary>Sets the size along one axis; with the anchors taken as together, that is the axis's part of sizeDelta.</summary>
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            _sizeDelta = axis == Axis.Horizontal ? new Vector2(size, _sizeDelta.y) : new Vector2(_sizeDelta.x, size);
+        }
+
         /// <summary>The local rectangle around the pivot (anchors taken as together, so its size is sizeDelta).</summary>
         public Rect rect => new Rect(-pivot.x * _sizeDelta.x, -pivot.y * _sizeDelta.y, _sizeDelta.x, _sizeDelta.y);
 
