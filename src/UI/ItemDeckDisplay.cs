@@ -202,8 +202,9 @@ namespace UI
       // tile here, or else the first visible one.
       if (hoveredItem == null || hoveredItem.transform.parent != ItemListParent)
       {
-        if (_lastHoveredItem != null)
+        if (_lastHoveredItem != null && Items.Contains(_lastHoveredItem))
         {
+          hoveredItem = _lastHoveredItem;
           SelectionGroup.SetHoveredItem(_lastHoveredItem);
         }
         else
