@@ -28,15 +28,15 @@ namespace UI {
             yield return new WaitForSecondsRealtime(0.5f);
             Text.text = text;
             transform.localPosition = new Vector3(-1000f, transform.localPosition.y, 0f);
-            transform.DOLocalMoveX(0, InDuration).SetEase(InEase);
+            transform.DOLocalMoveX(0, InDuration).SetEase(InEase).SetUpdate(true);
             // Fades in over the first half of the slide-in.
-            Canvas.DOFade(1f, InDuration / 2);
+            Canvas.DOFade(1f, InDuration / 2).SetUpdate(true);
             yield return new WaitForSecondsRealtime(Runtime.Configuration.GetTransitionDelay);
-            transform.DOLocalMoveX(1000, OutDuration).SetEase(OutEase);
+            transform.DOLocalMoveX(1000, OutDuration).SetEase(OutEase).SetUpdate(true);
             // The fade-out starts halfway through the slide-out and the routine returns before it
             // ends.
             yield return new WaitForSecondsRealtime(OutDuration / 2);
-            Canvas.DOFade(0f, OutDuration / 2);
+            Canvas.DOFade(0f, OutDuration / 2).SetUpdate(true);
         }
     }
 }
