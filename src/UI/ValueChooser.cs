@@ -50,7 +50,7 @@ namespace UI
         {
             _wasChanged = false;
             _values = values;
-            SetSelectedIndex(0);
+            SetSelectedIndex(_values.Count > 0 ? 0 : -1);
             // With one value or none there is nothing to cycle, so both arrow buttons are hidden.
             bool showButtons = _values.Count > 1;
             LeftButton.gameObject.SetActive(showButtons);
