@@ -24,7 +24,7 @@ namespace Utils
         private static void Internal_GetComponentsInChildrenWithBarrier<T, U>(this Transform transform,
             List<T> result)
         {
-            if (transform.GetComponent<U>() != null)
+            if (transform.GetComponent(typeof(U)) != null)
             {
                 return;
             }
