@@ -21,10 +21,8 @@ namespace Utils
             string[] parts = version.Split('.');
             if (parts.Length != 3)
             {
-                // A reference without exactly three parts only logs a message and leaves the regex
-                // null, so a later Matches call on this instance throws.
-                Console.WriteLine("Invalid version string. It should be in format X.Y.Z where X, Y, and Z are integral values.");
-                return;
+                // A reference without exactly three parts cannot build the regex.
+                throw new Exception("Invalid version string. It should be in format X.Y.Z where X, Y, and Z are integral values.");
             }
 
             if (!int.TryParse(parts[0], out int major))
