@@ -527,7 +527,7 @@ namespace Gameplay
                         Progress.SaveProgress();
                     }
                     
-                    // #102 Update the card with the latest stats
+                    // Update the card with the latest stats
                     if (item.UpdateDeckItemAfterUse)
                     {
                         // Copies the item's current values back to its deck entry so later uses
