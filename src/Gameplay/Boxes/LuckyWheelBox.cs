@@ -86,7 +86,7 @@ namespace Gameplay.Boxes
             // Spin angle 800 to 1999 degrees; duration scales with it, so 1000 degrees takes 5
             // seconds and 2000 would take 10.
             var finalRotation = rnd.Next(800, 2000);
-            var time = ((float)finalRotation) / 2000f * 10f;
+            var time = finalRotation / 2000f * 10f;
             var rotateTween = Wheel.DORotate(Wheel.rotation + finalRotation, time);
             yield return rotateTween.WaitForCompletion();
              // Winning slices are whatever Update last picked while spinning, so Update must have

@@ -482,7 +482,7 @@ namespace Gameplay.Items {
 				if (item != null) {
 					if (item != this && proxEffect.ConsumeItems.Target.IsTarget(item) || proxEffect.ApplyToSelf) {
 						if (proxEffect.ConsumeItems.ShowParticleEffect) {
-							var particles = UnityEngine.Object.Instantiate(proxEffect.ConsumeItems.ParticleSystem, item.transform.position, item.transform.rotation) as ParticleSystem;
+							var particles = UnityEngine.Object.Instantiate(proxEffect.ConsumeItems.ParticleSystem, item.transform.position, item.transform.rotation);
 							particles.Play();
 						}
 						if (proxEffect.ConsumeItems.PlaySound) {

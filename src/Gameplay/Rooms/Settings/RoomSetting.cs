@@ -271,9 +271,9 @@ namespace Gameplay.Rooms.Settings
 
             int g = year % 19;
             int c = year / 100;
-            int h = (c - (int)(c / 4) - (int)((8 * c + 13) / 25) + 19 * g + 15) % 30;
-            int i = h - (int)(h                     / 28) * (1 - (int)(h / 28) * (int)(29                   / (h + 1)) * (int)((21 - g) / 11));
-            day = i - ((year   + (int)(year   / 4) +     i                       + 2 - c + (int)(c / 4)) % 7) + 28;
+            int h = (c - c / 4 - (8 * c + 13) / 25 + 19 * g + 15) % 30;
+            int i = h - h / 28 * (1 - h / 28 * (29 / (h + 1)) * ((21 - g) / 11));
+            day = i - ((year + year / 4 + i + 2 - c + c / 4) % 7) + 28;
             month = 3;
 
             if (day > 31) {
