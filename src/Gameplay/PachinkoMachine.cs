@@ -305,12 +305,12 @@ namespace Gameplay
 			}
 
 			var playerRewired = ReInput.players.GetPlayer(0);
-			float h = playerRewired.GetAxis(23);
+			float h = playerRewired.GetAxis(RewiredConsts.Action.MoveClawHorizontal);
 
 			float acceptThreshold = .3f;
 
 			//move the claw if the player hold the buttons
-			if (RightButton.Pressed() || playerRewired.GetButton(8) || h >= acceptThreshold)
+			if (RightButton.Pressed() || playerRewired.GetButton(RewiredConsts.Action.UIRightButton) || h >= acceptThreshold)
 			{
 				// An analog stick scales the speed by its deflection, capped at 1. Buttons move at
 				// full speed.
@@ -318,7 +318,7 @@ namespace Gameplay
 				Claw.MoveRight(scale);
 			}
 
-			if (LeftButton.Pressed() || playerRewired.GetButton(7) || h <= -acceptThreshold)
+			if (LeftButton.Pressed() || playerRewired.GetButton(RewiredConsts.Action.UILeftButton) || h <= -acceptThreshold)
 			{
 				var scale = Mathf.Min(1,Mathf.Abs(h) >= acceptThreshold ? Mathf.Abs(h) : 1);
 				Claw.MoveLeft(scale);
@@ -343,7 +343,7 @@ namespace Gameplay
 			var playerRewired = ReInput.players.GetPlayer(0);
 
 			//player drop the claw
-			if (DropButton.Clicked(true, true) || playerRewired.GetButtonDown(24))
+			if (DropButton.Clicked(true, true) || playerRewired.GetButtonDown(RewiredConsts.Action.DropClaw))
 			{
 				StartCoroutine(Claw.OpenClaw());
 				// The state changes on the drop, so movement input stops being read and the 7

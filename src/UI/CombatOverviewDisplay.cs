@@ -70,17 +70,17 @@ namespace UI
             if (!_initialized || !IsShown()){ return; }
 
             Player input = ReInput.players.GetPlayer(0);
-            if (input.GetButtonUp(8))
+            if (input.GetButtonUp(RewiredConsts.Action.UIRightButton))
             {
                 NavigateRight();
             }
 
-            if (input.GetButtonUp(7))
+            if (input.GetButtonUp(RewiredConsts.Action.UILeftButton))
             {
                 NavigateLeft();
             }
 
-            if (input.GetButtonUp(5))
+            if (input.GetButtonUp(RewiredConsts.Action.UICancel))
             {
                 Show(false);
             }

@@ -81,7 +81,7 @@ namespace UI
 
             Player input = ReInput.players.GetPlayer(0);
 
-            if (input.GetButtonDown(70))
+            if (input.GetButtonDown(RewiredConsts.Action.ToggleCompendiumCategories))
             {
                 //Switch next Category
                 _selectedCategory = (ECompendiumCategory) ((int) _selectedCategory + 1);

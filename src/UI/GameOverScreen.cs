@@ -88,9 +88,9 @@ namespace UI
             StatsButton.gameObject.transform.SetParent(CurrentDisplay == EGameOverScreenDisplay.Stats ? HighlightedButtonParent : HiddenButtonParent);
             InventoryButton.gameObject.transform.SetParent(CurrentDisplay == EGameOverScreenDisplay.Inventory ? HighlightedButtonParent : HiddenButtonParent);
 
-            // Rewired action 70 toggles between the two tabs; a click on a tab button later in the
-            // same frame wins over the toggle.
-            if (ReInput.players.GetPlayer(0).GetButtonDown(70))
+            // The category toggle action switches between the two tabs; a click on a tab button
+            // later in the same frame wins over the toggle.
+            if (ReInput.players.GetPlayer(0).GetButtonDown(RewiredConsts.Action.ToggleCompendiumCategories))
             {
                 CurrentDisplay = CurrentDisplay == EGameOverScreenDisplay.Inventory ? EGameOverScreenDisplay.Stats : EGameOverScreenDisplay.Inventory;
             }

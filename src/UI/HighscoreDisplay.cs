@@ -40,7 +40,7 @@ namespace UI
 
         public void Update()
         {
-            var value = ReInput.players.GetPlayer(0).GetAxis(64);
+            var value = ReInput.players.GetPlayer(0).GetAxis(RewiredConsts.Action.UIScrollOnly);
             // Scroll speed is scaled by handle size and unscaled time, so it works while paused
             // and moves long lists proportionally slower.
             Scrollbar.value = Mathf.Clamp01(Scrollbar.value + value * Time.unscaledDeltaTime * Platforms.Runtime.Settings.ActiveSettings.ScrollSpeed * Scrollbar.size * 2);

@@ -76,9 +76,9 @@ namespace UI
                     WasConfirmed = true;
                 }
 
-                // Releasing action 52 cancels with empty text, yet still sets WasConfirmed; an
-                // empty InputText is the only sign of a cancel.
-                if (ReInput.players.GetPlayer(0).GetButtonUp(52))
+                // Releasing the close action cancels with empty text, yet still sets WasConfirmed;
+                // an empty InputText is the only sign of a cancel.
+                if (ReInput.players.GetPlayer(0).GetButtonUp(RewiredConsts.Action.UIClosePopup))
                 {
                     InputText = "";
                     WasConfirmed = true;

@@ -72,7 +72,7 @@ namespace UI
         public void Update()
         {
             Player player = ReInput.players.GetPlayer(0);
-            if (player.GetButtonUp(4) || player.GetButtonUp(5) || player.GetButtonUp(49))
+            if (player.GetButtonUp(RewiredConsts.Action.UISubmit) || player.GetButtonUp(RewiredConsts.Action.UICancel) || player.GetButtonUp(RewiredConsts.Action.ShowItemDetails))
             {
                 Show(false);
             }

@@ -132,9 +132,9 @@ namespace UI
             }
 
             Player player = ReInput.players.GetPlayer(0);
-            // Action 4 is the confirm button, read only while the list has focus and the details
+            // Submit is the confirm button, read only while the list has focus and the details
             // view is closed.
-            if (ItemList.IsSelected && !Platforms.Runtime.Instance.ItemDetails.IsShown() && player.GetButtonUp(4))
+            if (ItemList.IsSelected && !Platforms.Runtime.Instance.ItemDetails.IsShown() && player.GetButtonUp(RewiredConsts.Action.UISubmit))
             {
                 if (selectedItemData == null || (HasEmptyItem && selectedItemData.Setting == EmptyItem))
                 {

@@ -65,11 +65,11 @@ namespace UI
                 Rewired.Player pl = Rewired.ReInput.players.GetPlayer(0);
                 // Button 5 resumes only under the gamepad scheme; button 17 resumes under any
                 // scheme.
-                if(Platforms.Runtime.CurrentControlScheme == Platforms.EControlScheme.Gamepad && pl.GetButtonUp(5))
+                if(Platforms.Runtime.CurrentControlScheme == Platforms.EControlScheme.Gamepad && pl.GetButtonUp(RewiredConsts.Action.UICancel))
                 {
                     ResumeButtonClicked();
                 }
-                if (pl.GetButtonUp(17))
+                if (pl.GetButtonUp(RewiredConsts.Action.OpenPauseMenu))
                 {
                     ResumeButtonClicked();
                 }

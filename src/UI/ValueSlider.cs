@@ -40,16 +40,16 @@ namespace UI
             if (_selected)
             {
                 Player player = ReInput.players.GetPlayer(0);
-                float v = player.GetAxis(2);
-                float h = player.GetAxis(3);
+                float horizontal = player.GetAxis(RewiredConsts.Action.UIHorizontal);
+                float vertical = player.GetAxis(RewiredConsts.Action.UIVertical);
                 // Steps at most every 0.05 s of real time, so a paused timescale does not stop it.
-                // It needs a clear push on axis 2 while axis 3 stays below 0.2, so diagonal input
-                // does not move the slider.
-                if (Time.realtimeSinceStartupAsDouble - _lastSliderTime > 0.05f && Mathf.Abs(v) > 0.1f && Mathf.Abs(h) < 0.2f)
+                // It needs a clear horizontal push while the vertical axis stays below 0.2, so
+                // diagonal input does not move the slider.
+                if (Time.realtimeSinceStartupAsDouble - _lastSliderTime > 0.05f && Mathf.Abs(horizontal) > 0.1f && Mathf.Abs(vertical) < 0.2f)
                 {
                     // Each step is at most 0.01, so a full deflection moves the slider about 0.2
                     // per second.
-                    Slider.value += Mathf.Clamp(v * 0.01f, -0.01f, 0.01f);
+                    Slider.value += Mathf.Clamp(horizontal * 0.01f, -0.01f, 0.01f);
                     _lastSliderTime = Time.realtimeSinceStartupAsDouble;
                 }
             }

@@ -209,10 +209,10 @@ namespace Gameplay.Claws
             var rewiredPlayer = ReInput.players.GetPlayer(0);
 
             // Analog steering: values inside ±0.3 are ignored as dead zone.
-            var axisValue = rewiredPlayer.GetAxis(23);
+            var axisValue = rewiredPlayer.GetAxis(RewiredConsts.Action.MoveClawHorizontal);
             var inputThreshold = 0.3f;
 
-            if (Machine.RightButton.Pressed() || rewiredPlayer.GetButton(8) 
+            if (Machine.RightButton.Pressed() || rewiredPlayer.GetButton(RewiredConsts.Action.UIRightButton) 
                                               || axisValue >= inputThreshold)
             {
                 // A held button with no stick deflection steers at full speed; stick deflection
@@ -221,7 +221,7 @@ namespace Gameplay.Claws
                 MoveRight(value);
             }
 
-            if (Machine.LeftButton.Pressed() || rewiredPlayer.GetButton(7)
+            if (Machine.LeftButton.Pressed() || rewiredPlayer.GetButton(RewiredConsts.Action.UILeftButton)
                                              || axisValue <= -inputThreshold)
             {
                 var value = Mathf.Min(1,Mathf.Abs(axisValue) >= inputThreshold ? Mathf.Abs(axisValue) : 1);

@@ -193,18 +193,17 @@ namespace Gameplay.Rooms
             var map = Game.Instance.Data.MapData;
             var player = Rewired.ReInput.players.GetPlayer(0);
 
-            // Only one direction per frame is handled, in the order left, right, up, down. The
-            // numbers are Rewired action ids.
-            if (LeftButton.Clicked(true, true) || player.GetButtonDown(7))
+            // Only one direction per frame is handled, in the order left, right, up, down.
+            if (LeftButton.Clicked(true, true) || player.GetButtonDown(RewiredConsts.Action.UILeftButton))
             {
                 MovePlayerToTile(map.CurrentMapPosition + new Vector2Int(-1, 0));
-            }else if (RightButton.Clicked(true, true) || player.GetButtonDown(8))
+            }else if (RightButton.Clicked(true, true) || player.GetButtonDown(RewiredConsts.Action.UIRightButton))
             {
                 MovePlayerToTile(map.CurrentMapPosition + new Vector2Int(1, 0));
-            } else if (UpButton.Clicked(true, true) || player.GetButtonDown(15))
+            } else if (UpButton.Clicked(true, true) || player.GetButtonDown(RewiredConsts.Action.UIUpButton))
             {
                 MovePlayerToTile(map.CurrentMapPosition + new Vector2Int(0, 1));
-            } else if (DownButton.Clicked(true, true) || player.GetButtonDown(16))
+            } else if (DownButton.Clicked(true, true) || player.GetButtonDown(RewiredConsts.Action.UIDownButton))
             {
                 MovePlayerToTile(map.CurrentMapPosition + new Vector2Int(0, -1));
             }

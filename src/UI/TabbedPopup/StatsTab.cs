@@ -59,9 +59,9 @@ namespace UI.TabbedPopup
 
         public void Update()
         {
-            // Axis 3 of the first player scrolls the list, so a gamepad can reach rows that do not
-            // fit.
-            float axis = ReInput.players.GetPlayer(0).GetAxis(3);
+            // The first player's vertical axis scrolls the list, so a gamepad can reach rows that
+            // do not fit.
+            float axis = ReInput.players.GetPlayer(0).GetAxis(RewiredConsts.Action.UIVertical);
             // Scaling by the scrollbar size keeps the speed in visible pages: a handle covering
             // half the list moves twice as far as one covering a quarter. Unscaled time keeps
             // scrolling while the game is paused.
