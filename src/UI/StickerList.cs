@@ -218,9 +218,7 @@ namespace UI
             continue;
           }
 
-          var finalPosition = position;
-
-          var rect = new Rect(page.Rect.position + finalPosition, new Vector2(stickerSize, stickerSize));
+          var rect = new Rect(page.Rect.position + position, new Vector2(stickerSize, stickerSize));
 
           if (!IsOverlappingOtherStickers(rect, page))
           {

@@ -110,22 +110,21 @@ namespace Gameplay.Liquid
                     Game.Instance.Data.Statistics.SetStat(EStatisticType.TotalTimesWaterFilled, 1);
                 }
                 var startLevel = _currentLevel;
-                var target = targetLevel;
                 var progress = 0f;
                 if (time <= 0)
                 {
-                    UpdateWaterLevel(target);
+                    UpdateWaterLevel(targetLevel);
                 }
                 // Each frame is placed before progress advances, so the loop ends on the last
                 // frame placed below 1, and the exact target is set after it.
                 while (progress < 1)
                 {
-                    var lerp = Mathf.Lerp(startLevel, target, progress);
+                    var lerp = Mathf.Lerp(startLevel, targetLevel, progress);
                     UpdateWaterLevel(lerp);
                     yield return true;
                     progress += Time.deltaTime / time;
                 }
-                UpdateWaterLevel(target);
+                UpdateWaterLevel(targetLevel);
             }
         }
 

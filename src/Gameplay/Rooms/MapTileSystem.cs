@@ -31,16 +31,13 @@ namespace Gameplay.Rooms
             var openList = new List<Node>();
             var closedList = new HashSet<Vector2Int>();
 
-            var start = startPosition;
-            var end = endPosition;
-            
-            openList.Add(new Node(start));
+            openList.Add(new Node(startPosition));
 
             while (openList.Count > 0)
             {
                 var next = FindAndRemoveNextNode(openList);
 
-                if (next.Position == end)
+                if (next.Position == endPosition)
                 {
                     // Start and end are always in the result, even when the path is a single step.
                     return ConstructPathOptimized(next, startPosition, endPosition);
@@ -48,10 +45,10 @@ namespace Gameplay.Rooms
 
                 closedList.Add(next.Position);
                 
-                ExpandNode(map, next, new Vector2Int(-1, 0), end, closedList, openList);
-                ExpandNode(map, next, new Vector2Int(0, -1), end, closedList, openList);
-                ExpandNode(map, next, new Vector2Int(0, 1), end, closedList, openList);
-                ExpandNode(map, next, new Vector2Int(1, 0), end, closedList, openList);
+                ExpandNode(map, next, new Vector2Int(-1, 0), endPosition, closedList, openList);
+                ExpandNode(map, next, new Vector2Int(0, -1), endPosition, closedList, openList);
+                ExpandNode(map, next, new Vector2Int(0, 1), endPosition, closedList, openList);
+                ExpandNode(map, next, new Vector2Int(1, 0), endPosition, closedList, openList);
             }
 
             return null;
