@@ -653,7 +653,7 @@ namespace Gameplay.Items {
 				if (!Data.ActiveEffects.Any(e => (allowDuplicatesFromSameSource || e.Sources.Contains(source)) && e.Setting == effect)) {
 					ItemEffectData effectData = effect.GenerateData();
 					Data.AddEffect(source, effectData);
-					ApplyItemModifications(Data.ActiveEffects.First(e => e.Setting == effect));
+					ApplyItemModifications();
 				}
 			}
 		}
@@ -663,36 +663,36 @@ namespace Gameplay.Items {
 		/// compound, e.g. two stacks of size 1.2 give 1.44. A material change also shrinks the item
 		/// by 0.7 per stack.
 		/// </summary>
-		private void ApplyItemModifications(ItemEffectData effectData) {
+		private void ApplyItemModifications() {
 			float        size  = 1;
 			bool         adapt = false;
 			_jumpAround = false;
 			Data.AdditionalLuckyChance = 0;
 			RigidBody.sharedMaterial = Platforms.Runtime.Configuration.DefaultPhysicsMaterial;
 			foreach (var activeEffect in Data.ActiveEffects) {
-			for (int i = 0; i < activeEffect.Count; i++) { 
-				foreach (var modification in activeEffect.Setting.ItemModifications) {
-					if (modification is ChangeItemSize ChangeItemSize) { 
-						size *= (float)ChangeItemSize.Size.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
-						adapt = true;
-					}
-					if (modification is IncreaseLuckyChance incLuckyChance) {
-						Data.AdditionalLuckyChance = incLuckyChance.CalculateLuckyChance(Data.AdditionalLuckyChance, Game.Instance.Data.Fighter, Data.BaseValues);
-					}
-					if (modification is ChangePhysicsMaterial changeMat) {
-						RigidBody.sharedMaterial = changeMat.NewMaterial;
-						size                    *= 0.7f;
-						adapt                    = true;
-					}
-					if (modification is HauntItem hauntItem) {
-						_jumpAround = true;
-						_minJumpForce = (float)hauntItem.MinHauntForce.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
-						_maxJumpForce = (float)hauntItem.MaxHauntForce.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
-						_minJumpDelay = (float)hauntItem.MinDelay.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
-						_maxJumpDelay = (float)hauntItem.MaxDelay.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+				for (int i = 0; i < activeEffect.Count; i++) { 
+					foreach (var modification in activeEffect.Setting.ItemModifications) {
+						if (modification is ChangeItemSize ChangeItemSize) { 
+							size *= (float)ChangeItemSize.Size.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+							adapt = true;
+						}
+						if (modification is IncreaseLuckyChance incLuckyChance) {
+							Data.AdditionalLuckyChance = incLuckyChance.CalculateLuckyChance(Data.AdditionalLuckyChance, Game.Instance.Data.Fighter, Data.BaseValues);
+						}
+						if (modification is ChangePhysicsMaterial changeMat) {
+							RigidBody.sharedMaterial = changeMat.NewMaterial;
+							size                    *= 0.7f;
+							adapt                    = true;
+						}
+						if (modification is HauntItem hauntItem) {
+							_jumpAround = true;
+							_minJumpForce = (float)hauntItem.MinHauntForce.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+							_maxJumpForce = (float)hauntItem.MaxHauntForce.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+							_minJumpDelay = (float)hauntItem.MinDelay.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+							_maxJumpDelay = (float)hauntItem.MaxDelay.GetValue(Game.Instance.Data.Fighter, Data.BaseValues);
+						}
 					}
 				}
-			}
 			}
 
 			if (adapt) {
