@@ -13,12 +13,8 @@ namespace UI
 
         public void Init(Sprite sprite, float width, float height, float duration, bool scaleDown)
         {
-            // Rect is a struct, so the new width and height are applied to the RectTransform below.
-            Rect rect = Sprite.rectTransform.rect;
-            rect.width = width;
-            rect.height = height;
-            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rect.width);
-            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rect.height);
+            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+            Sprite.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
             Sprite.sprite = sprite;
 
             if (scaleDown)
