@@ -236,12 +236,9 @@ namespace Gameplay.Rooms.Settings
                 DateTime now = DateTime.UtcNow;
                 // The window start is built for the current UTC year, so a window that crosses New
                 // Year is closed after the turn of the year. Invalid month or day values throw.
-                DateTime startDate = EasterHoliday ? DateTime.MinValue : new DateTime(now.Year, StartMonth, StartDay, StartHourUTC, 0, 0);
-
-                if (EasterHoliday)
-                {
-                    startDate = EasterSunday(now.Year).AddDays(-2); // Start two days before Easter sunday. The date and time start are ignored in this case.
-                }
+                // Easter starts two days before Easter sunday; the date and time start are ignored
+                // in this case.
+                DateTime startDate = EasterHoliday ? EasterSunday(now.Year).AddDays(-2) : new DateTime(now.Year, StartMonth, StartDay, StartHourUTC, 0, 0);
 
                 TimeSpan diff = now - startDate;
                 // The window covers from the start through DurationInDays days later, with both
