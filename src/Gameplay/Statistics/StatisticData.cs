@@ -91,7 +91,7 @@ namespace Gameplay.Statistics
         }
 
         /// <summary>
-        /// Relies on EStatisticScope values being consecutive and ordered from Turn up to Game,
+        /// Relies on EStatisticScope values being consecutive and ordered from Turn up to Run,
         /// since i + 1 must be the next wider scope.
         /// </summary>
         public void EndScope(EStatisticScope scopeToEnd)
